@@ -3,17 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using Scene;
 using Core;
-using Scene.Task;
 using Data;
-using NewCollect;
-using Scene.Wizard;
 using MyGUI;
-using Scene.Carbon;
 using Scene.Login;
-using Scene.Equip;
 using Scene.War;
-using Scene.Shop;
-using Scene.Bank;
 
 /// <summary>
 /// Root component that owns the current scene, popup manager and battle processor, and drives their

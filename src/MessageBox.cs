@@ -26,7 +26,7 @@ public class MessageBox : MyGUI.WindowUI
 	}
 	public delegate void Callback(Result r);
 
-	public MessageBox(string content,object args,Callback callback,string[] btns)
+	public MessageBox(string content,object args,Callback callback,params string[] btns)
 		: this(new Rect((int)(Game.screenWidth - 200) >> 1, (int)(Game.screenHeight - 120) >> 1, 200, 120), content, args, callback, btns)
 	{
 	}
@@ -42,6 +42,10 @@ public class MessageBox : MyGUI.WindowUI
 		this.btns=btns;
 	}
 
+	public static MessageBox Show(string content)
+	{
+		return Show(content,null,null);
+	}
 	public static MessageBox Show(string content,object args,Callback callback,params string[] btns)
 	{
 		CloseAll();

@@ -5,8 +5,6 @@ using Data;
 using Scene;
 using Data.Classes;
 using LitJson;
-using MyGUI.Stage;
-using MyGUI.UIView;
 
 static class UserEventSaveUtil
 {

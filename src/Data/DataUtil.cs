@@ -404,7 +404,7 @@ namespace Data
         /// <summary>
         /// Any class number other than 1, 2 or 3 maps to "Neutral".
         /// </summary>
-        public static string ClassToName(int clazz)
+        public static string ClassToName(this int clazz)
         {
             switch (clazz)
             {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Lib;
 using LitJson;
-using SmartLocalization;
 using UnityEngine;
 using System.Linq;
 

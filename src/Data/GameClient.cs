@@ -1,10 +1,8 @@
 using UnityEngine;
 using Data;
 using Data.Classes;
-using Scene.Classes;
 using MyGUI;
 using System.Net.Sockets;
-using Global;
 
 public delegate void GlobalEventHandler();
 

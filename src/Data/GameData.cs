@@ -9,7 +9,6 @@ namespace Data {
     using Lib;
     using Lib.ZLib;
     using UnityEngine;
-    using UnityEngine.SocialPlatforms;
 
     public class GameData
     {

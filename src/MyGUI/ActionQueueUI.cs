@@ -182,7 +182,7 @@ namespace MyGUI
 			}
 
 			GUI.enabled = enabled && (heroData.Action.Status == Data.Classes.ActionData.ActionStatus.Go || heroData.Action.Status == Data.Classes.ActionData.ActionStatus.Run);
-			if (SoundButton.OnGUI(speedRect, "Delay", MyGUI.GUIStyles.button2))
+			if (SoundButton.OnGUI(speedRect, "Delay", GUIStyles.button2))
 			{
 				Game.game.popupManager.AddPopup(new ConsumeUI(Data.Classes.PointFuncData.FuncIDs.War_MarchTimeDelay, (Data.GameEventArgs e) =>
 				{

@@ -4,7 +4,6 @@ using Data;
 using Data.Classes;
 using Scene.War.Core;
 using UnityEngine;
-using Utils;
 
 namespace MyGUI
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Data;
 using Data.Classes;
-using Data.Util;
 
 namespace MyGUI
 {

@@ -3,7 +3,6 @@ using Data.Classes;
 using System.Linq;
 using Data;
 using Core;
-using Constant;
 
 namespace MyGUI
 {

@@ -50,7 +50,7 @@ namespace MyGUI
         VList list;
         GUIStyle listItemStyle;
         //方法
-        public SoldierSelectUI(int cityID, int heroID, int delID, int index, UIResult.Callback callback)
+        public SoldierSelectUI(int cityID, int heroID, int delID, int index, UIResult.Callback callback = null)
         {
             this.heroID = heroID;
             this.cityID = cityID;

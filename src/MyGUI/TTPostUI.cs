@@ -1,7 +1,6 @@
 using UnityEngine;
 using Data;
 using MyGUI;
-using MyGUI.Action;
 using MyGUI.Share;
 
 namespace MyGUI

@@ -1,6 +1,5 @@
 using Data;
 using Data.Classes;
-using Data.Util;
 using System;
 using System.Linq;
 using System.Collections.Generic;

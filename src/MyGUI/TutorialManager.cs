@@ -1240,7 +1240,7 @@ namespace MyGUI
         /// </summary>
         private static void OnUIReturn(UIResult r)
         {
-            if (r.cmd == UIResult.Command.OK)
+            if (r.cmd == UIResult.CMD.OK)
             {
                 setp++;
             }

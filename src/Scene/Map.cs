@@ -1,7 +1,6 @@
 using System.Xml.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using UltimateFracturing;
 
 namespace Scene 
 {

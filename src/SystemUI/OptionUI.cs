@@ -1,7 +1,5 @@
 using UnityEngine;
 using Data.Classes;
-using Data.Static;
-using MyGUI.Talk;
 
 namespace SystemUI {
     /// <summary>

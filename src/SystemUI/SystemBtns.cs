@@ -2,7 +2,6 @@ using UnityEngine;
 using Data.Classes;
 using System;
 using System.Linq;
-using Data.Static;
 using Data;
 using System.Xml.Linq;
 
@@ -228,7 +227,7 @@ namespace SystemUI {
         public void CheckShare(MyGUI.UIResult r = null) {
             if (!shareChecking && GameData.gameData.envData.Params.OpenDailyShare) {
                 GameData.gameData.OnSendCmdReturn += gameData_OnSendCmdReturn;
-                GameData.gameData.SendCmd(GameCmd.My_GetLastDailyShareTime);
+                GameData.gameData.SendCmd(GameCmd.My_GetLastDailyShareTime, false);
 
                 shareChecking = true;
             }
@@ -252,7 +251,7 @@ namespace SystemUI {
             GUI.enabled = enabled && !invalidRect.IntersectsWith(mailRect);
             // Any unread mail swaps in the alternate mail textures; both variants open the same
             // mail window.
-            if (GameData.gameData.userData.Mails.Values.Any(item => item.Status == Data.Classes.MailData.StatusType.Notread)) {
+            if (GameData.gameData.userData.Mails.Values.Any(item => item.Status == (int)Data.Classes.MailData.StatusType.Notread)) {
                 if (MyGUI.SoundButton.OnGUI(mailRect, string.Empty, mailBtnStyle2)) {
                     Game.game.popupManager.AddPopup(new MyGUI.MailUI());
                 }
@@ -305,17 +304,17 @@ namespace SystemUI {
             // Day tasks, a finished task has the highest priority, then a new one, then a running
             // one, each with its own icon.
             if(GameData.gameData.userData.CurNewerTask == 0) {
-                if (GameData.gameData.userData.CurTask.Values.Any(item => item != null && (item.ResData.TaskType == TaskResData.TaskTypeEnum.Main || item.ResData.TaskType == TaskResData.TaskTypeEnum.Day) && item.Status == TaskData.StatusType.Finsh)) {
+                if (GameData.gameData.userData.CurTask.Values.Any(item => item != null && (item.ResData.TaskType == TaskResData.TaskTypeEnum.Newer || item.ResData.TaskType == TaskResData.TaskTypeEnum.Day) && item.Status == TaskData.StatusType.Finsh)) {
                     questVisible = true;
                     if (MyGUI.SoundButton.OnGUI(questRect, string.Empty, quest3BtnStyle)) {
                         Game.game.popupManager.AddPopup(new MyGUI.TaskUI(GameData.gameData.userData.curCityID));
                     }
-                } else if (GameData.gameData.userData.CurTask.Values.Any(item => item != null && (item.ResData.TaskType == TaskResData.TaskTypeEnum.Main || item.ResData.TaskType == TaskResData.TaskTypeEnum.Day) && item.Status == TaskData.StatusType.New)) {
+                } else if (GameData.gameData.userData.CurTask.Values.Any(item => item != null && (item.ResData.TaskType == TaskResData.TaskTypeEnum.Newer || item.ResData.TaskType == TaskResData.TaskTypeEnum.Day) && item.Status == TaskData.StatusType.New)) {
                     questVisible = true;
                     if (MyGUI.SoundButton.OnGUI(questRect, string.Empty, quest2BtnStyle)) {
                         Game.game.popupManager.AddPopup(new MyGUI.TaskUI(GameData.gameData.userData.curCityID));
                     }
-                } else if (GameData.gameData.userData.CurTask.Values.Any(item => item != null && (item.ResData.TaskType == TaskResData.TaskTypeEnum.Main || item.ResData.TaskType == TaskResData.TaskTypeEnum.Day) && item.Status == TaskData.StatusType.Run)) {
+                } else if (GameData.gameData.userData.CurTask.Values.Any(item => item != null && (item.ResData.TaskType == TaskResData.TaskTypeEnum.Newer || item.ResData.TaskType == TaskResData.TaskTypeEnum.Day) && item.Status == TaskData.StatusType.Run)) {
 
                     questVisible = true;
                     if(MyGUI.SoundButton.OnGUI(questRect, string.Empty, quest1BtnStyle)) {

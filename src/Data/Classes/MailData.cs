@@ -59,6 +59,11 @@ namespace Data.Classes {
             }
         }
 
+        public enum StatusType
+        {
+            Read,
+            Notread,
+        }
         public enum MailType
         {
             Unkwon,

@@ -44,6 +44,11 @@ namespace Data.Classes
             War_SpyArmy,
             Buy_WorldChat,
             Arena_ClearCD,
+            MoreResource,
+            CrystalApply,
+            AP_RecoverComfirm,
+            Equip_Replenish,
+            Charge_Give,
         }
         // 玩法
         public FuncIDs FuncID;

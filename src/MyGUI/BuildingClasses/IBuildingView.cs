@@ -1,6 +1,5 @@
 using UnityEngine;
 using Data;
-using MyGUI.Stage;
 using Data.Classes;
 
 namespace MyGUI.BuildingClasses

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Data;
 using Data.Classes;
-using MyGUI.SystemUI;
+using SystemUI;
 
 namespace MyGUI.Share
 {   

@@ -12,7 +12,6 @@ using System;
 using Data;
 using Data.Classes;
 
-using GameServer;
 using MyGUI;
 using MyGUI.Share;
 

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Xml.Linq;
 using UnityEngine;
-using Res;
-using Effect;
-using Game;
 using Data.Classes;
 namespace Scene.City
 {

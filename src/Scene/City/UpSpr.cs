@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Res;
-using Effect;
-using Game;
 using Data.Classes;
 namespace Scene.City
 {

@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Fx;
-using Res;
 using Data;
-using Game;
 
 namespace Scene.Login
 {

@@ -8,9 +8,7 @@ using Core;
 using Data;
 
 using MyGUI;
-using GameUI;
 using SystemUI;
-using Protocol;
 using Data.Classes;
 
 namespace Scene.Login

@@ -1,8 +1,6 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using MyGUI;
-using GameUI;
 
 using System.Collections.Generic;
 

@@ -3,10 +3,8 @@ using UnityEngine;
 using Data.Classes;
 using Action = Scene.Player.Action;
 using Data;
-using Data.Dic;
 using MyGUI;
 using Tweener = Core.Tweener;
-using MyEvent;
 
 namespace Scene.Planet
 {

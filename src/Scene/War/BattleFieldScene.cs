@@ -343,7 +343,7 @@ namespace Scene.War
                 {
                     // Start each walk cycle on a random frame so units that move together do not
                     // step in sync.
-                    uui.curFrame = (int)(Random.value * uui.curAnim.frames.Length);
+                    uui.curFrame = (int)(UnityEngine.Random.value * uui.curAnim.frames.Length);
                 }
             }
         }

@@ -61,8 +61,8 @@ namespace Scene.War
             // reset, which bounces chained shots between units.
             if (lastTarget != bullet.target)//目标发生变化，子弹位置也跳到那执行位置
             {
-                start.x = lastTarget.x;
-                start.y = lastTarget.y;
+                this.start.x = lastTarget.x;
+                this.start.y = lastTarget.y;
                 startOffset.x = 0;
                 startOffset.y = lastTarget.IsAir ? -50 : 0;
                 endOffset.y = bullet.target.IsAir ? -50 : -10;

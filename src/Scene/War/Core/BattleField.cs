@@ -6,7 +6,7 @@ using System.Linq;
 using Data.Classes;
 using System.Xml.Linq;
 
-using CSRandom = System.Random;
+using CSRandom = Scene.War.Core.Random;
 
 namespace Scene.War.Core
 {
@@ -465,7 +465,7 @@ namespace Scene.War.Core
 				float ar1 = 0f, ar2 = 1f;
 				float ar3 = 0f, ar4 = 0f, ar5 = 0f, ar6 = 0f, ar7 = 0f, ar8 = 0f, ar9 = 0f, ar10 = 0f, ar13 = 1f;
 
-				Data.Classes.Buff.BaseType t;
+				Buff.BaseType t;
 				// An attack buff applies if either its select rule matches the launcher or its
 				// target rule matches the victim. Each buff source adds its flat value and its
 				// rate into its own pair of totals.
@@ -473,23 +473,23 @@ namespace Scene.War.Core
 					if (buff.CheckSelect(b.launcher) || buff.CheckTarget(target)) {
 						t = buff.baseType;
 						switch (t) {
-							case Data.Classes.Buff.BaseType.Tech:
+							case Buff.BaseType.Tech:
 								d3 += buff.value;
 								d4 += buff.rate;
 								break;
-							case Data.Classes.Buff.BaseType.Hero:
+							case Buff.BaseType.Hero:
 								d5 += buff.value;
 								d6 += buff.rate;
 								break;
-							case Data.Classes.Buff.BaseType.Equip:
+							case Buff.BaseType.Equip:
 								d7 += buff.value;
 								d8 += buff.rate;
 								break;
-							case Data.Classes.Buff.BaseType.Skill:
+							case Buff.BaseType.Skill:
 								d9 += buff.value;
 								d10 += buff.rate;
 								break;
-							case Data.Classes.Buff.BaseType.Item:
+							case Buff.BaseType.Item:
 								// Item buffs only add to a multiplier that starts at 1, so an item
 								// rate of 0.2 scales the final power by 1.2.
 								d13 += buff.rate;
@@ -503,23 +503,23 @@ namespace Scene.War.Core
 					if (buff.CheckSelect(target) || buff.CheckTarget(b.launcher)) {
 						t = buff.baseType;
 						switch (t) {
-							case Data.Classes.Buff.BaseType.Tech:
+							case Buff.BaseType.Tech:
 								ar3 += buff.value;
 								ar4 += buff.rate;
 								break;
-							case Data.Classes.Buff.BaseType.Hero:
+							case Buff.BaseType.Hero:
 								ar5 += buff.value;
 								ar6 += buff.rate;
 								break;
-							case Data.Classes.Buff.BaseType.Equip:
+							case Buff.BaseType.Equip:
 								ar7 += buff.value;
 								ar8 += buff.rate;
 								break;
-							case Data.Classes.Buff.BaseType.Skill:
+							case Buff.BaseType.Skill:
 								ar9 += buff.value;
 								ar10 += buff.rate;
 								break;
-							case Data.Classes.Buff.BaseType.Item:
+							case Buff.BaseType.Item:
 								ar13 += buff.rate;
 								break;
 						}
@@ -531,8 +531,8 @@ namespace Scene.War.Core
 				// Matching bonuses stack additively into a flat add (d1) and a rate that starts at
 				// 1 (d2).
 				foreach (Bonus bonus in w.data.bonus) {
-					m = bonus.mask;
-					if ((m & target.typeMask) != 0) {
+					m = (int)bonus.mask;
+					if ((m & (int)target.typeMask) != 0) {
 						d1 += bonus.value;
 						d2 += bonus.rate;
 					}

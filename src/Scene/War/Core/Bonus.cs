@@ -1,6 +1,5 @@
 using System;
 using Scene.War.Core.Skill;
-using Utils;
 
 namespace Scene.War.Core {
 	/// <summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Utils;
 
 namespace Scene.War.Core {
 	public class Bullet {

@@ -1,10 +1,8 @@
 using System;
 using UnityEngine;
 using Data.Classes;
-using Action = Scene.Player.Action;
 using Data;
 using MyGUI;
-using Tweener = Core.Tweener;
 
 namespace Scene.Planet
 {

@@ -173,7 +173,7 @@ namespace UnityEngine
 	// Text assets are the files Resources/<path>.txt|.xml|.json|.bytes of the game's folder (found
 	// from UNITY_RESOURCES, else the nearest directory above the program or the current directory
 	// holding both "Resources" and "src"). Art, fonts, sounds and materials are blank placeholders
-	// of the type asked for, named after the path (a texture takes its size from a PNG there).
+	// of the type asked for, named after the path (a texture is a blank 64x64).
 	public static class Resources
 	{
 		static readonly string[] textExtensions = { ".txt", ".xml", ".json", ".bytes" };
@@ -228,11 +228,7 @@ namespace UnityEngine
 			Object placeholder;
 			if (type == null || type == typeof(Object) || typeof(Texture).IsAssignableFrom(type))
 			{
-				Texture2D tex = new Texture2D(0, 0);
-				string png = Path.Combine(Root, path + ".png");
-				if (File.Exists(png))
-					tex.LoadImage(File.ReadAllBytes(png));
-				placeholder = tex;
+				placeholder = new Texture2D(64, 64);
 			}
 			else
 				placeholder = (Object)Activator.CreateInstance(type);

@@ -48,9 +48,14 @@ namespace UnityEngine
 			task = Run(url, form);
 		}
 
+		/// <summary>Requests not finished yet (the host keeps running frames while some are).</summary>
+		public static int Pending { get { return pending; } }
+		static int pending;
+
 		// GET, or POST of the form's fields with its headers; any failure ends in error.
 		async Task Run(string url, WWWForm form)
 		{
+			Interlocked.Increment(ref pending);
 			try
 			{
 				using (HttpRequestMessage request = new HttpRequestMessage(form == null ? HttpMethod.Get : HttpMethod.Post, url))
@@ -80,6 +85,10 @@ namespace UnityEngine
 			catch (Exception e)
 			{
 				failure = e.Message;
+			}
+			finally
+			{
+				Interlocked.Decrement(ref pending);
 			}
 		}
 

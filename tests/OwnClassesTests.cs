@@ -80,8 +80,8 @@ namespace Tests
         [Fact]
         public void ShareManagerOffersRatingOnceAfterTheTutorial()
         {
-            Game.game = new Game();
-            Game.game.popupManager = new PopupManager();
+            GameHarness.Start();
+            Game.game.popupManager.Clear();
             GameData.gameData.Logined = true;
             GameData.gameData.userData = new UserData();
             GameData.gameData.userData.CurNewerTask = 91001;

@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using UnityEngine;
+using Xunit;
+using StubServer;
+
+// The game keeps its state in statics (Game.game, GameData.gameData), as the engine ran one game.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// Runs the game as the player does (stubs/Player), against the server stand-in started here
+    /// on a free loopback port, with the proxy setting pointing the game's hosts at it.
+    /// </summary>
+    public static class GameHarness
+    {
+        static Server server;
+        static int users;
+
+        public static Game Start()
+        {
+            if (server == null)
+            {
+                string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+                if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PLAYERPREFS_FILE")))
+                    Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(dir, "prefs.txt"));
+                server = Server.Start(0, Server.DefaultDataDir, Path.Combine(dir, "state"));
+                HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + server.Port);
+            }
+            if (Game.game != null)
+                foreach (MonoBehaviour b in Game.game.GetComponents<MonoBehaviour>())
+                    b.StopAllCoroutines();
+            Game game = Program.BuildScene();
+            Program.Run(30);
+            return game;
+        }
+
+        public static void Do(params string[] commands)
+        {
+            foreach (string c in commands)
+                Assert.True(Program.Command(c));
+        }
+
+        public static string Screen
+        {
+            get { return GUI.Dump(); }
+        }
+
+        /// <summary>Registers a new account from the login screen; returns its name.</summary>
+        public static string Register()
+        {
+            string name = "user" + (++users) + "x" + Environment.ProcessId;
+            Do("tap 200 570", "type 1 " + name, "type 2 secret1", "type 3 secret1", "click Register");
+            return name;
+        }
+
+        /// <summary>A new account through to its city: register, race, names, Complete.</summary>
+        public static string EnterCity()
+        {
+            string name = Register();
+            Do("tap 180 456", "click Next >", "type 1 Cmd" + users, "type 2 Base" + users, "click Complete >", "frames 60");
+            return name;
+        }
+    }
+}

@@ -18,6 +18,7 @@ namespace Tests
     public static class GameHarness
     {
         static Server server;
+        static string state;
         static int users;
 
         public static Game Start()
@@ -27,7 +28,8 @@ namespace Tests
                 string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
                 if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PLAYERPREFS_FILE")))
                     Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(dir, "prefs.txt"));
-                server = Server.Start(0, Server.DefaultDataDir, Path.Combine(dir, "state"));
+                state = Path.Combine(dir, "state");
+                server = Server.Start(0, Server.DefaultDataDir, state);
                 HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + server.Port);
             }
             if (Game.game != null)
@@ -36,6 +38,14 @@ namespace Tests
             Game game = Program.BuildScene();
             Program.Run(30);
             return game;
+        }
+
+        /// <summary>Stops the server stand-in and starts it again on its port.</summary>
+        public static void RestartServer()
+        {
+            int port = server.Port;
+            server.Stop();
+            server = Server.Start(port, Server.DefaultDataDir, state);
         }
 
         public static void Do(params string[] commands)

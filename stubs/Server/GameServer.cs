@@ -1,8 +1,8 @@
 // Stands in for the game server of src/Data/GameData.cs (the server list's url, e.g.
 // http://wos1.example/iPhone): POST iphonelogin.ashx, CreateRole.ashx, Env.ashx?class=,
-// ExecCmd.ashx (XML, formats in /work/shared/DATA.md), and GET event/event.ashx, ad/Ad.ashx
-// (JSON, no sale and no ad). A plain stand-in: the replies are the data files of the data folder
-// with the role's values put in; the only per-account state is the role (name, city, race) in
+// ExecCmd.ashx (XML, formats in /work/shared/DATA.md), and GET event/event.ashx, event/event.png,
+// ad/Ad.ashx (no ad; a sale with the setting SERVER_SALE=1). A plain stand-in: the replies are
+// the data files of the data folder with the role's values put in; the only per-account state is the role (name, city, race) in
 // <state>/roles.xml. Every request is printed with its Cmd and Data.
 using System;
 using System.Collections.Generic;
@@ -16,7 +16,9 @@ namespace StubServer
 {
 	public class GameServer
 	{
-		private const string KeyPrefix = "UKEY";
+		// Session keys hold a token of this run: a restarted server has forgotten its sessions, so
+		// the client's next command is refused (E00002) and the client logs in again.
+		private readonly string keyPrefix = "UKEY" + DateTime.Now.Ticks.ToString("x") + "-";
 
 		private readonly string dataDir;
 		private readonly string rolesFile;
@@ -35,6 +37,16 @@ namespace StubServer
 		// The reply for a game server page, or null when the path is none of them.
 		public Response Handle(string path, Request request)
 		{
+			// With the setting SERVER_SALE=1, the sale of data/event.json (ending {InHour}) and its
+			// picture, data/event.png.
+			if (path.EndsWith("/event/event.ashx") && Environment.GetEnvironmentVariable("SERVER_SALE") == "1")
+			{
+				return Response.Json(File.ReadAllText(Path.Combine(dataDir, "event.json"), Server.Utf8).Replace("{InHour}", Values(null, null, null)["InHour"]));
+			}
+			if (path.EndsWith("/event/event.png"))
+			{
+				return new Response(200, "image/png", File.ReadAllBytes(Path.Combine(dataDir, "event.png")));
+			}
 			if (path.EndsWith("/event/event.ashx") || path.EndsWith("/ad/ad.ashx"))
 			{
 				return Response.Json("{\"code\":0}");
@@ -71,7 +83,7 @@ namespace StubServer
 			{
 				return new XElement("Result", new XElement("code", 2), new XElement("Message", "No such account."));
 			}
-			XElement reply = new XElement("Result", new XElement("code", 1), new XElement("UserKey", KeyPrefix + uid), new XElement("UserName", name), new XElement("Message"));
+			XElement reply = new XElement("Result", new XElement("code", 1), new XElement("UserKey", keyPrefix + uid), new XElement("UserName", name), new XElement("Message"));
 			XElement role = Role(uid);
 			if (role != null)
 			{
@@ -81,7 +93,7 @@ namespace StubServer
 				}
 				Dictionary<string, string> values = Values(uid, null, null);
 				reply.Element("code").Value = "0";
-				reply.Add(new XElement("Data", Load("User.xml", values), Load("Env.xml", values)));
+				reply.Add(new XElement("Data", User(values), Load("Env.xml", values)));
 			}
 			return reply;
 		}
@@ -119,9 +131,16 @@ namespace StubServer
 			}
 			Dictionary<string, string> values = Values(uid, null, args);
 			XElement reply;
-			if (File.Exists(Path.Combine(dataDir, cmd + ".xml")))
+			// A command whose reply depends on its first argument (My_FuncUse's FuncID) answers from
+			// data/<Cmd>.<Arg1>.xml when there is one.
+			string file = cmd + ".xml";
+			if (Path.GetFileName(args[0]) == args[0] && File.Exists(Path.Combine(dataDir, cmd + "." + args[0] + ".xml")))
 			{
-				reply = Load(cmd + ".xml", values);
+				file = cmd + "." + args[0] + ".xml";
+			}
+			if (File.Exists(Path.Combine(dataDir, file)))
+			{
+				reply = Load(file, values);
 				// An element marked once="1" (the heartbeat's chat line, War_Get's war) is sent once
 				// after each login of the account, then left out.
 				foreach (XElement once in reply.Descendants().Where(i => i.Attribute("once") != null).ToList())
@@ -138,7 +157,7 @@ namespace StubServer
 			}
 			else
 			{
-				reply = new XElement("Data", Load("User.xml", values));
+				reply = new XElement("Data", User(values));
 			}
 			return new XElement("Result", new XElement("code", 0), new XElement("Message"), new XElement("Time", values["Now"]), reply);
 		}
@@ -150,6 +169,8 @@ namespace StubServer
 			Dictionary<string, string> values = new Dictionary<string, string>();
 			values["Now"] = now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 			values["UtcNow"] = now.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+			// An hour on: the end of a timed action, the hero shop's next refresh.
+			values["InHour"] = now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 			values["Race"] = race ?? "1";
 			XElement role = uid == null ? null : Role(uid);
 			if (role != null)
@@ -163,6 +184,13 @@ namespace StubServer
 			for (int i = 0; args != null && i < args.Length; i++)
 			{
 				values["Arg" + (i + 1)] = args[i];
+				// {ArgN.K}: the Kth part of an argument made of parts joined by '|' (a formation's
+				// cells and name).
+				string[] parts = args[i].Split('|');
+				for (int k = 0; k < parts.Length; k++)
+				{
+					values["Arg" + (i + 1) + "." + (k + 1)] = parts[k];
+				}
 			}
 			return values;
 		}
@@ -187,6 +215,23 @@ namespace StubServer
 			return xml;
 		}
 
+		// The User of data/User.xml; for a role whose name has a data/User.<RoleName>.xml (the
+		// tutorial's new player), that file's elements take the place of User.xml's.
+		private XElement User(Dictionary<string, string> values)
+		{
+			XElement user = Load("User.xml", values);
+			string own = "User." + values["RoleName"] + ".xml";
+			if (File.Exists(Path.Combine(dataDir, own)))
+			{
+				foreach (XElement element in Load(own, values).Elements())
+				{
+					user.SetElementValue(element.Name, null);
+					user.Add(element);
+				}
+			}
+			return user;
+		}
+
 		private XElement Role(string uid)
 		{
 			lock (sync)
@@ -195,9 +240,9 @@ namespace StubServer
 			}
 		}
 
-		private static string Uid(string userKey)
+		private string Uid(string userKey)
 		{
-			return userKey != null && userKey.StartsWith(KeyPrefix) ? userKey.Substring(KeyPrefix.Length) : null;
+			return userKey != null && userKey.StartsWith(keyPrefix) ? userKey.Substring(keyPrefix.Length) : null;
 		}
 
 		private static string Field(Dictionary<string, string> form, string name)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -32,6 +33,9 @@ namespace Tests
                 server = Server.Start(0, Server.DefaultDataDir, state);
                 HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + server.Port);
             }
+            // The announced event 1 opens its share window once per device; tests begin with it shown.
+            if (!SaveData.saveData.UserEvent.ContainsKey(1))
+                SaveData.saveData.UserEvent[1] = new List<string> { "1", "7", "" };
             if (Game.game != null)
                 foreach (MonoBehaviour b in Game.game.GetComponents<MonoBehaviour>())
                     b.StopAllCoroutines();

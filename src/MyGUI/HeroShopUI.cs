@@ -7,8 +7,9 @@ namespace MyGUI
 {
     /// <summary>
     /// One hero offered by the hero shop, with its stats and hiring price, and a Hire button. The
-    /// hero is read from a fresh shop list; complete turns true once a hire succeeds, which the
-    /// tutorial waits for.
+    /// hero is read from a fresh shop list; complete turns true once it is shown, which the
+    /// tutorial waits for before it points at Hire (10,246) and then at Close (392,285), so the
+    /// window fills the screen and stays open after the hire.
     /// </summary>
     public class HeroShopUI : WindowUIEx
     {
@@ -16,7 +17,7 @@ namespace MyGUI
 
         private const string BTN_HIRE = "Hire";
         private const string BTN_CLOSE = "Close";
-        private string[] btns = new string[] { BTN_HIRE, BTN_CLOSE };
+        private string[] btns = new string[] { BTN_CLOSE };
 
         private int cityID;
         private int buildID;
@@ -25,9 +26,10 @@ namespace MyGUI
         private HeroData heroData;
         private string serialNo;
         private HeroIcon heroIcon = new HeroIcon();
+        private bool hired;
 
         public HeroShopUI(int cityID, int buildID, int heroID, UIResult.Callback callback)
-            : base(new Rect((Game.screenWidth - 300) / 2, (Game.screenHeight - 200) / 2, 300, 200), "Hire Hero")
+            : base(new Rect(0, 0, Game.screenWidth, Game.screenHeight), "Hire Hero")
         {
             this.cityID = cityID;
             this.buildID = buildID;
@@ -61,6 +63,7 @@ namespace MyGUI
                         if (hero.HeroID == heroID)
                         {
                             heroData = hero;
+                            complete = true;
                         }
                     }
                     // The shop has refreshed since its list was drawn; the box reloads it.
@@ -79,12 +82,11 @@ namespace MyGUI
             if (serialNo == e.serialNo)
             {
                 GameData.gameData.OnSendCmdReturn -= On_My_HeroShopBuy;
-                // The hired hero arrives with the User data of the reply; on a failing code the
-                // window stays open.
+                // The hired hero arrives with the User data of the reply; on a failing code Hire
+                // stays enabled.
                 if (e.code == "0")
                 {
-                    complete = true;
-                    Close();
+                    hired = true;
                     if (callback != null) callback(new UIResult(UIResult.CMD.Refresh, null));
                 }
             }
@@ -122,12 +124,16 @@ namespace MyGUI
             }
             GUI2X.EndGroup();
 
-            switch (OnGUI_Bottom(btns, enabled && heroData != null && !GameData.gameData.cmdLock, enabled))
+            GUI.enabled = enabled && heroData != null && !hired && !GameData.gameData.cmdLock;
+            if (SoundButton.OnGUI(new Rect(2, 218, 118, 24), BTN_HIRE, GUIStyles.button2))
             {
-                case BTN_HIRE:
-                    GameData.gameData.OnSendCmdReturn += On_My_HeroShopBuy;
-                    serialNo = GameData.gameData.SendCmd(GameCmd.My_HeroShopBuy, true, cityID, buildID, heroID);
-                    break;
+                GameData.gameData.OnSendCmdReturn += On_My_HeroShopBuy;
+                serialNo = GameData.gameData.SendCmd(GameCmd.My_HeroShopBuy, true, cityID, buildID, heroID);
+            }
+            GUI.enabled = true;
+
+            switch (OnGUI_Bottom(btns, enabled))
+            {
                 case BTN_CLOSE:
                     Close();
                     break;

@@ -183,7 +183,7 @@ namespace MyGUI
                     // Rounds the remaining seconds up to hours, minus one second so whole hours
                     // are not rounded up: 3600 gives 1, 3601 gives 2.
                     int hours = Mathf.CeilToInt((timeLong - 1) / 3600f);
-                    elapsedTime = Mathf.FloorToInt((float)(GameData.gameData.ServerTime - startTime).TotalHours);
+                    elapsedTime = (int)(GameData.gameData.ServerTime - startTime).TotalHours;
                     totalPoint = pointFuncData.Point * hours*2;
                     // With Point 10, hours 2 and elapsedTime 1: total 40, point 30.
                     point = pointFuncData.Point * (hours+elapsedTime);

@@ -20,7 +20,7 @@ namespace MyGUI
         const string BTN_CLOSE = "Close";
         const string BTN_SYNC = "Synchronize";
 
-        string[] btns = new string[] { BTN_CLOSE };
+        string[] btns = new string[] { BTN_SYNC, BTN_CLOSE };
 
         VList list = new VList(40, 1);
         GUIStyle listItemStyle;
@@ -137,12 +137,14 @@ namespace MyGUI
 
             list.OnGUI<StoreKitProduct>(enabled, new Rect(0, 0, client.width, client.height - 38), products, OnGUI_Item,blankStyle);
 
-            // The flag array is longer than btns.
             string btn = OnGUI_Bottom(btns, new bool[] { enabled, enabled });
             switch (btn)
             {
                 case BTN_CLOSE:
                     Close();
+                    break;
+                case BTN_SYNC:
+                    new SyncReceipt().Run();
                     break;
             }
         }

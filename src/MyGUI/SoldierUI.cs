@@ -468,10 +468,10 @@ namespace MyGUI
                         rect.y = Mathf.FloorToInt((Game.screenHeight - rect.height) / 2f);
                         ResetRect(rect);
                     }
-                    else//反而更大
+                    else
                     {
                         rect.width = 420;
-                        rect.height = 420;
+                        rect.height = 270;
                         rect.x = Mathf.FloorToInt((Game.screenWidth - rect.width) / 2f);
                         rect.y = Mathf.FloorToInt((Game.screenHeight - rect.height) / 2f);
                         ResetRect(rect);

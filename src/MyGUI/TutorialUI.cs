@@ -32,7 +32,7 @@ namespace MyGUI
         }
 
         /// <summary>
-        /// Script-driven box, 150 high instead of 200. Its callback fires with CMD.Close when OK is
+        /// Script-driven box, 150 high instead of 200. Its callback fires with CMD.OK when OK is
         /// pressed.
         /// </summary>
         public TutorialUI(TutorialScript script, UIResult.Callback callback)
@@ -91,7 +91,7 @@ namespace MyGUI
                 Close();
 
                 if (callback != null)
-                    callback(new UIResult(UIResult.CMD.Close, null));
+                    callback(new UIResult(UIResult.CMD.OK, null));
             }
         }
     }

@@ -387,11 +387,12 @@ namespace UnityEngine
 			return s.Contains(p) && Clip.Contains(p);
 		}
 
-		// A click: the pending `click` text, or a mouse press and release both inside the control.
+		// A click: the pending `click` text (a disabled control, such as one under a popup, leaves it to
+		// the next control showing that text), or a mouse press and release both inside the control.
 		static bool Fires(Drawn d, Rect s)
 		{
 			bool fire = false;
-			if (d != null && clickText != null && d.text == clickText)
+			if (d != null && clickText != null && d.text == clickText && enabled)
 			{
 				clickText = null;
 				fire = true;

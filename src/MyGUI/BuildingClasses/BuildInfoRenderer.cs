@@ -213,6 +213,8 @@ namespace MyGUI.BuildingClasses
                     GUI2X.EndGroup();
 
                     GUI.enabled = enabled;
+                    if (SoundButton.OnGUI(cancelRect, string.Empty, cancelStyle))
+                        MessageBox.Show("Stop this job?", jobData.JobID, OnJobStopCallback, "Yes", "No");
                     GUI.enabled = true;
 
                     GUI2X.EndGroup();
@@ -239,6 +241,8 @@ namespace MyGUI.BuildingClasses
                     GUI2X.EndGroup();
 
                     GUI.enabled = enabled;
+                    if (SoundButton.OnGUI(cancelRect, string.Empty, cancelStyle))
+                        MessageBox.Show("Stop this job?", jobData.JobID, OnJobStopCallback, "Yes", "No");
                     GUI.enabled = true;
 
                     GUI2X.EndGroup();

@@ -330,6 +330,8 @@ namespace MyGUI.BuildingClasses
                 GUI2X.EndGroup();
 
                 GUI.enabled = enabled;
+                if (SoundButton.OnGUI(cancelRect, string.Empty, cancelStyle))
+                    MessageBox.Show("Stop this job?", jobData.JobID, OnJobStopCallback, "Yes", "No");
                 GUI.enabled = true;
 
             }
@@ -452,6 +454,8 @@ namespace MyGUI.BuildingClasses
                 GUI2X.EndGroup();
 
                 GUI.enabled = enabled;
+                if (SoundButton.OnGUI(cancelRect, string.Empty, cancelStyle))
+                    MessageBox.Show("Stop this job?", jobData.JobID, OnJobStopCallback, "Yes", "No");
                 GUI.enabled = true;
 
             }

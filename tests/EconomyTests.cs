@@ -19,7 +19,8 @@ namespace Tests
         {
             GameHarness.Start();
             GameHarness.EnterCity();
-            GameHarness.Do("click Cancel");
+            // The first visit's windows (rating, and sharing at the first heartbeat) closed.
+            GameHarness.Do("frames 30", "frames 30", "frames 30", "frames 30", "frames 30", "click Cancel", "click Cancel");
             GameHarness.Do(commands);
         }
 

@@ -103,8 +103,12 @@ namespace Tests
             Environment.SetEnvironmentVariable("SERVER_SALE", "1");
             try
             {
-                EnterCity("Saver");
-                string log = Log("frames 330");
+                // The sale is asked for 10 s of game time after the city opens.
+                string log = Log(() =>
+                {
+                    EnterCity("Saver");
+                    GameHarness.Do("frames 330");
+                });
                 Assert.Contains("event/event.png", log);
                 Assert.Contains("gui/hotSale/store", GameHarness.Screen);
                 GameHarness.Do("click gui/hotSale/store");

@@ -58,6 +58,29 @@ namespace Tests
                 Assert.True(Program.Command(c));
         }
 
+        /// <summary>Runs the action; returns what the server stand-in printed meanwhile.</summary>
+        public static string Sent(Action action)
+        {
+            StringWriter log = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(TextWriter.Synchronized(log));
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return log.ToString();
+        }
+
+        /// <summary>Runs player commands; returns what the server stand-in printed meanwhile.</summary>
+        public static string Sent(params string[] commands)
+        {
+            return Sent(() => Do(commands));
+        }
+
         public static string Screen
         {
             get { return GUI.Dump(); }

@@ -26,29 +26,12 @@ namespace Tests
             GameHarness.Do(commands);
         }
 
-        /// <summary>What the server stand-in printed while the commands ran.</summary>
-        static string Sent(params string[] commands)
-        {
-            TextWriter output = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            try
-            {
-                GameHarness.Do(commands);
-            }
-            finally
-            {
-                Console.SetOut(output);
-            }
-            return log.ToString();
-        }
-
         [Fact]
         public void CreateAGuild()
         {
             City("tap 600 317", "click Create");
             // No name typed: Create stays disabled.
-            Assert.DoesNotContain("Guild_New", Sent("click Create"));
+            Assert.DoesNotContain("Guild_New", GameHarness.Sent("click Create"));
             GameHarness.Do("type 1 Wolf Pack", "click Create");
             Assert.Contains("label 16 8 928 40 Wolf Pack\n", GameHarness.Screen);
             Assert.Contains("button 448 572 160 52 Dissolve\n", GameHarness.Screen);
@@ -62,7 +45,7 @@ namespace Tests
             City("tap 600 317", "click Join", "tap 400 190");
             Assert.Contains("button(disabled) 416 432 160 52 Join\n", GameHarness.Screen);
             GameHarness.Do("click Close", "tap 400 136", "click Join", "type 1 I mine crystal.");
-            Assert.Contains("ExecCmd Guild_Add Data=1 | I mine crystal.", Sent("click Send"));
+            Assert.Contains("ExecCmd Guild_Add Data=1 | I mine crystal.", GameHarness.Sent("click Send"));
             Assert.DoesNotContain("Input message:", GameHarness.Screen);
         }
 
@@ -70,13 +53,13 @@ namespace Tests
         public void ManageTheMembers()
         {
             OwnGuild("click Edit", "type 1 Be online at nine.");
-            Assert.Contains("ExecCmd Guild_SetNotice Data=9 | Be online at nine.", Sent("click OK"));
+            Assert.Contains("ExecCmd Guild_SetNotice Data=9 | Be online at nine.", GameHarness.Sent("click OK"));
             GameHarness.Do("click Member", "tap 300 200");
-            Assert.Contains("ExecCmd Guild_SetRight Data=5 | 0", Sent("click Demote"));
+            Assert.Contains("ExecCmd Guild_SetRight Data=5 | 0", GameHarness.Sent("click Demote"));
             GameHarness.Do("tap 300 270");
-            Assert.Contains("ExecCmd Guild_Kick Data=6", Sent("click Remove"));
+            Assert.Contains("ExecCmd Guild_Kick Data=6", GameHarness.Sent("click Remove"));
             GameHarness.Do("tap 300 330", "click Transfer");
-            Assert.Contains("ExecCmd Guild_MasterChange Data=7", Sent("click Yes"));
+            Assert.Contains("ExecCmd Guild_MasterChange Data=7", GameHarness.Sent("click Yes"));
             Assert.Contains("button(disabled) 448 572 160 52 Dissolve\n", GameHarness.Screen);
         }
 
@@ -87,9 +70,9 @@ namespace Tests
             // Nothing chosen yet: OK stays disabled.
             Assert.Contains("button(disabled) 416 402 160 52 OK\n", GameHarness.Screen);
             GameHarness.Do("tap 692 354");
-            Assert.Contains("ExecCmd Guild_Donate Data=9 | 100 | ", Sent("click OK"));
+            Assert.Contains("ExecCmd Guild_Donate Data=9 | 100 | ", GameHarness.Sent("click OK"));
             GameHarness.Do("tap 848 166", "tap 692 354");
-            Assert.Contains("ExecCmd Guild_Donate Data=9 | 0 | 10651,1", Sent("click OK"));
+            Assert.Contains("ExecCmd Guild_Donate Data=9 | 0 | 10651,1", GameHarness.Sent("click OK"));
         }
 
         [Fact]
@@ -98,7 +81,7 @@ namespace Tests
             // Near the track's right end, then the right button twice: it stops at 30.
             OwnGuild("click Construction", "tap 848 242", "tap 651 354", "tap 692 354", "tap 692 354");
             Assert.Contains("Tax: 30/30", GameHarness.Screen);
-            Assert.Contains("ExecCmd Guild_SetTax Data=9 | 30", Sent("click OK"));
+            Assert.Contains("ExecCmd Guild_SetTax Data=9 | 30", GameHarness.Sent("click OK"));
         }
 
         [Fact]
@@ -106,7 +89,7 @@ namespace Tests
         {
             OwnGuild("click Construction");
             Assert.Contains("Next Level:", GameHarness.Screen);
-            Assert.Contains("ExecCmd Guild_LevelUp Data=9", Sent("click LevelUp"));
+            Assert.Contains("ExecCmd Guild_LevelUp Data=9", GameHarness.Sent("click LevelUp"));
         }
 
         [Fact]
@@ -122,7 +105,7 @@ namespace Tests
             OwnGuild("click Leave", "click Yes");
             Assert.Contains("button 576 572 368 52 Join\n", GameHarness.Screen);
             GameHarness.Do("click Create", "type 1 Wolf Pack", "click Create", "click Dissolve");
-            Assert.Contains("ExecCmd Guild_Remove", Sent("click Yes"));
+            Assert.Contains("ExecCmd Guild_Remove", GameHarness.Sent("click Yes"));
             Assert.Contains("button 576 572 368 52 Join\n", GameHarness.Screen);
         }
     }

@@ -13,22 +13,6 @@ namespace Tests
     /// </summary>
     public class ItemTests
     {
-        static string Sent(params string[] commands)
-        {
-            TextWriter console = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(log));
-            try
-            {
-                GameHarness.Do(commands);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return log.ToString();
-        }
-
         static void City(params string[] commands)
         {
             GameHarness.Start();
@@ -43,7 +27,7 @@ namespace Tests
             City("click gui/button/menu", "frames 5", "click Items", "frames 10", "click Item", "frames 2", "tap 816 104", "frames 2");
             // A material of the city's items is not for sale.
             Assert.Contains("button(disabled) 616 572 160 52 Sell\n", GameHarness.Screen);
-            string log = Sent("click Equip", "frames 2", "tap 736 104", "frames 2", "click Sell", "frames 20");
+            string log = GameHarness.Sent("click Equip", "frames 2", "tap 736 104", "frames 2", "click Sell", "frames 20");
             Assert.Contains("ExecCmd My_EquipRemove Data=501", log);
             Assert.DoesNotContain("icon/equip/20101", GameHarness.Screen);
         }
@@ -54,10 +38,10 @@ namespace Tests
             City("click gui/button/menu", "frames 5", "click Compose", "frames 10", "tap 770 220", "frames 2");
             Assert.Contains("label 260 158 316 20 1/3\n", GameHarness.Screen);
             Assert.Contains("button(disabled) 616 572 160 52 Compose\n", GameHarness.Screen);
-            string log = Sent("click Replenish", "frames 5", "click OK", "frames 40");
+            string log = GameHarness.Sent("click Replenish", "frames 5", "click OK", "frames 40");
             Assert.Contains("ExecCmd My_FuncUse Data=Equip_Replenish | 20002,2 | 0", log);
             Assert.Contains("label 260 158 316 20 3/3\n", GameHarness.Screen);
-            log = Sent("click Compose", "frames 20");
+            log = GameHarness.Sent("click Compose", "frames 20");
             Assert.Contains("ExecCmd My_EquipMake Data=21004", log);
             Assert.Contains("Compose Successful!", GameHarness.Screen);
             GameHarness.Do("click OK", "frames 2");
@@ -67,7 +51,7 @@ namespace Tests
         public void ChatLineAddsAnEquipment()
         {
             City("click gui/button/chat", "frames 5", "type 1 /equipadd 21001");
-            string log = Sent("click Send", "frames 20");
+            string log = GameHarness.Sent("click Send", "frames 20");
             Assert.Contains("ExecCmd My_EquipNew Data=21001", log);
             Assert.Equal(21001, GameData.gameData.userData.Equips[701].ResID);
         }

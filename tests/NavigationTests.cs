@@ -16,22 +16,6 @@ namespace Tests
     /// </summary>
     public class NavigationTests
     {
-        static string Sent(params string[] commands)
-        {
-            TextWriter console = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(log));
-            try
-            {
-                GameHarness.Do(commands);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return log.ToString();
-        }
-
         static void City()
         {
             GameHarness.Start();
@@ -46,11 +30,11 @@ namespace Tests
             // Another race's planet does not open.
             GameHarness.Do("click gui/button/exit", "frames 30", "tap 480 160", "frames 5");
             Assert.IsType<SpaceScene>(Game.game.scene);
-            string log = Sent("tap 480 440", "frames 60", "drag 500 400 50 400", "frames 60", "drag 500 400 50 400", "frames 60", "tap 455 322", "frames 40");
+            string log = GameHarness.Sent("tap 480 440", "frames 60", "drag 500 400 50 400", "frames 60", "drag 500 400 50 400", "frames 60", "tap 455 322", "frames 40");
             Assert.Contains("ExecCmd Map_StarInfo Data=10101", log);
             Assert.Contains("ExecCmd Map_CityInfo Data=2001", log);
             Assert.Contains("label 728 68 216 28 Player: Bob\n", GameHarness.Screen);
-            log = Sent("click gui/button/base", "frames 20", "click gui/button/base", "frames 60", "tap 480 320", "frames 40", "click Enter", "frames 30");
+            log = GameHarness.Sent("click gui/button/base", "frames 20", "click gui/button/base", "frames 60", "tap 480 320", "frames 40", "click Enter", "frames 30");
             Assert.Contains("ExecCmd Map_StarInfo Data=10201", log);
             Assert.IsType<CityScene>(Game.game.scene);
             Assert.Equal(1002, GameData.gameData.userData.curCityID);

@@ -9,23 +9,6 @@ namespace Tests
     /// </summary>
     public class QuestTests
     {
-        /// <summary>Runs the commands and returns what was printed meanwhile (the server's log).</summary>
-        static string Log(params string[] commands)
-        {
-            StringWriter log = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(TextWriter.Synchronized(log));
-            try
-            {
-                GameHarness.Do(commands);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return log.ToString();
-        }
-
         [Fact]
         public void TakeAndCompleteDailyQuests()
         {
@@ -34,7 +17,7 @@ namespace Tests
             GameHarness.Do("click Cancel", "frames 30", "click gui/button/quest2");
             Assert.Contains("Crystal mines: 1/2", GameHarness.Screen);
             // The quest is running: Take does nothing.
-            string log = Log("click Take", "click Daily", "click Take", "tap 700 236", "click Complete");
+            string log = GameHarness.Sent("click Take", "click Daily", "click Take", "tap 700 236", "click Complete");
             Assert.DoesNotContain("My_TaskGet Data=40001", log);
             Assert.Contains("ExecCmd My_TaskList Data=Day", log);
             Assert.Contains("ExecCmd My_TaskGet Data=40002", log);
@@ -53,13 +36,13 @@ namespace Tests
             GameHarness.Do("click OK", "frames 30", "tap 192 600", "frames 10");
             Assert.DoesNotContain("Chat", GameHarness.Screen);
             // The Tavern, its first hero, Hire, Close.
-            string log = Log("tap 128 195", "frames 30", "tap 760 330", "frames 30", "tap 130 516", "frames 30", "tap 860 594", "frames 60");
+            string log = GameHarness.Sent("tap 128 195", "frames 30", "tap 760 330", "frames 30", "tap 130 516", "frames 30", "tap 860 594", "frames 60");
             Assert.True(MyGUI.HeroShopUI.complete);
             Assert.Contains("ExecCmd My_HeroShopBuy Data=1001 | 4 | 101", log);
             Assert.Contains("ExecCmd My_NewerTaskSubmit", log);
             // The monster map opens itself: the monster, Attack, View, the battle, Close three times.
             Assert.Contains("Pick one on the map and attack it", GameHarness.Screen);
-            log = Log("click OK", "frames 30", "tap 440 160", "frames 30", "tap 640 560", "frames 30", "tap 395 398", "frames 600",
+            log = GameHarness.Sent("click OK", "frames 30", "tap 440 160", "frames 30", "tap 640 560", "frames 30", "tap 395 398", "frames 600",
                 "tap 860 594", "frames 30", "tap 860 594", "frames 30", "tap 860 594", "frames 60");
             Assert.Contains("ExecCmd My_HeroAttackDemon2", log);
             Assert.Contains("ExecCmd My_NewerTaskSubmit", log);

@@ -20,23 +20,6 @@ namespace Tests
             GameHarness.Do(commands);
         }
 
-        /// <summary>What the server stand-in printed while the commands ran.</summary>
-        static string Sent(params string[] commands)
-        {
-            TextWriter output = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            try
-            {
-                GameHarness.Do(commands);
-            }
-            finally
-            {
-                Console.SetOut(output);
-            }
-            return log.ToString();
-        }
-
         [Fact]
         public void ReadReplyToAndDeleteMail()
         {
@@ -46,7 +29,7 @@ namespace Tests
             Assert.Contains("Sent mail successfully!", GameHarness.Screen);
             // Read: the tab's unread mark is gone. Delete with nothing ticked sends nothing.
             GameHarness.Do("click OK", "click User");
-            Assert.DoesNotContain("ExecCmd Mail_Delete", Sent("click Delete"));
+            Assert.DoesNotContain("ExecCmd Mail_Delete", GameHarness.Sent("click Delete"));
             GameHarness.Do("tap 912 130");
             Assert.DoesNotContain("label 408 98 304 64 Hello\n", GameHarness.Screen);
         }
@@ -56,7 +39,7 @@ namespace Tests
         {
             City("click gui/button/mail2", "click Guild *", "tap 560 130");
             Assert.Contains("Bob asks to join your guild.", GameHarness.Screen);
-            Assert.Contains("ExecCmd Mail_Opr Data=4 | 1", Sent("click Agree"));
+            Assert.Contains("ExecCmd Mail_Opr Data=4 | 1", GameHarness.Sent("click Agree"));
             GameHarness.Do("tap 560 130");
             Assert.DoesNotContain("Agree", GameHarness.Screen);
         }
@@ -90,7 +73,7 @@ namespace Tests
             City("click gui/button/menu", "frames 30", "click Friends", "tap 400 100");
             Assert.Contains("Star Fleet", GameHarness.Screen);
             GameHarness.Do("click Close", "click Find", "click Facebook");
-            Assert.Contains("ExecCmd My_SNSInfo Data=facebook", Sent("click Facebook"));
+            Assert.Contains("ExecCmd My_SNSInfo Data=facebook", GameHarness.Sent("click Facebook"));
         }
 
         [Fact]
@@ -107,7 +90,7 @@ namespace Tests
         {
             City("click gui/button/menu", "frames 30", "click Rank");
             Assert.Contains("Carol", GameHarness.Screen);
-            Assert.Contains("ExecCmd Server_OrderRole Data=Rep |  | 2", Sent("click >", "frames 60"));
+            Assert.Contains("ExecCmd Server_OrderRole Data=Rep |  | 2", GameHarness.Sent("click >", "frames 60"));
             Assert.Contains("2/2", GameHarness.Screen);
             GameHarness.Do("click Arena");
             Assert.Contains("Vega", GameHarness.Screen);

@@ -11,28 +11,6 @@ namespace Tests
     /// </summary>
     public class StoreTests
     {
-        /// <summary>Runs the commands and returns what was printed meanwhile (the server's log).</summary>
-        static string Log(params string[] commands)
-        {
-            return Log(() => GameHarness.Do(commands));
-        }
-
-        static string Log(Action action)
-        {
-            StringWriter log = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(TextWriter.Synchronized(log));
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return log.ToString();
-        }
-
         static void EnterCity(string roleName)
         {
             GameHarness.Start();
@@ -44,7 +22,7 @@ namespace Tests
         public void StoreFromOptionsIsAnsweredUnpaid()
         {
             EnterCity("Buyer");
-            string log = Log("click gui/button/menu", "click Option", "click Purchase", "tap 480 220");
+            string log = GameHarness.Sent("click gui/button/menu", "click Option", "click Purchase", "tap 480 220");
             Assert.Contains("StoreKit: purchaseProduct 10010 1", log);
             Assert.DoesNotContain("My_AddPoint", log);
             Assert.Contains("10010 was not bought.", GameHarness.Screen);
@@ -54,7 +32,7 @@ namespace Tests
         public void PaidPurchaseSendsTheReceipt()
         {
             EnterCity("Buyer");
-            string log = Log(() =>
+            string log = GameHarness.Sent(() =>
             {
                 StoreKitManager.RaisePurchaseSuccessful("10010", "receipt-paid", 1);
                 GameHarness.Do("frames 30");
@@ -71,7 +49,7 @@ namespace Tests
             GameHarness.Start();
             StoreKitManager.RaisePurchaseSuccessful("10005", "receipt-saved", 1);
             EnterCity("Buyer");
-            string log = Log("tap 420 28", "click Get More", "click Synchronize", "frames 30");
+            string log = GameHarness.Sent("tap 420 28", "click Get More", "click Synchronize", "frames 30");
             Assert.Contains("ExecCmd My_AddPoint Data=10005 | receipt-saved | 1", log);
             Assert.Contains("Synchronize complete.", GameHarness.Screen);
         }
@@ -82,7 +60,7 @@ namespace Tests
             EnterCity("Spender");
             GameHarness.Do("tap 80 20", "click Get More");
             Assert.Contains("for 5 C?", GameHarness.Screen);
-            string log = Log("click OK");
+            string log = GameHarness.Sent("click OK");
             Assert.Contains("ExecCmd My_FuncUse Data=CrystalApply | 1001 | 10001 | 0", log);
         }
 
@@ -104,7 +82,7 @@ namespace Tests
             try
             {
                 // The sale is asked for 10 s of game time after the city opens.
-                string log = Log(() =>
+                string log = GameHarness.Sent(() =>
                 {
                     EnterCity("Saver");
                     GameHarness.Do("frames 330");

@@ -88,6 +88,8 @@ namespace Tests
             SaveData.saveData.RateShown = false;
             GameHarness.Start();
             GameHarness.EnterCity();
+            for (int i = 0; i < 20 && !GameHarness.Screen.Contains(" Rate\n"); i++)
+                GameHarness.Do("frames 30");
             // The HUD under the rate window takes no touch.
             GameHarness.Do("tap 136 104");
             Assert.DoesNotContain("Share this game", GameHarness.Screen);

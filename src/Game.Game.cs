@@ -196,7 +196,7 @@ public class Game : MonoBehaviour {
        // Non-"0" codes are shown only once logged in, and only when there is message text.
        if(GameData.gameData.Logined == true && e.code != "0")
 		{
-			string errMsg = e.message.ToNormal();
+			string errMsg = (e.message ?? string.Empty).ToNormal();
 			if(string.IsNullOrEmpty(errMsg) == false)
 			{
 				MessageBox.Show(errMsg, null, null, "OK");

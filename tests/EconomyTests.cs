@@ -36,6 +36,7 @@ namespace Tests
             Assert.Contains("label 52 8 70 20 5100\n", GameHarness.Screen);
             GameHarness.Do("tap 336 268");
             Assert.Contains("button 576 572 368 52 Get More\n", GameHarness.Screen);
+            Assert.Contains("You can collect resources at every 1 hours.", GameHarness.Screen);
         }
 
         [Fact]

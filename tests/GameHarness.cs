@@ -44,11 +44,13 @@ namespace Tests
             return game;
         }
 
-        /// <summary>Stops the server stand-in and starts it again on its port.</summary>
-        public static void RestartServer()
+        /// <summary>Stops the server stand-in and starts it again on its port; whileDown runs between.</summary>
+        public static void RestartServer(Action whileDown = null)
         {
             int port = server.Port;
             server.Stop();
+            if (whileDown != null)
+                whileDown();
             server = Server.Start(port, Server.DefaultDataDir, state);
         }
 

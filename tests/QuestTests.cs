@@ -29,6 +29,8 @@ namespace Tests
         public void TutorialRunsToItsEnd()
         {
             GameHarness.Start();
+            // The heartbeat announces event 1 during the tutorial, as it does in play: its share waits.
+            SaveData.saveData.UserEvent.Remove(1);
             GameHarness.Register();
             GameHarness.Do("tap 180 456", "click Next >", "type 1 Newbie", "type 2 Camp", "click Complete >", "frames 60");
             Assert.Contains("Tap the hero shop and hire your first hero.", GameHarness.Screen);
@@ -48,6 +50,11 @@ namespace Tests
             Assert.Contains("ExecCmd My_NewerTaskSubmit", log);
             Assert.Equal(0, Data.GameData.gameData.userData.CurNewerTask);
             Assert.Contains("gui/button/quest2", GameHarness.Screen);
+            // Then the event's share window opens, once.
+            GameHarness.Do("frames 30");
+            Assert.Contains("Share the game and get 5 C.", GameHarness.Screen);
+            GameHarness.Do("click Cancel", "frames 30");
+            Assert.DoesNotContain("Share the game", GameHarness.Screen);
         }
     }
 }

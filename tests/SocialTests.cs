@@ -56,6 +56,8 @@ namespace Tests
             Assert.Contains("Speak in world chat for 1 C?", GameHarness.Screen);
             GameHarness.Do("click OK", "type 1 hello world", "click Send");
             Assert.Contains("[World]Cmd", GameHarness.Screen);
+            GameHarness.Do("tap 90 600", "frames 60", "click Private", "frames 30", "type 2 Bob", "click OK", "frames 30", "type 1 psst", "click Send");
+            Assert.Contains("[Whisper]You whisper to Bob: psst", GameHarness.Screen);
             GameHarness.Do("type 1 /cls", "click Send");
             Assert.DoesNotContain("neighbour", GameHarness.Screen);
         }
@@ -73,7 +75,10 @@ namespace Tests
             City("click gui/button/menu", "frames 30", "click Friends", "tap 400 100");
             Assert.Contains("Star Fleet", GameHarness.Screen);
             GameHarness.Do("click Close", "click Find", "click Facebook");
-            Assert.Contains("ExecCmd My_SNSInfo Data=facebook", GameHarness.Sent("click Facebook"));
+            Assert.Contains("ExecCmd My_SNSInfo Data=facebook", GameHarness.Sent("click Facebook", "frames 20"));
+            // The count shows; the window closes with the reply.
+            Assert.Contains("0 new friend(s) found!", GameHarness.Screen);
+            Assert.DoesNotContain("Find your friends via:", GameHarness.Screen);
         }
 
         [Fact]

@@ -63,5 +63,28 @@ namespace Tests
             Assert.DoesNotContain("Reconnecting...", GameHarness.Screen);
             Assert.Contains("gui/city/topBar", GameHarness.Screen);
         }
+
+        [Fact]
+        public void ACommandLostOnTheNetworkReachesEveryHandler()
+        {
+            GameHarness.Start();
+            GameHarness.EnterCity();
+            GameHarness.Do("click Cancel");
+            string code = null;
+            Data.GameEventHandler handler = e => { if (e.cmd == Data.GameCmd.Guild_Log) code = e.code; };
+            Data.GameData.gameData.OnSendCmdReturn += handler;
+            GameHarness.RestartServer(() =>
+            {
+                Data.GameData.gameData.SendCmd(Data.GameCmd.Guild_Log, false);
+                for (int i = 0; i < 500 && code == null; i++)
+                {
+                    Thread.Sleep(10);
+                    Program.Frame();
+                }
+            });
+            Data.GameData.gameData.OnSendCmdReturn -= handler;
+            // Game's handler shows nothing for a reply without a message, and the handlers after it get the reply.
+            Assert.Equal("error", code);
+        }
     }
 }

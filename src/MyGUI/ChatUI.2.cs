@@ -559,6 +559,7 @@ namespace MyGUI
                     {
                         MessageData msg = new MessageData();
                         msg.Sender = GameData.gameData.userData.RoleName;
+                        msg.SendID = GameData.gameData.userData.RoleID;
                         msg.SendClass = GameData.gameData.userData.Race;
                         msg.Data = inputText;
                         msg.Type = MessageData.MessageType.Chat;

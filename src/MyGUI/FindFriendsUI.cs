@@ -25,6 +25,7 @@ namespace MyGUI
 				// while this window is open.
 				int count = args.data.ElementOrDefault("SNSInfo").ElementOrDefault("AddCount").Int32Value();
 				MessageBox.Show(count + " new friend(s) found!", null, null, "OK");
+				Close();
 			}
 		}
 
@@ -49,7 +50,6 @@ namespace MyGUI
 				if(AccountData.facebook.Logined)
 				{
 					AccountData.facebook.GetFriends(true);
-					Close();
 				}
 				else
 				{
@@ -64,7 +64,6 @@ namespace MyGUI
 				if(AccountData.twitter.Logined)
 				{
 					AccountData.twitter.GetFriends(true);
-					Close();
 				}
 				else
 				{

@@ -1,6 +1,6 @@
 // Stands in for the game server of src/Data/GameData.cs (the server list's url, e.g.
 // http://wos1.example/iPhone): POST iphonelogin.ashx, CreateRole.ashx, Env.ashx?class=,
-// ExecCmd.ashx (XML, formats in /work/shared/DATA.md), and GET event/event.ashx, event/event.png,
+// ExecCmd.ashx (XML, formats as the files of stubs/Server/data), and GET event/event.ashx, event/event.png,
 // ad/Ad.ashx (no ad; a sale with the setting SERVER_SALE=1). A plain stand-in: the replies are
 // the data files of the data folder with the role's values put in; the only per-account state is the role (name, city, race) in
 // <state>/roles.xml. Every request is printed with its Cmd and Data.
@@ -195,8 +195,9 @@ namespace StubServer
 			return values;
 		}
 
-		// A data file with its {Key}s replaced; an element marked base64="1" gets its child element
-		// as Base64 of UTF-8 XML (the Env tables, the planet's Map).
+		// A data file with its {Key}s replaced; an element marked if="A=B" is kept only when A and B
+		// are equal, if="A!=B" only when they differ; an element marked base64="1" gets its child
+		// element as Base64 of UTF-8 XML (the Env tables, the planet's Map).
 		private XElement Load(string file, Dictionary<string, string> values)
 		{
 			string text = File.ReadAllText(Path.Combine(dataDir, file), Server.Utf8);
@@ -206,6 +207,15 @@ namespace StubServer
 			}
 			XElement xml = XElement.Parse(text);
 			xml.DescendantNodes().OfType<XComment>().Remove();
+			foreach (XElement chosen in xml.Descendants().Where(i => i.Attribute("if") != null).ToList())
+			{
+				string[] sides = chosen.Attribute("if").Value.Split('=');
+				chosen.Attribute("if").Remove();
+				if ((sides[0].TrimEnd('!') == sides[1]) == sides[0].EndsWith("!"))
+				{
+					chosen.Remove();
+				}
+			}
 			foreach (XElement packed in xml.DescendantsAndSelf().Where(i => i.Attribute("base64") != null).ToList())
 			{
 				XElement inner = packed.Elements().First();

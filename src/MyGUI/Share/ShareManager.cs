@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Data;
 using Data.Classes;
@@ -14,6 +15,7 @@ namespace MyGUI.Share
         public static ShareManager instance = new ShareManager();
 
         bool rateShown;
+        List<UserEventData> events = new List<UserEventData>();
 
         /// <summary>
         /// Called once at start-up; reads whether this device has already been offered the rate
@@ -42,7 +44,8 @@ namespace MyGUI.Share
 
         /// <summary>
         /// Each listed event (EventList/row) that this device has not shown yet and that Env
-        /// describes opens its share window, which records it in SaveData.UserEvent.
+        /// describes waits for Logic to open its share window, which records it in
+        /// SaveData.UserEvent.
         /// </summary>
         void gameData_OnSendCmdReturn(GameEventArgs e)
         {
@@ -52,19 +55,32 @@ namespace MyGUI.Share
             }
             foreach (UserEventData item in e.data.Element("EventList").PareseArrayNode<UserEventData>("row").Where(i => !SaveData.saveData.UserEvent.ContainsKey(i.EventID) && GameData.gameData.envData.EnvUserEvent.ContainsKey(i.EventID)))
             {
-                new ShareUI(item.ID, item.EventID, true, true, null).AddToPopup();
+                if (!events.Any(i => i.EventID == item.EventID))
+                    events.Add(item);
             }
         }
 
         /// <summary>
-        /// Called every frame from the city, planet and space scenes. The rate window (its reward is
-        /// granted once by the server) is offered once per device: the first time a player
-        /// who has finished the tutorial is in one of these scenes with no other window
-        /// open.
+        /// Called every frame from the city, planet and space scenes. Once the player has finished
+        /// the tutorial and no other window is open, the waiting event shares open one at a time;
+        /// then the rate window (its reward is granted once by the server) is offered once per
+        /// device.
         /// </summary>
         public void Logic(bool enabled)
         {
-            if (!enabled || rateShown || GameData.gameData.userData.CurNewerTask != 0 || Game.game.popupManager.Count > 0)
+            if (!enabled || GameData.gameData.userData.CurNewerTask != 0 || Game.game.popupManager.Count > 0)
+            {
+                return;
+            }
+            if (events.Count > 0)
+            {
+                UserEventData item = events[0];
+                events.RemoveAt(0);
+                if (!SaveData.saveData.UserEvent.ContainsKey(item.EventID))
+                    new ShareUI(item.ID, item.EventID, true, true, null).AddToPopup();
+                return;
+            }
+            if (rateShown)
             {
                 return;
             }

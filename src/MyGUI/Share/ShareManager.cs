@@ -55,8 +55,7 @@ namespace MyGUI.Share
             }
             foreach (UserEventData item in e.data.Element("EventList").PareseArrayNode<UserEventData>("row").Where(i => !SaveData.saveData.UserEvent.ContainsKey(i.EventID) && GameData.gameData.envData.EnvUserEvent.ContainsKey(i.EventID)))
             {
-                if (!events.Any(i => i.EventID == item.EventID))
-                    events.Add(item);
+                events.Add(item);
             }
         }
 

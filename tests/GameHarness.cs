@@ -14,7 +14,8 @@ namespace Tests
 {
     /// <summary>
     /// Runs the game as the player does (stubs/Player), against the server stand-in started here
-    /// on a free loopback port, with the proxy setting pointing the game's hosts at it.
+    /// on a free loopback port, with the proxy setting pointing the game's hosts at it and
+    /// SERVER_CERT naming its https certificate.
     /// </summary>
     public static class GameHarness
     {
@@ -32,6 +33,7 @@ namespace Tests
                 state = Path.Combine(dir, "state");
                 server = Server.Start(0, Server.DefaultDataDir, state);
                 HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + server.Port);
+                Environment.SetEnvironmentVariable("SERVER_CERT", server.CertificateFile);
             }
             // The announced event 1 opens its share window once per device; tests begin with it shown.
             if (!SaveData.saveData.UserEvent.ContainsKey(1))

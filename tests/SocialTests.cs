@@ -63,6 +63,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ChatTranslatedThroughTheLanguagePicker()
+        {
+            City("click gui/button/chat", "tap 228 8");
+            Assert.Contains("GET ajax.googleapis.com/ajax/services/language/translate?v=1.0&q=Hello%2c+new+neighbour%21&langpair=%7Czh-CN",
+                GameHarness.Sent("click zh-CN", "frames 60"));
+            Assert.Contains("[World]Bob: [zh-CN] Hello, new neighbour!", GameHarness.Screen);
+            // The blank entry turns translation off.
+            GameHarness.Do("tap 228 8", "tap 480 190", "frames 10");
+            Assert.Contains("[World]Bob: Hello, new neighbour!", GameHarness.Screen);
+        }
+
+        [Fact]
         public void TheTickerShowsNotices()
         {
             City("frames 20");

@@ -1,17 +1,26 @@
 // Stands in for the servers the game talks to over HTTP, none of which can be had here: the
 // server-list and notice service (src/Scene/Login/LoginScene.cs), the account service
-// (src/Data/Cylero.cs, Accounts.cs) and the game server (src/Data/GameData.cs, GameServer.cs).
+// (src/Data/Cylero.cs, Accounts.cs), the game server (src/Data/GameData.cs, GameServer.cs) and the
+// chat's translation service (src/Translate.cs), which can't translate here: it answers the text
+// with the target language before it.
 // One HTTP/1.1 listener on 127.0.0.1 takes proxy-form requests (http_proxy points the client's
 // hosts here: "GET http://host/path HTTP/1.1") and plain-path requests alike, and dispatches on
 // the path: /do.php?m=server (list, notice), /do.php?m=user (accounts), the game server's .ashx
-// pages under any base path.
+// pages under any base path, /ajax/services/language/translate. https comes through the proxy as
+// CONNECT: the tunnel speaks TLS with a self-signed certificate for the translation host, made at
+// the first start and kept in the state folder (CertificateFile), and its requests are dispatched
+// the same way.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -25,11 +34,17 @@ namespace StubServer
 		private Accounts accounts;
 		private GameServer gameServer;
 		private string dataDir;
+		private X509Certificate2 certificate;
 		private volatile bool stopped;
 		// Open connections, closed by Stop so that no pooled connection is answered afterwards.
 		private readonly HashSet<TcpClient> clients = new HashSet<TcpClient>();
 
 		public int Port { get; private set; }
+
+		public const string TranslateHost = "ajax.googleapis.com";
+
+		// The certificate's file (PEM), which the client's SERVER_CERT setting names.
+		public string CertificateFile { get; private set; }
 
 		// The data folder beside this file's source (stubs/Server/data), else the stubs/Server/data
 		// found above the program.
@@ -59,11 +74,34 @@ namespace StubServer
 			server.dataDir = dataDir;
 			server.accounts = new Accounts(stateDir);
 			server.gameServer = new GameServer(dataDir, stateDir, server.accounts);
+			server.CertificateFile = Path.Combine(stateDir, TranslateHost + ".crt");
+			server.certificate = Certificate(server.CertificateFile, Path.Combine(stateDir, TranslateHost + ".key"));
 			server.listener = new TcpListener(IPAddress.Loopback, port);
 			server.listener.Start();
 			server.Port = ((IPEndPoint)server.listener.LocalEndpoint).Port;
 			Task.Run(server.AcceptLoop);
 			return server;
+		}
+
+		// Self-signed, for the translation host; made when the state folder has none yet.
+		private static X509Certificate2 Certificate(string crt, string key)
+		{
+			if (!File.Exists(crt) || !File.Exists(key))
+			{
+				using (ECDsa ecdsa = ECDsa.Create(ECCurve.NamedCurves.nistP256))
+				{
+					CertificateRequest request = new CertificateRequest("CN=" + TranslateHost, ecdsa, HashAlgorithmName.SHA256);
+					SubjectAlternativeNameBuilder names = new SubjectAlternativeNameBuilder();
+					names.AddDnsName(TranslateHost);
+					request.CertificateExtensions.Add(names.Build());
+					using (X509Certificate2 made = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(10)))
+					{
+						File.WriteAllText(key, ecdsa.ExportPkcs8PrivateKeyPem());
+						File.WriteAllText(crt, made.ExportCertificatePem());
+					}
+				}
+			}
+			return X509Certificate2.CreateFromPemFile(crt, key);
 		}
 
 		public void Stop()
@@ -126,6 +164,14 @@ namespace StubServer
 						{
 							return;
 						}
+						if (request.Method == "CONNECT")
+						{
+							stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n"));
+							SslStream tunnel = new SslStream(stream);
+							tunnel.AuthenticateAsServer(certificate);
+							stream = tunnel;
+							continue;
+						}
 						Response response = Dispatch(request);
 						response.Write(stream, request.KeepAlive);
 						if (!request.KeepAlive)
@@ -166,6 +212,11 @@ namespace StubServer
 				if (path.EndsWith("/do.php") && m == "user")
 				{
 					return accounts.Handle(a, query);
+				}
+				if (path == "/ajax/services/language/translate")
+				{
+					string lang = query["langpair"].Substring(query["langpair"].IndexOf('|') + 1);
+					return Response.Json("{\"responseData\":{\"translatedText\":" + JsonSerializer.Serialize("[" + lang + "] " + query["q"]) + "},\"responseStatus\":200}");
 				}
 				Response response = gameServer.Handle(path, request);
 				if (response != null)

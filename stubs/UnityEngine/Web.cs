@@ -1,10 +1,13 @@
 // Part of the engine stand-in (UnityEngine): WWW and WWWForm over real HTTP. One shared HttpClient
-// with the default handler, so the usual http_proxy setting applies. A request starts at once and
-// runs in the background; a coroutine that yields the WWW resumes when it is done.
+// with the default handler, so the usual http_proxy setting applies; when the setting SERVER_CERT
+// names a certificate file (PEM), https trusts that certificate as its one root, every other check
+// kept. A request starts at once and runs in the background; a coroutine that yields the WWW
+// resumes when it is done.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Net.Http;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -31,7 +34,21 @@ namespace UnityEngine
 
 	public sealed class WWW : IDisposable
 	{
-		static readonly HttpClient client = new HttpClient();
+		static readonly HttpClient client = new HttpClient(Handler());
+
+		static SocketsHttpHandler Handler()
+		{
+			SocketsHttpHandler handler = new SocketsHttpHandler();
+			string file = Environment.GetEnvironmentVariable("SERVER_CERT");
+			if (!string.IsNullOrEmpty(file))
+			{
+				X509ChainPolicy policy = new X509ChainPolicy();
+				policy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+				policy.CustomTrustStore.Add(X509CertificateLoader.LoadCertificateFromFile(file));
+				handler.SslOptions.CertificateChainPolicy = policy;
+			}
+			return handler;
+		}
 
 		readonly CancellationTokenSource cancel = new CancellationTokenSource();
 		readonly Task task;

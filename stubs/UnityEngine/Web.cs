@@ -1,5 +1,5 @@
 // Part of the engine stand-in (UnityEngine): WWW and WWWForm over real HTTP. One shared HttpClient
-// with the default handler, so the usual http_proxy setting applies; when the setting SERVER_CERT
+// with a SocketsHttpHandler, so the usual http_proxy setting applies; when the setting SERVER_CERT
 // names a certificate file (PEM), https trusts that certificate as its one root, every other check
 // kept. A request starts at once and runs in the background; a coroutine that yields the WWW
 // resumes when it is done.

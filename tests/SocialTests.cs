@@ -77,7 +77,11 @@ namespace Tests
         [Fact]
         public void TheTickerShowsNotices()
         {
-            City("frames 20");
+            // The notice comes with the first heartbeat, 150 frames (5 s of game time) after login,
+            // and scrolls by in a few seconds.
+            City();
+            for (int i = 0; i < 100 && !GameHarness.Screen.Contains("Server maintenance at 02:00."); i++)
+                GameHarness.Do("frames 5");
             Assert.Contains("Server maintenance at 02:00.", GameHarness.Screen);
         }
 

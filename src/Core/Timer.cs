@@ -78,8 +78,9 @@ namespace Core{
 			
 			if(leftCount != 0){
 				float curTime = Time.time;
-				leftTime -= (int)((curTime - lastTime) * 1000);
-				lastTime = curTime;
+				int elapsed = (int)((curTime - lastTime) * 1000);
+				leftTime -= elapsed;
+				lastTime += elapsed / 1000f;
 				
 				// Fires at most once per call even when several intervals have passed; the
 				// leftover deficit carries into leftTime, so missed firings come on later calls.

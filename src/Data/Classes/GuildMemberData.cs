@@ -94,9 +94,8 @@ namespace Data.Classes {
                 // With equal rights, online members come before offline ones. Among members with
                 // the same online state, the later LastLogin comes first.
                 if (other.Online == Online) {
-                    // Equal login times still return 1, never 0, so two such members each compare
-                    // as greater than the other.
-                    return LastLogin > other.LastLogin ? -1 : 1;
+                    // Equal login times return 0, so such members compare as equal.
+                    return other.LastLogin.CompareTo(LastLogin);
                 }
                 else {
                     return Online ? -1 : 1;

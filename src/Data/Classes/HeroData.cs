@@ -125,7 +125,7 @@ namespace Data.Classes {
                 // arr[1], and empty slots stay null.
                 IDCountData[] arr = new IDCountData[SoldierPosCount];
                 foreach (var idC in Soldiers) {
-                    if (idC == null || idC.Count <= 0 || idC.Pos > arr.Length) continue;
+                    if (idC == null || idC.Count <= 0 || idC.Pos <= 0 || idC.Pos > arr.Length) continue;
                     arr[idC.Pos - 1] = idC;
                 }
                 Soldiers = arr;

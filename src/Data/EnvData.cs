@@ -241,7 +241,10 @@ namespace Data
                 case "BuildRes":
                     // Large tables are only stored as text here. Decoding happens later in the
                     // matching property or in the background thread.
-                    this._BuildResRawData = xml.StringValue();
+                    lock (this._BuildRes)
+                    {
+                        this._BuildResRawData = xml.StringValue();
+                    }
                     return;
                 case "Params":
                     this.Params = new ParamDatas(xml);
@@ -252,16 +255,28 @@ namespace Data
                     DataUtil.PareseDicNode<ItemResData>(xml, this.ItemRes, "row", "ResID");
                     return;
                 case "TechRes":
-                    this._TechResRawData = xml.StringValue();
+                    lock (this._TechRes)
+                    {
+                        this._TechResRawData = xml.StringValue();
+                    }
                     return;
                 case "SoldierRes":
-                    this._SoldierResRawData = xml.StringValue();
+                    lock (this._SoldierRes)
+                    {
+                        this._SoldierResRawData = xml.StringValue();
+                    }
                     return;
                 case "EquipRes":
-                    this._EquipResRawData = xml.StringValue();
+                    lock (this._EquipRes)
+                    {
+                        this._EquipResRawData = xml.StringValue();
+                    }
                     return;
                 case "TaskRes":
-                    _TaskResRawData = xml.StringValue();
+                    lock (this._TaskRes)
+                    {
+                        _TaskResRawData = xml.StringValue();
+                    }
                     return;
                 case "RoleStageRes":
                     this.RoleStageRes = DataUtil.PareseArrayNode<StageResData>(xml, "row");

@@ -544,7 +544,9 @@ namespace Data {
                             this.PostServerData(rs);                        
                             break;
                     }
-                    this.SysError--;
+                    if (this.SysError > 0) {
+                        this.SysError--;
+                    }
                 }
             } catch (Exception exception) {
                 Exception err = exception;

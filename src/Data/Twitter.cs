@@ -73,6 +73,7 @@ namespace Data
 			TwitterManager.onLoginFailed -= TwitterManager_onLoginFailed;
 
 			if (string.IsNullOrEmpty (result)) {
+				state = State.Failed;
 				if(loginCallback != null){
 					loginCallback();
 					loginCallback = null;
@@ -82,6 +83,7 @@ namespace Data
 
 			string[] infos = result.Split(new string[]{"|||"},StringSplitOptions.RemoveEmptyEntries);
 			if(infos.Length < 2){
+				state = State.Failed;
 				if(loginCallback != null){
 					loginCallback();
 					loginCallback = null;

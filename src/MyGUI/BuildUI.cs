@@ -278,6 +278,7 @@ namespace MyGUI
 			{
 				// The handler is attached on each click and removes itself when a reply arrives,
 				// so only one reply is handled per request.
+				GameData.gameData.OnSendCmdReturn -= On_My_BuildNew;
 				GameData.gameData.OnSendCmdReturn += On_My_BuildNew;
 				GameData.gameData.SendCmd(GameCmd.My_BuildNew, true, cityID, resID, buildX, buildY);
 			}
@@ -291,8 +292,7 @@ namespace MyGUI
 
 		protected void On_My_BuildNew(GameEventArgs e)
 		{
-			// Replies to other commands still reach Close below, so any command reply closes this
-			// window.
+			// Replies to other commands are ignored; only the build reply closes this window.
 			if (e.cmd == GameCmd.My_BuildNew) 
 			{
 				GameData.gameData.OnSendCmdReturn -= On_My_BuildNew;
@@ -316,8 +316,8 @@ namespace MyGUI
 						(Game.game.scene as Scene.City.CityScene).ChangeSelect(0);
 					}
 				}
+				Close();
 			}
-			Close();
 		}
 	}
 }

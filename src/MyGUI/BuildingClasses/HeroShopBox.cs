@@ -95,9 +95,9 @@ namespace MyGUI.BuildingClasses
 					timer.Start();
 				}
 				else{
-					// A non-zero code sends the request again at once, with no delay or retry
-					// limit.
-					Update();
+					// A non-zero code restarts the timer, so the expiry check in OnGUI sends the
+					// request again at most once per timer tick.
+					timer.Start();
 				}
 			}
 		}

@@ -174,7 +174,7 @@ namespace MyGUI
                 if (!Update())
                 {
                     // The caller is told to close when the tracked city or building disappears.
-                    // Drawing below still runs this frame with the last cached data.
+                    // The view below is not drawn while the cached data is missing.
                     callback(new UIResult(UIResult.CMD.Close, null));
                 }
             }
@@ -183,7 +183,7 @@ namespace MyGUI
 
 			GUI2X.Box(lineRect, string.Empty, lineStyle);
 			
-            if (view != null)
+            if (view != null && this.cityData != null && this.curBuildData != null)
             {
                 view.OnGUI(this.cityData, this.curBuildData, enabled);
             }

@@ -50,7 +50,7 @@ namespace MyGUI
                 cityDatas.AddRange(GameData.gameData.userData.LostCitys.Values.Where(i => i.TransEndTime > GameData.gameData.ServerTime));
             }
             // The main base sorts first and the rest by ascending CityID.
-            cityDatas.Sort((x, y) => x.IsMain ? -1 : y.IsMain ? 1 : x.CityID - y.CityID);
+            cityDatas.Sort((x, y) => x.IsMain != y.IsMain ? (x.IsMain ? -1 : 1) : x.CityID - y.CityID);
 
             int count = cityDatas.Count;
             // With no bases to show, the window closes itself. With exactly one, that base is

@@ -189,7 +189,7 @@ namespace MyGUI
 				{
 					Rect labelRect = rect;
 					labelRect.height = GUI2X.CalcHeight2X(textStyleL, new GUIContent(equipData.Desc), rect.width);
-					GUI2X.Label(rect, equipData.Desc, textStyleL);
+					GUI2X.Label(labelRect, equipData.Desc, textStyleL);
 					rect.y = labelRect.yMax;
 				}
 

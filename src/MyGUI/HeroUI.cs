@@ -126,6 +126,11 @@ namespace MyGUI
             // action states stay current.
             if (timer != null && timer.Logic())
                 Update();
+            if (heroData == null)
+            {
+                Close();
+                return;
+            }
 
             base.OnWindow(enabled);
 

@@ -216,6 +216,7 @@ namespace MyGUI
                                     // measured from the line start, not from r1.x.
                                     r1.width = checkTextRect.width - r1.x;
                                     GUI2X.Label(r1, build, GUIStyles.textFieldWhite);
+                                    r1.width = GUI2X.CalcSize2X(GUIStyles.textFieldWhite, new GUIContent(build)).x;
                                 }
                             }
                             if (relData.CheckTech != null)
@@ -287,6 +288,7 @@ namespace MyGUI
                                     r1.x = r1.xMax;
                                     r1.width = checkTextRect.width - r1.x;
                                     GUI2X.Label(r1, build, GUIStyles.textFieldRed);
+                                    r1.width = GUI2X.CalcSize2X(GUIStyles.textFieldRed, new GUIContent(build)).x;
                                 }
                             }
                             if (!relInfo.checkTeckMet)

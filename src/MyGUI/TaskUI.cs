@@ -318,7 +318,7 @@ namespace MyGUI
 								GUI.enabled = true;
 
 								icon.OnGUI(new Rect(4, 4, 32, 32), 1);
-								GUI2X.Label(new Rect(40, 4, r.width - 44, 32), data[2],
+								GUI2X.Label(new Rect(40, 4, r.width - 44, 32), data != null && data.Count > 2 ? data[2] : string.Empty,
 									textStyleM);
 
 								GUI2X.EndGroup();
@@ -358,7 +358,7 @@ namespace MyGUI
 					
 					//btnShare
 					buttonRect.x -= buttonRect.width + 4;
-					GUI.enabled = enabled && selectedShareID > 0 && selectShareData != null;
+					GUI.enabled = enabled && selectedShareID > 0 && selectShareData != null && selectShareData.Count > 1;
 					if (SoundButton.OnGUI(buttonRect, "Share", GUIStyles.button) &&
 					    !GameData.gameData.cmdLock)
 					{

@@ -81,9 +81,9 @@ namespace MyGUI
                 case Anchor.HCT:
                 case Anchor.HCB:
                 case Anchor.HVC:
-                    // Centred anchors are not multiplied by s: with s = 2 and a 960 wide screen, x
-                    // = 250 becomes 250 - 240 + 480 = 490.
-                    r.x = r.x - 240f + Game.screenWidth / 2f;
+                    // Offset from the centre is scaled: with s = 2 and a 960 wide screen, x
+                    // = 250 becomes (250 - 240) * 2 + 480 = 500.
+                    r.x = (r.x - 240f) * s + Game.screenWidth / 2f;
                     break;
 
                 case Anchor.RT:
@@ -106,9 +106,9 @@ namespace MyGUI
                 case Anchor.LVC:
                 case Anchor.RVC:
                 case Anchor.HVC:
-                    // Vertical centring subtracts half of 320 and adds half the screen height,
-                    // again without applying s.
-                    r.y = r.y - 160f + Game.screenHeight / 2f;
+                    // Vertical centring scales the offset from half of 320 and adds half the
+                    // screen height.
+                    r.y = (r.y - 160f) * s + Game.screenHeight / 2f;
                     break;
 
                 case Anchor.LB:

@@ -95,13 +95,18 @@ namespace MyGUI
         }
 
         /// <summary>
-        /// Rebuilds text, costs and layout from the live city data. It throws if the city or
-        /// building is missing, because both lookups are used unchecked.
+        /// Rebuilds text, costs and layout from the live city data. If the city or building is
+        /// missing, buildData is left null and drawing stops.
         /// </summary>
         public void Update()
         {
             GameData.gameData.userData.Citys.TryGetValue(cityID, out cityData);
-            cityData.Builds.TryGetValue(buildID, out buildData);
+            if (cityData == null || !cityData.Builds.TryGetValue(buildID, out buildData) || buildData == null)
+            {
+                buildData = null;
+                timer.Start();
+                return;
+            }
 
             resID = buildData.BuildRes;
 
@@ -340,7 +345,7 @@ namespace MyGUI
                             // Requirement lists continue to the right of the heading, on the same
                             // row.
                             r.x = r.xMax;
-                            r.width = checkTextRect.width - r.x;
+                            r.width = GUI2X.CalcSize2X(GUIStyles.textFieldRed, new GUIContent(checkBuildStr)).x;
                             GUI2X.Label(r, checkBuildStr, GUIStyles.textFieldRed);
                         }
                     }

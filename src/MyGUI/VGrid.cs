@@ -28,14 +28,14 @@ namespace MyGUI
             // 250, item 80, gap 10 gives 2 full columns, and the 70 left over is not enough, so it
             // stays 2.
             int addY = r.width - width * (itemWidth + hGap) >= itemWidth ? 1 : 0;
-            width = width + addY;
+            width = Mathf.Max(width + addY, 1);
 
             List<List<T>> newDatas = new List<List<T>>();
             List<T> newData = null;
             for (int count = 0; count < datas.Count; count++)
             {
-                // Assumes at least one column; if r is narrower than one item, width is 0 and this
-                // modulo throws for any non-empty list.
+                // At least one column is used; if r is narrower than one item, each row holds one
+                // item.
                 if (count % width == 0)
                 {
                     if (newData != null)

@@ -1253,11 +1253,11 @@ namespace Scene.City
                 {
                     //判断资源采集时间是否到了
                     if (TimeUtil.getTimeRemaining(buildingSpr.data.NextCollectTime).TotalMilliseconds <= 0 ||
-                        (!collect10001 &&
+                        (!collect10001 && buildingSpr.data.AddResID == 10001 &&
                         (GameData.gameData.userData.CurNewerTask == 91003
                         || GameData.gameData.userData.CurNewerTask == 92003
                         || GameData.gameData.userData.CurNewerTask == 93003))
-                        || (!collect10002 &&
+                        || (!collect10002 && buildingSpr.data.AddResID == 10002 &&
                         (GameData.gameData.userData.CurNewerTask == 91004
                         || GameData.gameData.userData.CurNewerTask == 92004
                         || GameData.gameData.userData.CurNewerTask == 93004)))

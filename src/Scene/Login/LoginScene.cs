@@ -378,6 +378,8 @@ namespace Scene.Login
             {
                 if (AccountData.gameCenter.state == GameCenter.State.Failed || timeout.Logic())
                 {
+                    MessageBox.CloseAll();
+                    waitMsgBox = null;
                     MessageBox.Show("Authenticate failed!", null, (r) =>
                     {
                         nextState = State.Menu;
@@ -696,6 +698,7 @@ namespace Scene.Login
         void HandleGameDatagameDataOnCreateUserRoleFail(GameEventArgs e)
         {
             CreateRole_EventRemove();
+            MessageBox.CloseAll();
             message = e.message;
             nextState = State.CreateRoleFail;
         }
@@ -703,6 +706,7 @@ namespace Scene.Login
         void HandleGameDatagameDataOnCreateUserRoleSucc(GameEventArgs e)
         {
             CreateRole_EventRemove();
+            MessageBox.CloseAll();
             nextState = State.LoginWait;
         }
 
@@ -734,6 +738,7 @@ namespace Scene.Login
         void HandleGameDatagameDataOnEnterGameFail(GameEventArgs e)
         {
             EnterGame_EventRemove();
+            MessageBox.CloseAll();
             message = e.message;
             nextState = State.LoginFail;
         }

@@ -216,6 +216,7 @@ namespace Scene.Planet
             GameData.OnGameDataCreate -= new GlobalEventHandler(this.GameData_onGameDataCreate);
             GameData.gameData.OnSendCmdReturn -= new GameEventHandler(this.OnLoadPlanetDataSendCmdReturn);
             GameData.gameData.OnSendCmdReturn -= new GameEventHandler(this.OnLoadCityDataSendCmdReturn);
+            GameData.gameData.OnCityChanged -= new GameEventHandler(this.gameData_OnCityChanged);
             // The loader thread exits only after it wakes and sees exit. The Set below wakes it if
             // it is waiting.
             this.exit = true;

@@ -80,8 +80,11 @@ namespace Scene.War
                     catch (Exception e)
                     {
                         Debug.Log(e);
-                        // When the simulation throws, warData is kept and no new request goes out;
-                        // later calls try the same field again.
+                        // When the simulation throws, the battle is dropped and the next request
+                        // goes out when the timer fires.
+                        warData = null;
+                        timer.Reset();
+                        timer.Start();
                         return;
                     }
                     frames++;
@@ -162,6 +165,11 @@ namespace Scene.War
                         timer.Start();
 
                     }
+                }
+                else
+                {
+                    timer.Reset();
+                    timer.Start();
                 }
             }
         }

@@ -47,18 +47,24 @@ namespace Scene.War.Core
 			foreach (Unit unit in this.units)
 			{
 				Unit u = unit;
+				int survivors = 1 + u.subUnits.Count;
 				BattleData.ArmyData.SoldierData soldierData = (from i in this.armyData.soldierDatas
-				where i.id == u.id
+				where i.id == u.id && i.lost > 0
 				select i).FirstOrDefault<BattleData.ArmyData.SoldierData>();
-				if (soldierData != null)
+				while (soldierData != null && survivors > 0)
 				{
-					// This is clamped at zero, because the survivors found for one id can exceed
-					// its starting count.
-					soldierData.lost -= (1 + u.subUnits.Count);
+					// Survivors beyond one entry's remaining loss carry over to the next entry
+					// with the same id. The value is still kept at zero or above.
+					int taken = Mathf.Min(survivors, soldierData.lost);
+					soldierData.lost -= taken;
+					survivors -= taken;
 					if (soldierData.lost < 0)
 					{
 						soldierData.lost = 0;
 					}
+					soldierData = (from i in this.armyData.soldierDatas
+					where i.id == u.id && i.lost > 0
+					select i).FirstOrDefault<BattleData.ArmyData.SoldierData>();
 				}
 			}
 			this.armyData.popLost = 0;

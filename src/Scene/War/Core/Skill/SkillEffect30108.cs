@@ -55,9 +55,9 @@ namespace Scene.War.Core.Skill {
                                     // -0.3 and -0.2 give a rate of 0.5.
                                     u.speedRate = CalSpeedRate(u);
                                     // The velocity is rebuilt from the raw speed in the last
-                                    // heading, and speedRate is not applied here.
-                                    u.speedX = u.speed * Mathf.Cos(u.lastDirect);
-                                    u.speedY = u.speed * Mathf.Sin(u.lastDirect);
+                                    // heading, scaled by the new speedRate.
+                                    u.speedX = u.speed * u.speedRate * Mathf.Cos(u.lastDirect);
+                                    u.speedY = u.speed * u.speedRate * Mathf.Sin(u.lastDirect);
 
                                     foreach (var su in u.subUnits) {
                                         su.skillBuffs.Add(buff);
@@ -87,8 +87,8 @@ namespace Scene.War.Core.Skill {
                                 // The rate is recomputed after this buff is removed, so slows from
                                 // other effects still on the unit remain in the rate.
                                 u.speedRate = CalSpeedRate(u);
-                                u.speedX = u.speed * Mathf.Cos(u.lastDirect);
-                                u.speedY = u.speed * Mathf.Sin(u.lastDirect);
+                                u.speedX = u.speed * u.speedRate * Mathf.Cos(u.lastDirect);
+                                u.speedY = u.speed * u.speedRate * Mathf.Sin(u.lastDirect);
                             }
                             targets.Clear();
                             return true;

@@ -1217,10 +1217,11 @@ namespace Scene.War.Core
                             if (u.timer == u.weapon.data.offsetTime && SEAdded != null) {
                                 SEAdded(u.weapon.data.SEAttack, 0.3f);
                             }
-                            // Volleys fire whenever timer mod intervalTime equals offsetTime. Each
+                            // Volleys fire whenever timer mod intervalTime equals offsetTime; an
+                            // intervalTime of 0 fires one volley, at offsetTime. Each
                             // volley spawns attacksPerTimes × anchorCount bullets; anchorIndex
                             // counts down from anchorCount - 1 to 0.
-                            if (u.timer % u.weapon.data.intervalTime == u.weapon.data.offsetTime)
+                            if ((u.weapon.data.intervalTime != 0 ? u.timer % u.weapon.data.intervalTime : u.timer) == u.weapon.data.offsetTime)
                             {
                                 int h = u.weapon.data.attacksPerTimes;
                                 while (--h >= 0)

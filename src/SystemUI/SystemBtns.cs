@@ -185,7 +185,7 @@ namespace SystemUI {
             return (questVisible && questRect.Contains(pos))
                 || (atkVisible && atkRect.Contains(pos))
                 || (defVisible && defRect.Contains(pos))
-
+                || (helpVisible && helpRect.Contains(pos))
                 || exitRect.Contains(pos)
                 || mailRect.Contains(pos)
                 || chatRect.Contains(pos)
@@ -292,7 +292,7 @@ namespace SystemUI {
                 NativeBinding.tjShowOffers(WWW.EscapeURL(GameData.gameData.gameServer + "|" + GameData.gameData.userData.UserID));
             }
             
-            GUI.enabled = enabled;
+            GUI.enabled = enabled && !invalidRect.IntersectsWith(questRect);
 
             // The attack, defence and help slots start at the quest slot and each shown button
             // pushes the ones after it down by 45 pixels, so visible buttons stack without gaps.
@@ -329,6 +329,7 @@ namespace SystemUI {
 
             // shareVisible only changes through CheckShare; the share window gets CheckShare as
             // its result callback so the button state is refreshed after sharing.
+            GUI.enabled = enabled && !invalidRect.IntersectsWith(shareRect);
             if (shareVisible && GameData.gameData.userData.CurNewerTask == 0 && MyGUI.SoundButton.OnGUI(shareRect, string.Empty, shareBtnStyle)) {
                 new MyGUI.Share.ShareUI(CheckShare).AddToPopup();
             }
@@ -342,6 +343,7 @@ namespace SystemUI {
             atkVisible = GameData.gameData.userData.Citys.Values.Any(city => city.Heros.Values.Any(hero => hero.Action.Action == ActionData.ActionType.HelpAgainst || hero.Action.Action == ActionData.ActionType.CaptureCity || hero.Action.Action == ActionData.ActionType.AttackCity || hero.Action.Action == ActionData.ActionType.HeroSend || hero.Action.Action == ActionData.ActionType.ResTrans||hero.Action.Action == ActionData.ActionType.DestroyCity));
             if(atkVisible) {
                 atkVisible = true;
+                GUI.enabled = enabled && !invalidRect.IntersectsWith(atkRect);
                 if(MyGUI.SoundButton.OnGUI(atkRect, string.Empty,atkBtnStyle)) {
                     new MyGUI.ActionQueueUI(false).AddToPopup();
                 }
@@ -353,6 +355,7 @@ namespace SystemUI {
             // disappear once the action's end time passes.
             defVisible = GameData.gameData.userData.WarHint.Any(hint => (hint.Action.Action == ActionData.ActionType.AttackCity || hint.Action.Action == ActionData.ActionType.CaptureCity) && TimeUtil.getTimeRemaining(hint.Action.ETime).TotalMilliseconds>0);
             if (defVisible) {
+                GUI.enabled = enabled && !invalidRect.IntersectsWith(defRect);
                 if (MyGUI.SoundButton.OnGUI(defRect, string.Empty, defBtnStyle)) {
                     new MyGUI.ActionQueueUI(true).AddToPopup();
                 }
@@ -360,6 +363,7 @@ namespace SystemUI {
             }
 
             helpVisible = GameData.gameData.userData.WarHint.Any(hint => hint.Action.Action == ActionData.ActionType.HelpAgainst && TimeUtil.getTimeRemaining(hint.Action.ETime).TotalMilliseconds > 0);
+            GUI.enabled = enabled && !invalidRect.IntersectsWith(helpRect);
             if (helpVisible && MyGUI.SoundButton.OnGUI(helpRect, string.Empty,helpBtnStyle)) {
                 new MyGUI.ActionQueueUI(false).AddToPopup();
             }

@@ -38,8 +38,8 @@ public static class TimeUtil
         // Rounds to the nearest second: 1499 ms gives "00:00:01", 1500 ms gives "00:00:02".
         ms += 500;
         int hour = (int)(ms / HOUR);
-        int min = (int)((ms - hour * HOUR) / MIN);
-        int sec = (int)((ms - hour * HOUR - min * MIN) / SEC);
+        int min = (int)((ms - (double)hour * HOUR) / MIN);
+        int sec = (int)((ms - (double)hour * HOUR - min * MIN) / SEC);
         string strHour = hour.ToString();
         string strMin = "0" + min;
         string strSec = "0" + sec;

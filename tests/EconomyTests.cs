@@ -195,6 +195,8 @@ namespace Tests
             Game.game.popupManager.AddPopup(new ConsumeUI(PointFuncData.FuncIDs.Build_Complete, GameData.gameData.ServerTime, 300 * 3600, null, 1));
             GameHarness.Do("frames 5");
             Assert.Contains("Finish now for 300 C", GameHarness.Screen);
+            // A month-long time still shows whole hours, minutes and seconds.
+            Assert.Equal("720:00:01", TimeUtil.getTimeStr(720 * 3600 * 1000.0 + 1000));
             Assert.DoesNotContain(" OK\n", GameHarness.Screen);
             GameHarness.Do("click Cancel");
         }

@@ -32,6 +32,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ATimerKeepsTimeAtSixtyFramesASecond()
+        {
+            // 1000 ms is 60 frames of 16.7 ms; the part of a millisecond each frame leaves over
+            // still counts, so the timer fires on the frame after.
+            Core.Timer timer = new Core.Timer(1000);
+            timer.Start();
+            int frames = 0;
+            do
+            {
+                Time.Step(1 / 60f);
+                frames++;
+            } while (!timer.Logic() && frames < 100);
+            Assert.InRange(frames, 60, 61);
+        }
+
+        [Fact]
         public void RectExtensionsOnOverlappingAndApartRects()
         {
             Rect a = new Rect(0, 0, 100, 50), b = new Rect(60, 20, 100, 100), apart = new Rect(200, 0, 10, 10);

@@ -1,316 +1,594 @@
-using System;
-using UnityEngine;
-using Data.Classes;
-using Data;
-using MyGUI;
-
 namespace Scene.Planet
 {
-	/// <summary>
-	/// Builds the world by repeating one loaded map in a bigGridCountX by bigGridCountY layout,
-	/// keeping only the copies near the camera.
-	/// </summary>
-	public class BigStage : Stage
-	{
-		public delegate void GridLRCallback(int id);
-			
-		public int bigGridCountX = 0;
-		public int bigGridCountY = 0;
-				
-		private int bigGridWidth = 0;
-		private int bigGridHeight = 0;
-		public Map[][] bigMaps = null;
-		
-		private GridLRCallback OnLoadGrid = null;
-		private GridLRCallback OnReleaseGrid = null;
-		
-		public BigStage(GridLRCallback OnLoadGrid, GridLRCallback OnReleaseGrid)
-		{
-			this.OnLoadGrid = OnLoadGrid;
-			this.OnReleaseGrid = OnReleaseGrid;
-		}
-		
-		public void LoadStage(string root, string stageName, int bigGridCountX, int bigGridCountY)
-		{
-			LoadStage(root, stageName);
-			
-			this.bigGridCountX = bigGridCountX;
-			this.bigGridCountY = bigGridCountY;
-			
-			if (map != null) {
-				// Each repeat is one whole map, so the world size is the map size times the
-				// counts. A 2000-wide map repeated 5 times gives a worldWidth of 10000.
-				this.bigGridWidth = map.width;
-				this.bigGridHeight = map.height;
-			}
-			
-			bigMaps = new Map[bigGridCountY][];
-			
-			for (int y = bigGridCountY - 1; y >= 0; --y) {
-				bigMaps[y] = new Map[bigGridCountX];
-			}
-			this.worldWidth = bigGridWidth * bigGridCountX;
-			this.worldHeight = bigGridHeight * bigGridCountY;
-		}
-		
-		public override void Render()
-		{
-			Matrix4x4 m = camera.Trans;
-			Rect clip = camera.WorldRect;
+    using Core;
+    using Data;
+    using Data.Classes;
+    using MyGUI;
+    using MyGUI.Share;
+    using SystemUI;
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Text;
+    using System.Threading;
+    using System.Xml.Linq;
+    using UnityEngine;
+    using Touch = global::Touch;
 
-			// The kept range extends half a camera size beyond the view, so sections load before
-			// they scroll into sight.
-			int bx = ((int)clip.x - (camera.width >> 1)) / bigGridWidth;
-			int ex = ((int)clip.xMax + (camera.width >> 1)) / bigGridWidth;
-			int by = ((int)clip.y - (camera.height >> 1)) / bigGridHeight;
-			int ey = ((int)clip.yMax + (camera.height >> 1)) / bigGridHeight;
+    /// <summary>
+    /// Planet map scene. Map sections are requested from the server one at a time, their payloads
+    /// are parsed on a background thread, and the results are merged into cityDatas on the main
+    /// thread in Logic.
+    /// </summary>
+    public class PlanetScene : IScene
+    {
+        public BigStage stage;
+        /// <summary>
+        /// Outer key is the section id (grid id + 10000) from OnLoadGrid. Inner key is CityID. An
+        /// entry exists only once its section has been queued, so parsed cities for unknown
+        /// sections are dropped.
+        /// </summary>
+        public Dictionary<int, Dictionary<int, CityData>> cityDatas;
+        private Vector2 drageSpeed = new Vector2();
+        private CityInfo cityInfo;
+        public PlanetCitySprt selectedCity;
+        public CityData selectedCityData;
+        private bool doDrag;
+        private float doDragStartTime;
+        private Vector2 doDragStartPos;
+        private int lastCityIndex = -1;
+        private PlanetMiniMap miniMap;
+        private TopBarUI topBar;
+        private Core.Timer timer;
+        /// <summary>
+        /// Section ids waiting to be requested. Only one request is in flight at a time, which the
+        /// loading flag enforces.
+        /// </summary>
+        private Queue<int> loadingQueue;
+        private Thread loadThread;
+        private AutoResetEvent done;
+        private bool exit;
+        /// <summary>
+        /// Raw Base64 payloads handed from the response handler to the loader thread, under lock on
+        /// this queue.
+        /// </summary>
+        private Queue<string> loadedDatas;
+        /// <summary>
+        /// Parsed cities handed from the loader thread to Logic, under lock on this list.
+        /// </summary>
+        private List<CityData> loaded;
+        private bool loading;
+        protected GUIStyle textStyleM;
+        private GUIStyle baseBtnStyle;
+        private Rect baseRect;
 
-			for (int y = bigGridCountY - 1; y >= 0; --y) {
-				for (int x = bigGridCountX - 1; x >= 0; --x) {
-					Map bigMap = bigMaps[y][x];
-					
-					if (x < bx || x > ex || y < by || y > ey) {
-						if (bigMap != null) {
-							bigMaps[y][x] = null;
-							
-							if (OnReleaseGrid != null) {
-								// Section ID is (x + 1) * 100 + y + 1, so x = 2, y = 0 gives 301.
-								// IDs stay distinct only while y stays below 99.
-								OnReleaseGrid((x + 1) * 100 + y + 1);
-							}
-						}
-						continue;
-					}
-					
-					if (bigMap == null) {
-						// Clones share the tile and grid arrays of map, so each new section costs
-						// only a sprite list.
-						bigMap = map.Clone();
-						bigMap.x = x * bigGridWidth;
-						bigMap.y = y * bigGridHeight;
-						bigMaps[y][x] = bigMap;
-						
-						if (OnLoadGrid != null) {
-							OnLoadGrid((x + 1) * 100 + y + 1);
-						}
-					}
+        /// <summary>
+        /// Static so the camera position survives leaving and re-entering the scene. It is reset
+        /// through Game.OnRestStaticValue.
+        /// </summary>
+        private static Vector2 lastPos;
+        static PlanetScene()
+        {
+            lastPos = Vector2.zero;
+            Game.OnRestStaticValue += new GlobalEventHandler(Game_OnRestStaticValue);
+            return;
+        }
 
-					bigMap.Render(m, clip);
-				}
-			}
-		}
-	}
-	
-	/// <summary>
-	/// Sidebar for planet.selectedCityData. The buttons shown depend on who owns the base.
-	/// </summary>
-	public class CityInfo : SidebarBaseEx
-	{
-		public PlanetScene planet;
-		
-		private CityIcon cityIcon;
-		private string serialNo;
+        private static void Game_OnRestStaticValue()
+        {
+            lastPos = Vector2.zero;
+            return;
+        }
 
-		public CityInfo(PlanetScene planet) : base(new Rect(Game.screenWidth, 0, 200, Game.screenHeight))
-		{
-			this.planet = planet;
-			cityIcon = new CityIcon();
-		}
-		
-		protected override void OnSidebar(bool enabled)
-		{
-			base.OnSidebar(enabled);
-			
-			Rect rect = new Rect(0, 0, client.width, 80);
-			CityData cityData = planet.selectedCityData;
-		
-			GUI2X.BeginGroup(rect, frameStyle);
-			
-			if (cityData != null) {
-				Rect r = new Rect(8, 10, 60, 60);
-				
-				cityIcon.OnGUI(r, cityData.Class);
-				
-				r.x = r.xMax + 8;
-				r.width = rect.width - r.x;
-				r.height = 14;
-				
-				GUI2X.Label(r, cityData.CityName, textStyleL);
-				r.y += 16;
+        private void GameData_onGameDataCreate()
+        {
+            GameData.gameData.OnCityChanged += new GameEventHandler(gameData_OnCityChanged);
+            return;
+        }
 
-				GUI2X.Label(r, "Player: " + cityData.RoleName, GUIStyles.textFieldWhite);
-				r.y += 16;
-				
-				GUI2X.Label(r, "Guild: " + cityData.GuildName, GUIStyles.textFieldWhite);
-				r.y += 16;
+        private void gameData_OnCityChanged(GameEventArgs args)
+        {
+            // Re-request the changed city's info. The reply is applied by
+            // OnLoadCityDataSendCmdReturn.
+            GameData.gameData.SendCmd(GameCmd.Map_CityInfo, false, new object[] { args.extraData });
+            return;
+        }
 
-				Vector2 Loc = cityData.PosOfWorld;
-				// Positions are shown divided by 10, the same scale the minimap uses for its
-				// location label.
-				GUI2X.Label(r, "Loc: " + (int)Loc.x / 10 + ", " + (int)Loc.y / 10, GUIStyles.textFieldWhite);
-			}
-			
-			GUI2X.EndGroup();
-			
-			rect.y = rect.yMax + 4;
-			rect.height = 4;
-			
-			GUI2X.Box(rect, string.Empty, lineStyle);
-			
-			if (cityData != null) {
-				GUI.enabled = enabled;
-					
-				rect.y = rect.yMax + 4;
-				rect.height = 32;
-				
-				// Base owned by the current player.
-				if (cityData.RoleID == GameData.gameData.userData.RoleID) {
-					if (SoundButton.OnGUI(rect, "Dispatch", GUIStyles.button)) {
-						Game.game.popupManager.AddPopup(new TranspotUI(cityData));
-					}
+        public void Init(object args)
+        {
+            List<CityData> datas;
+            bool pos = false;
+            GameData.OnGameDataCreate += new GlobalEventHandler(this.GameData_onGameDataCreate);
+            // Subscribe to the current game data right away. The event above only covers game data
+            // created later.
+            this.GameData_onGameDataCreate();
+            this.textStyleM = new GUIStyle(GUIStyles.textFieldWhite);
+            this.textStyleM.alignment = TextAnchor.MiddleCenter;
+            this.textStyleM.clipping = TextClipping.Overflow;
+            this.baseBtnStyle = new GUIStyle();
+            this.baseBtnStyle.normal.background = Resources.Load("gui/button/base", typeof(Texture2D)) as Texture2D;
+            this.baseBtnStyle.active.background = Resources.Load("gui/button/base_down", typeof(Texture2D)) as Texture2D;
+            this.baseBtnStyle.overflow = new RectOffset(4, 3, 4, 2);
+            // Bottom-left button that cycles through the player's own cities. The y value leaves a
+            // 2 px margin under a 36 px button.
+            this.baseRect = new Rect(116f, (float)(Game.screenHeight - 36 - 2), 36f, 36f);
+            GameData.gameData.OnSendCmdReturn += new GameEventHandler(this.OnLoadPlanetDataSendCmdReturn);
+            GameData.gameData.OnSendCmdReturn += new GameEventHandler(this.OnLoadCityDataSendCmdReturn);
+            this.stage = new BigStage(new BigStage.GridLRCallback(this.OnLoadGrid), new BigStage.GridLRCallback(this.OnReleaseGrid));
+            this.stage.LoadStage("planet", "planet1", 3, 3);
+            this.cityDatas = new Dictionary<int, Dictionary<int, CityData>>();
+            this.miniMap = new PlanetMiniMap();
+            this.topBar = new TopBarUI();
+            datas = Enumerable.ToList<CityData>(Enumerable.Where<CityData>(GameData.gameData.userData.Citys.Values, i => (i.PlanetID == 1)));
+            // Sorted by CityID so that lastCityIndex matches the ordering used by the cycle button
+            // in OnGUI.
+            datas.Sort((x, y) => (x.CityID - y.CityID));
+            // args, when given, is a CityID to centre on. Own cities are checked first, then lost
+            // cities on planet 1.
+            if (args != null)
+            {
+                int num = (int)args;
+                CityData data2 = datas.Find(i => (i.CityID == num));
+                if (data2 != null)
+                {
+                    this.lastCityIndex = datas.IndexOf(data2);
+                    Vector2 posOfWorld = data2.PosOfWorld;
+                    this.stage.camera.SetPosCenter(posOfWorld.x, posOfWorld.y);
+                    pos = true;
+                }
+                else
+                {
+                    // A lost city is not in the own-city list, so cycling restarts from the first
+                    // city.
+                    this.lastCityIndex = -1;
+                    data2 = Enumerable.FirstOrDefault<CityData>(GameData.gameData.userData.LostCitys.Values, i => ((i.PlanetID == 1) && (i.CityID == num)));
+                    if (data2 != null)
+                    {
+                        Vector2 vector = data2.PosOfWorld;
+                        this.stage.camera.SetPosCenter(vector.x, vector.y);
+                        pos = true;
+                    }
+                }
+            }
+            // Fallback order: last saved camera centre, then the first own city, then a random
+            // point when the player has no city here.
+            if (!pos)
+            {
+                if (lastPos != Vector2.zero)
+                {
+                    this.stage.camera.SetPosCenter(lastPos.x, lastPos.y);
+                }
+                else if (datas.Count <= 0)
+                {
+                    this.stage.camera.SetPosCenter(UnityEngine.Random.Range(0, this.stage.worldWidth), UnityEngine.Random.Range(0, this.stage.worldHeight));
+                }
+                else
+                {
+                    Vector2 vector2 = datas[0].PosOfWorld;
+                    this.stage.camera.SetPosCenter(vector2.x, vector2.y);
+                }
+            }
+            // 500 ms timer that throttles the sprite rebuild in Logic.
+            this.timer = new Core.Timer(500, 1);
+            this.timer.Start();
+            this.loadingQueue = new Queue<int>();
+            this.done = new AutoResetEvent(false);
+            this.loadedDatas = new Queue<string>();
+            this.loaded = new List<CityData>();
+            this.loadThread = new Thread(new ParameterizedThreadStart(state =>
+            {
+                while (!this.exit)
+                {
+                    string list = null;
+                    // The parse runs while the queue lock is held, so the response handler waits
+                    // on this lock until the parse finishes.
+                    lock (this.loadedDatas)
+                    {
+                        if (this.loadedDatas.Count > 0)
+                        {
+                            list = this.loadedDatas.Dequeue();
+                            XElement element = XElement.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(list)));
+                            element = element.ElementOrDefault("row");
+                            element = element.ElementOrDefault("Citys");
+                            CityData[] dataArray = DataUtil.PareseArrayNode<CityData>(element, "City");
+                            lock (this.loaded)
+                            {
+                                this.loaded.AddRange(dataArray);
+                            }
+                        }
+                    }
+                    // Sleep only when nothing was dequeued. After a successful parse the loop
+                    // checks the queue again at once, so a Set that coalesced in the
+                    // AutoResetEvent loses no payload.
+                    if (list == null)
+                    {
+                        this.done.WaitOne();
+                    }
+                }
+            }));
+            this.loadThread.Priority = ThreadPriority.Lowest;
+            this.loadThread.Start();
+            return;
+        }
 
-					rect.y = rect.yMax + 4;
+        public void Release()
+        {
+            GameData.OnGameDataCreate -= new GlobalEventHandler(this.GameData_onGameDataCreate);
+            GameData.gameData.OnSendCmdReturn -= new GameEventHandler(this.OnLoadPlanetDataSendCmdReturn);
+            GameData.gameData.OnSendCmdReturn -= new GameEventHandler(this.OnLoadCityDataSendCmdReturn);
+            GameData.gameData.OnCityChanged -= new GameEventHandler(this.gameData_OnCityChanged);
+            // The loader thread exits only after it wakes and sees exit. The Set below wakes it if
+            // it is waiting.
+            this.exit = true;
+            this.done.Set();
+            return;
+        }
 
-					if (SoundButton.OnGUI(rect, "Enter", GUIStyles.button))
-					{
-						Game.game.ChangeScene(new City.CityScene(), cityData.CityID);
-					}
-					rect.y = rect.yMax + 4;
+        public void Logic(bool enabled)
+        {
+            // Send the next section request only after the previous one has returned, since the
+            // response handler clears loading.
+            if (!this.loading && (this.loadingQueue.Count > 0))
+            {
+                this.loading = true;
+                GameData.gameData.SendCmd(GameCmd.Map_StarInfo, false, new object[] { this.loadingQueue.Dequeue().ToString() });
+            }
+            lock (this.loaded)
+            {
+                if (this.loaded.Count > 0)
+                {
+                    // Cities merge by CityID, so a repeated city replaces the earlier entry
+                    // instead of being added twice.
+                    foreach (CityData data in this.loaded)
+                    {
+                        Dictionary<int, CityData> dictionary;
+                        if (this.cityDatas.TryGetValue(data.MapID, out dictionary))
+                        {
+                            dictionary[data.CityID] = data;
+                        }
+                    }
+                    this.loaded.Clear();
+                }
+            }
+            Vector2 position = Touch.position;
+            Vector2 vector2 = this.stage.camera.ScreenToWorld(position);
+            // Map input counts only when the touch is outside the city info panel, system buttons,
+            // top bar and base button.
+            bool flag2 = enabled && (((this.cityInfo == null) || !this.cityInfo.rect.Contains(position)) && (!SystemBtns.systemBtns.IsOver(position) && (!this.topBar.IsOver(position) && !this.baseRect.Contains(position))));
+            // Set once a city has taken this click, so overlapping sprites cannot both be
+            // selected.
+            bool flag3 = false;
+            bool flag4 = this.timer.Logic();
+            foreach (KeyValuePair<int, Dictionary<int, CityData>> pair in this.cityDatas)
+            {
+                Vector2 vector3 = CityData.MapIDToGrid(pair.Key);
+                int x = (int)vector3.x;
+                int y = (int)vector3.y;
+                Map map = this.stage.bigMaps[y][x];
+                if (map != null)
+                {
+                    // Every 500 ms, sprites are reconciled with the city data. A sprite whose city
+                    // is gone is removed, a sprite whose Class changed is reskinned, and a new
+                    // city gets a new sprite. The timer is restarted when the first loaded section
+                    // is reached, so later sections in the same frame still run the rebuild.
+                    if (flag4)
+                    {
+                        this.timer.Reset();
+                        this.timer.Start();
+                        HashSet<int> set = new HashSet<int>();
+                        int index = map.sprites.Count;
+                        // Iterate backwards so that RemoveAt does not skip the next sprite.
+                        while (--index >= 0)
+                        {
+                            PlanetCitySprt sprt2 = map.sprites[index] as PlanetCitySprt;
+                            if (sprt2 != null)
+                            {
+                                if (!pair.Value.ContainsKey(sprt2.cityID))
+                                {
+                                    if (sprt2 == this.selectedCity)
+                                    {
+                                        this.selectedCity = null;
+                                    }
+                                    map.sprites.RemoveAt(index);
+                                }
+                                else
+                                {
+                                    set.Add(sprt2.cityID);
+                                    CityData data2 = pair.Value[sprt2.cityID];
+                                    if (sprt2.name != ("city" + data2.Class.ToString()))
+                                    {
+                                        // Remember the current animation, because CloneForm
+                                        // replaces the sprite's form. Re-applying it keeps a
+                                        // selected city highlighted.
+                                        string name = sprt2.curAnim.name;
+                                        sprt2.CloneForm(this.stage.spriteSeeds["city" + data2.Class.ToString()]);
+                                        sprt2.ChangeAnim(name);
+                                    }
+                                }
+                            }
+                        }
+                        foreach (CityData data3 in pair.Value.Values)
+                        {
+                            if (!set.Contains(data3.CityID))
+                            {
+                                PlanetCitySprt item = new PlanetCitySprt();
+                                item.mapID = pair.Key;
+                                item.cityID = data3.CityID;
+                                item.CloneForm(this.stage.spriteSeeds["city" + data3.Class.ToString()]);
+                                map.sprites.Add(item);
+                            }
+                        }
+                    }
+                    // Every sprite is expected to have an entry here. The rebuild above removes
+                    // sprites whose city is missing, but only every 500 ms.
+                    foreach (PlanetCitySprt current in map.sprites)
+                    {
+                        CityData data5 = pair.Value[current.cityID];
+                        current.X = map.x + data5.X;
+                        current.Y = map.y + data5.Y;
+                        if ((flag2 && (!flag3 && Touch.IsClick)) && current.GetCDofWorld(0, 0).Contains(vector2))
+                        {
+                            if (this.cityInfo == null)
+                            {
+                                this.cityInfo = new CityInfo(this);
+                            }
+                            this.cityInfo.TransToShow();
+                            if (this.selectedCity != null)
+                            {
+                                this.selectedCity.ChangeAnim("normal");
+                            }
+                            current.ChangeAnim("selected");
+                            this.selectedCity = current;
+                            GameData.gameData.SendCmd(GameCmd.Map_CityInfo, false, new object[] { current.cityID });
+                            flag3 = true;
+                        }
+                    }
+                }
+            }
+            // A click on open map with no city under it clears the selection and closes the info
+            // panel.
+            if ((flag2 && Touch.IsClick) && !flag3)
+            {
+                if (this.selectedCity != null)
+                {
+                    this.selectedCity.ChangeAnim("normal");
+                }
+                this.selectedCity = null;
+                if (this.cityInfo != null)
+                {
+                    this.cityInfo.Close();
+                }
+            }
+            if (this.selectedCity != null)
+            {
+                Dictionary<int, CityData> dictionary2;
+                CityData data6;
+                // The data object is looked up again each frame because merges replace CityData
+                // instances.
+                if (this.cityDatas.TryGetValue(this.selectedCity.mapID, out dictionary2) && dictionary2.TryGetValue(this.selectedCity.cityID, out data6))
+                {
+                    this.selectedCityData = data6;
+                }
+            }
+            else
+            {
+                this.selectedCityData = null;
+            }
+            if (Touch.IsDown && flag2)
+            {
+                this.doDrag = true;
+                this.doDragStartTime = Time.time;
+                this.doDragStartPos = position;
+                this.drageSpeed = new Vector2(0f, 0f);
+            }
+            // On release, a drag shorter than 0.5 s becomes a fling. The total displacement is
+            // scaled to a per-fixed-step speed. Example: 200 px in 0.25 s with a 0.02 s step gives
+            // 200 × 0.08 = 16 px per frame.
+            if (!Touch.IsDownOrHold && this.doDrag)
+            {
+                if ((this.drageSpeed != Vector2.zero) && ((Time.time - this.doDragStartTime) < 0.5f))
+                {
+                    float num5 = Time.fixedDeltaTime / (Time.time - this.doDragStartTime);
+                    this.drageSpeed.x = (this.doDragStartPos.x - position.x) * num5;
+                    this.drageSpeed.y = (this.doDragStartPos.y - position.y) * num5;
+                }
+                else
+                {
+                    this.drageSpeed = new Vector2(0f, 0f);
+                }
+                this.doDrag = false;
+            }
+            if (this.doDrag && Touch.IsDrag)
+            {
+                // Opposite of the finger delta, so the content follows the finger.
+                this.drageSpeed = new Vector2(-Touch.DragDelta.x, -Touch.DragDelta.y);
+            }
+            if ((this.drageSpeed.x != 0f) || (this.drageSpeed.y != 0f))
+            {
+                this.stage.camera.MovePos(this.drageSpeed.x, this.drageSpeed.y);
+                lastPos = this.stage.camera.Center;
+                // Momentum decays by 15% per frame. 16 px/frame drops under 1 px/frame after about
+                // 17 frames.
+                this.drageSpeed.x *= 0.85f;
+                this.drageSpeed.y *= 0.85f;
+            }
+            ShareManager.instance.Logic(true);
+            return;
+        }
 
-					if (SoundButton.OnGUI(rect, "Abandon", GUIStyles.button))
-					{
-						new MessageBox("Do you want to abandon this base?", null, (i) =>
-						{
+        public void Render()
+        {
+            this.stage.Render();
+            return;
+        }
 
-							// The abandon command is sent only when the player answers "Yes".
-							if (i.result == "Yes")
-							{
-								GameData.gameData.SendCmd(GameCmd.My_CityDel, true, cityData.CityID);
-							}
+        private void OnLoadCityDataSendCmdReturn(GameEventArgs e)
+        {
+            // The city is searched across every loaded section, and only the first match is
+            // updated.
+            if ((e.cmd == GameCmd.Map_CityInfo) && (e.code == "0"))
+            {
+                XElement element = e.data.ElementOrDefault("City");
+                int cityID = element.ElementOrDefault("CityID").Int32Value();
+                foreach (Dictionary<int, CityData> dictionary in this.cityDatas.Values)
+                {
+                    CityData data = Enumerable.FirstOrDefault<CityData>(Enumerable.Where<CityData>(dictionary.Values, c => (c.CityID == cityID)));
+                    if (data != null)
+                    {
+                        data.Parse(element);
+                        break;
+                    }
+                }
+            }
+            return;
+        }
 
-						}, "Yes", "No").AddToPopup();
-					}
-				}
-				else if (cityData.RoleID == 0) {
-					if (SoundButton.OnGUI(rect, "Combat", GUIStyles.button)) {
-						Game.game.popupManager.AddPopup(new AttackEmptyCityUI(cityData));
-					}
-				}
-				else {
-					// GuildID > 0 is required so two players with no guild are not matched by
-					// equal guild names.
-					if (GameData.gameData.userData.GuildID > 0 && GameData.gameData.userData.GuildName == cityData.GuildName) {
-						if (SoundButton.OnGUI(rect, "Player", GUIStyles.button)) {
-							(new InfoRoleUI(cityData.RoleID)).AddToPopup();
-						}
-						
-						rect.y = rect.yMax + 4;
-						
-						if (SoundButton.OnGUI(rect, "Help Defense", GUIStyles.button)) {
-							Game.game.popupManager.AddPopup(new DefenseCityUI(cityData));
-						}
-					}
-					else {
-						if (SoundButton.OnGUI(rect, "Player", GUIStyles.button)) {
-							(new InfoRoleUI(cityData.RoleID)).AddToPopup();
-						}
-						
-						rect.y = rect.yMax + 4;
+        private void OnLoadGrid(int id)
+        {
+            Debug.Log("OnLoadGrid:" + id);
+            // Grid ids are offset by 0x2710 (10000) to form section ids. MapIDToGrid in Logic
+            // converts them back.
+            id += 0x2710;
+            // A section is requested only once. It stays cached even after the stage releases the
+            // grid.
+            if (!this.cityDatas.ContainsKey(id))
+            {
+                this.cityDatas.Add(id, new Dictionary<int, CityData>(100));
+                this.loadingQueue.Enqueue(id);
+            }
+            return;
+        }
 
-						if (SoundButton.OnGUI(rect, "Combat", GUIStyles.button))
-						{
-							Game.game.popupManager.AddPopup(new AttackCityUI(cityData));
-						}
+        private void OnLoadPlanetDataSendCmdReturn(GameEventArgs e)
+        {
+            if (e.cmd == GameCmd.Map_StarInfo)
+            {
+                if (e.code == "0")
+                {
+                    lock (this.loadedDatas)
+                    {
+                        this.loadedDatas.Enqueue(e.data.ElementOrDefault("Map").StringValue());
+                    }
+                    // Wake the loader thread after the payload is queued and the lock is released.
+                    this.done.Set();
+                }
+                // Cleared on failure as well, so the queue keeps going. A failed section stays
+                // empty and is not requested again.
+                this.loading = false;
+            }
+            return;
+        }
 
-						rect.y = rect.yMax + 4;
+        private void OnReleaseGrid(int id)
+        {
+            return;
+        }
 
-						if (SoundButton.OnGUI(rect, "Delay", GUIStyles.button2))
-						{
-							(new ConsumeUI(PointFuncData.FuncIDs.Res_Delay, (GameEventArgs args) => { }, cityData.CityID)).AddToPopup();
-						}
-					}
-				}
-				
-				// Reset so controls drawn after this sidebar are not left disabled.
-				GUI.enabled = true;
-			}
-			
-			rect.y = rect.yMax + 4;
-			// The blank box fills the rest of the sidebar height below the buttons.
-			rect.height = client.height - rect.y;
-			
-			GUI2X.Box(rect, string.Empty, blankStyle);
-		}
-	}
-	
-	public class PlanetCitySprt : Sprite2D
-	{
-		public int mapID;
-		public int cityID;
-		
-		public PlanetCitySprt()
-		{
-		}
-	}
-	
-	/// <summary>
-	/// Minimap that marks the player's bases on the chosen planet and outlines the current camera
-	/// view.
-	/// </summary>
-	public class PlanetMiniMap
-	{	
-		private Texture2D point;
-		private GUIStyle bgStyle;
-		private GUIStyle locStyle;
-		private Texture2D white;
-		
-		public PlanetMiniMap()
-		{
-			point = (Texture2D)Resources.Load("gui/miniMap/bg", typeof(Texture2D));
-			white = (Texture2D)Resources.Load("gui/white", typeof(Texture2D));
+        public void OnGUI(bool enabled)
+        {
+            Vector3 vector;
+            Rect rect;
+            List<CityData> list;
+            CityData data2;
+            Vector2 vector2;
+            if (this.stage != null)
+            {
+                foreach (Map[] mapArray in this.stage.bigMaps)
+                {
+                    if (mapArray != null)
+                    {
+                        foreach (Map map in mapArray)
+                        {
+                            if (map != null)
+                            {
+                                foreach (PlanetCitySprt current in map.spritesInCamera)
+                                {
+                                    Dictionary<int, CityData> dictionary = this.cityDatas[current.mapID];
+                                    // Only owned cities (RoleID > 0) get a label.
+                                    if (dictionary.TryGetValue(current.cityID, out data2) && (data2.RoleID > 0))
+                                    {
+                                        string str = data2.CityName + " (" + data2.RoleName + ")";
+                                        if (!string.IsNullOrEmpty(data2.GuildName))
+                                        {
+                                            str = str + "\n" + data2.GuildName;
+                                        }
+                                        // The transfer countdown shows only while the transfer end
+                                        // time is still ahead of server time and no TransCityScene
+                                        // is open.
+                                        if (((data2.OldRoleID > 0) && (data2.TransEndTime > GameData.gameData.ServerTime)) && (TransCityScene.transCityScene == null))
+                                        {
+                                            str = str + "\n" + TimeUtil.getTimeRemainingStr(data2.TransEndTime) + " (" + data2.OldRoleName + ")";
+                                        }
+                                        vector = this.stage.camera.Trans.MultiplyPoint3x4(current.pos);
+                                        rect = new Rect(vector.x - 100f, vector.y - 55f, 200f, 12f);
+                                        GUI.color = Color.black;
+                                        // Drop shadow: the label is drawn in black 1 px
+                                        // down-right, then in white on top.
+                                        GUI2X.Label(RectExtension.Offset(rect, new Vector2(1f, 1f)), str, this.textStyleM);
+                                        GUI.color = Color.white;
+                                        GUI2X.Label(rect, str, this.textStyleM);
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            this.miniMap.OnGUI(new Rect((float)(Game.screenWidth - 100), 0x1c, 100f, 100f), 1, this.stage);
+            this.topBar.OnGUI(enabled, (this.cityInfo == null) ? new Rect() : this.cityInfo.rect);
+            SystemBtns.systemBtns.OnGUI(enabled, (this.cityInfo == null) ? new Rect() : this.cityInfo.rect, new SystemBtns.Callback(this.OnSysExit));
+            GUI.enabled = enabled;
+            if (GUI2X.Button(this.baseRect, string.Empty, this.baseBtnStyle))
+            {
+                // The planet is selected from digit 5 of MapID, where (MapID % 100000) / 10000 ==
+                // 1. This filter differs from the PlanetID test used in Init.
+                list = Enumerable.ToList<CityData>(Enumerable.Where<CityData>(GameData.gameData.userData.Citys.Values, i => ((i.MapID % 100000) / 10000) == 1));
+                if (list.Count > 0)
+                {
+                    list.Sort((x, y) => (x.CityID - y.CityID));
+                    // Wraps to 0 past the end. Starting from -1, the first press centres on the
+                    // first city.
+                    this.lastCityIndex++;
+                    if (this.lastCityIndex >= list.Count)
+                    {
+                        this.lastCityIndex = 0;
+                    }
+                    data2 = list[this.lastCityIndex];
+                    // Stop any fling so the camera stays on the chosen city.
+                    this.drageSpeed = Vector2.zero;
+                    vector2 = data2.PosOfWorld;
+                    this.stage.camera.SetPosCenter(vector2.x, vector2.y);
+                    lastPos = this.stage.camera.Center;
+                }
+            }
+            GUI.enabled = true;
+            if (this.cityInfo != null)
+            {
+                GUI.enabled = true;
+                // OnGUI returning true means the panel closed, so the panel is dropped and
+                // recreated on the next city click.
+                if (this.cityInfo.OnGUI(enabled))
+                {
+                    this.cityInfo = null;
+                }
+            }
+            GUI.enabled = true;
+            return;
+        }
 
-			bgStyle = new GUIStyle();
-			bgStyle.normal.background = point;
-			bgStyle.border = new RectOffset(3, 3, 3, 3);
-			locStyle = new GUIStyle(GUIStyles.textFieldWhite);
-			locStyle.alignment = TextAnchor.LowerRight;
-			locStyle.padding = new RectOffset(0,2,0,0);
-		}
-		
-		public void OnGUI(Rect rect, int planetID, BigStage stage)
-		{
-			Color oldColor = GUI.color;
-			// One scale is used for both axes, so the minimap rect should have the world's aspect
-			// ratio.
-			float scale = rect.width / stage.worldWidth;
-			GUI.color = new Color(255f, 0f, 255f, 50f);
+        private void OnSysExit()
+        {
+            Game.game.ChangeScene(new Scene.Space.SpaceScene(), null);
+            return;
+        }
 
-			GUI2X.BeginGroup(rect, bgStyle);
-			GUI.color = new Color(255f, 255f, 0f, 50f);
-			// Only the player's own bases on planetID are marked.
-			foreach (CityData cityData in GameData.gameData.userData.Citys.Values)
-			{
-				if (cityData.PlanetID != planetID)
-				{
-					continue;
-				}
+        public string SceneName
+        {
+            get
+            {
+                return "Planet";
+            }
+        }
 
-				GUI2X.DrawTexture(new Rect(cityData.PosOfWorld.x * scale - 1.5f, cityData.PosOfWorld.y * scale - 1f, 2, 2), white);
-			}
-
-			GUI.color = new Color(255f, 0f, 255f, 50f);
-			// Camera outline in minimap coordinates. Width and height are rounded up so a small
-			// view still shows a visible box.
-			GUI2X.Box(new Rect((int)(stage.camera.x * scale), (int)(stage.camera.y * scale), 
-				Mathf.Ceil(stage.camera.width * scale), Mathf.Ceil(stage.camera.height * scale)), string.Empty, bgStyle);
-				
-			GUI2X.EndGroup();
-
-			// Restores the color saved at the start so later GUI drawing is not tinted.
-			GUI.color = oldColor;
-			
-			Vector2 Loc = stage.camera.Center;
-			GUI2X.Label(rect, (int)Loc.x / 10 + ", " + (int)Loc.y / 10, locStyle);
-		}
-	}
+    }
 }

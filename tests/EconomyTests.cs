@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The city's economy (JOBS.md J8-J19) through the game and the server stand-in, and the rules
+    /// The city's economy through the game and the server stand-in, and the rules
     /// they rest on. The city of a new role (stubs/Server/data/User.xml) is seen through the camera
     /// the city opens with, so its buildings are at fixed points: Command Center 480 100,
     /// Barracks 624 124, Laboratory 768 196, Garrison 480 196, Crystal Mine 336 268, the empty

@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Guilds (JOBS.md J50-J57) through the game and the server stand-in. The role's Embassy
+    /// Guilds through the game and the server stand-in. The role's Embassy
     /// (7x006) is at 600 317 as the city opens; Guild_New's reply puts the role at the head of
     /// the stand-in's guild Wolf Pack (stubs/Server/data/Guild_Info.xml), with Erin (admin), Frank
     /// and Gina; the list's guilds are Star Fleet (the role's race) and Nova Order (race 2).

@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Items (JOBS.md J30-J32) through the game and the server stand-in. The bag of a new role
+    /// Items through the game and the server stand-in. The bag of a new role
     /// (stubs/Server/data/User.xml) holds the Pulse Rifle (501), 2 Iron Ore and 1 Crystal Shard;
     /// Env EquipRes has the recipes of the Laser Rifle (21001) and the Plated Helmet (21004, 3
     /// shards).

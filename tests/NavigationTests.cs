@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Navigation (JOBS.md J6, J7) through the game and the server stand-in. In space the shared
+    /// Navigation through the game and the server stand-in. In space the shared
     /// planet is at 480 440 and the Alien planet (race 2) at 480 160; on the planet the camera
     /// opens on the main city at 480 320 (stubs/Server/data/Map_StarInfo.xml); the second own
     /// city, Outpost, is in the section east of it.

@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Mail, chat, friends, inspecting others and rankings (JOBS.md J44-J49) through the game and
+    /// Mail, chat, friends, inspecting others and rankings through the game and
     /// the server stand-in (stubs/Server/data: the role's mail in User.xml, Bob as the other
     /// player, the rankings of Server_Order*.xml and Guild_List.xml).
     /// </summary>

@@ -55,16 +55,16 @@ namespace MyGUI
 
                 // The clip area is made relative to the row so items can test visibility in row
                 // coordinates.
-                Rect RleaseclipInRect = r2.Intersect(clip2);
-                RleaseclipInRect.x -= r2.x;
-                RleaseclipInRect.y -= r2.y;
+                Rect clipInRow = r2.Intersect(clip2);
+                clipInRow.x -= r2.x;
+                clipInRow.y -= r2.y;
 
                 GUI2X.BeginGroup(r2);
 
                 for (int i = 0; i < data2.Count; i++)
                 {
                     Rect rr = new Rect(x, 0, itemWidth, itemHeight);
-                    onGUI_Item(enabled2, RleaseclipInRect, rr, data2[i]);
+                    onGUI_Item(enabled2, clipInRow, rr, data2[i]);
                     x += itemWidth + hGap;
                 }
                 GUI2X.EndGroup();

@@ -62,7 +62,7 @@ namespace MyGUI.BuildingClasses
 			Update();
 		}
 		
-		public void Init(int ciytID, int buildID)
+		public void Init(int cityID, int buildID)
 		{
 		}
 		

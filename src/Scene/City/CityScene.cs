@@ -695,7 +695,7 @@ namespace Scene.City
             }
         }
         bool mouseDown = false;
-        Vector2 drageSpeed;
+        Vector2 dragSpeed;
         float doDragStartTime = 0;
         Vector2 doDragStartPos;
         bool doDrag = false;
@@ -724,7 +724,7 @@ namespace Scene.City
                     // system buttons and the top bar.
                     mouseDown = !rect.Contains(pos) && !SystemUI.SystemBtns.systemBtns.IsOver(pos) && !topBar.IsOver(pos);
                     doDrag = true;
-                    drageSpeed = new Vector2(0, 0);
+                    dragSpeed = new Vector2(0, 0);
                     doDragStartTime = Time.time;
                     // The start point is stored in world units so the flick speed measured on
                     // release is independent of the zoom.
@@ -739,7 +739,7 @@ namespace Scene.City
                             scale = stage.camera.scale * Touch.ZoomDelta;
                             stage.camera.SetScale(scale);
                         }
-                        drageSpeed = Vector2.zero;
+                        dragSpeed = Vector2.zero;
                     }
                     else if (mouseDown)
                     {
@@ -751,7 +751,7 @@ namespace Scene.City
                         {
                             if (GameData.gameData.userData.CurNewerTask == 0)
                             {
-                                drageSpeed = new Vector2(-Touch.DragDelta.x / stage.camera.scale, -Touch.DragDelta.y / stage.camera.scale);
+                                dragSpeed = new Vector2(-Touch.DragDelta.x / stage.camera.scale, -Touch.DragDelta.y / stage.camera.scale);
                             }
                         }
                     }
@@ -764,16 +764,16 @@ namespace Scene.City
                         // A release within 0.5 s of the press becomes a flick. The total movement
                         // is scaled by fixedDeltaTime over the elapsed time, which gives a
                         // per-step speed. Slower releases simply stop the map.
-                        if (drageSpeed != Vector2.zero
+                        if (dragSpeed != Vector2.zero
                             && Time.time - doDragStartTime < 0.5f)
                         {
                             float timeScale = Time.fixedDeltaTime / (Time.time - doDragStartTime);
-                            drageSpeed = (doDragStartPos - pos / stage.camera.scale) * timeScale;
+                            dragSpeed = (doDragStartPos - pos / stage.camera.scale) * timeScale;
 
                         }
                         else
                         {
-                            drageSpeed = Vector2.zero;
+                            dragSpeed = Vector2.zero;
                         }
                         doDrag = false;
                     }
@@ -782,11 +782,11 @@ namespace Scene.City
             // The glide speed decays by 15% each call. For example, a speed of 20 drops to about
             // 8.9 after 5 frames. This runs even when input is disabled, so a glide already in
             // motion finishes.
-            if (drageSpeed.x != 0 || drageSpeed.y != 0)//处理拖动的滑行速度
+            if (dragSpeed.x != 0 || dragSpeed.y != 0)//处理拖动的滑行速度
             {
-                stage.camera.MovePos(drageSpeed.x, drageSpeed.y);
-                drageSpeed.x *= 0.85f;
-                drageSpeed.y *= 0.85f;
+                stage.camera.MovePos(dragSpeed.x, dragSpeed.y);
+                dragSpeed.x *= 0.85f;
+                dragSpeed.y *= 0.85f;
             }
         }
 

@@ -29,7 +29,7 @@ namespace Scene.Planet
         /// sections are dropped.
         /// </summary>
         public Dictionary<int, Dictionary<int, CityData>> cityDatas;
-        private Vector2 drageSpeed = new Vector2();
+        private Vector2 dragSpeed = new Vector2();
         private CityInfo cityInfo;
         public PlanetCitySprt selectedCity;
         public CityData selectedCityData;
@@ -127,12 +127,12 @@ namespace Scene.Planet
             // cities on planet 1.
             if (args != null)
             {
-                int num = (int)args;
-                CityData data2 = datas.Find(i => (i.CityID == num));
-                if (data2 != null)
+                int cityID = (int)args;
+                CityData city = datas.Find(i => (i.CityID == cityID));
+                if (city != null)
                 {
-                    this.lastCityIndex = datas.IndexOf(data2);
-                    Vector2 posOfWorld = data2.PosOfWorld;
+                    this.lastCityIndex = datas.IndexOf(city);
+                    Vector2 posOfWorld = city.PosOfWorld;
                     this.stage.camera.SetPosCenter(posOfWorld.x, posOfWorld.y);
                     pos = true;
                 }
@@ -141,10 +141,10 @@ namespace Scene.Planet
                     // A lost city is not in the own-city list, so cycling restarts from the first
                     // city.
                     this.lastCityIndex = -1;
-                    data2 = Enumerable.FirstOrDefault<CityData>(GameData.gameData.userData.LostCitys.Values, i => ((i.PlanetID == 1) && (i.CityID == num)));
-                    if (data2 != null)
+                    city = Enumerable.FirstOrDefault<CityData>(GameData.gameData.userData.LostCitys.Values, i => ((i.PlanetID == 1) && (i.CityID == cityID)));
+                    if (city != null)
                     {
-                        Vector2 vector = data2.PosOfWorld;
+                        Vector2 vector = city.PosOfWorld;
                         this.stage.camera.SetPosCenter(vector.x, vector.y);
                         pos = true;
                     }
@@ -164,8 +164,8 @@ namespace Scene.Planet
                 }
                 else
                 {
-                    Vector2 vector2 = datas[0].PosOfWorld;
-                    this.stage.camera.SetPosCenter(vector2.x, vector2.y);
+                    Vector2 firstCityPos = datas[0].PosOfWorld;
+                    this.stage.camera.SetPosCenter(firstCityPos.x, firstCityPos.y);
                 }
             }
             // 500 ms timer that throttles the sprite rebuild in Logic.
@@ -251,19 +251,19 @@ namespace Scene.Planet
                 }
             }
             Vector2 position = Touch.position;
-            Vector2 vector2 = this.stage.camera.ScreenToWorld(position);
+            Vector2 touchWorld = this.stage.camera.ScreenToWorld(position);
             // Map input counts only when the touch is outside the city info panel, system buttons,
             // top bar and base button.
-            bool flag2 = enabled && (((this.cityInfo == null) || !this.cityInfo.rect.Contains(position)) && (!SystemBtns.systemBtns.IsOver(position) && (!this.topBar.IsOver(position) && !this.baseRect.Contains(position))));
+            bool mapInputAllowed = enabled && (((this.cityInfo == null) || !this.cityInfo.rect.Contains(position)) && (!SystemBtns.systemBtns.IsOver(position) && (!this.topBar.IsOver(position) && !this.baseRect.Contains(position))));
             // Set once a city has taken this click, so overlapping sprites cannot both be
             // selected.
-            bool flag3 = false;
-            bool flag4 = this.timer.Logic();
+            bool cityClicked = false;
+            bool rebuildDue = this.timer.Logic();
             foreach (KeyValuePair<int, Dictionary<int, CityData>> pair in this.cityDatas)
             {
-                Vector2 vector3 = CityData.MapIDToGrid(pair.Key);
-                int x = (int)vector3.x;
-                int y = (int)vector3.y;
+                Vector2 grid = CityData.MapIDToGrid(pair.Key);
+                int x = (int)grid.x;
+                int y = (int)grid.y;
                 Map map = this.stage.bigMaps[y][x];
                 if (map != null)
                 {
@@ -271,7 +271,7 @@ namespace Scene.Planet
                     // is gone is removed, a sprite whose Class changed is reskinned, and a new
                     // city gets a new sprite. The timer is restarted when the first loaded section
                     // is reached, so later sections in the same frame still run the rebuild.
-                    if (flag4)
+                    if (rebuildDue)
                     {
                         this.timer.Reset();
                         this.timer.Start();
@@ -280,12 +280,12 @@ namespace Scene.Planet
                         // Iterate backwards so that RemoveAt does not skip the next sprite.
                         while (--index >= 0)
                         {
-                            PlanetCitySprt sprt2 = map.sprites[index] as PlanetCitySprt;
-                            if (sprt2 != null)
+                            PlanetCitySprt citySprite = map.sprites[index] as PlanetCitySprt;
+                            if (citySprite != null)
                             {
-                                if (!pair.Value.ContainsKey(sprt2.cityID))
+                                if (!pair.Value.ContainsKey(citySprite.cityID))
                                 {
-                                    if (sprt2 == this.selectedCity)
+                                    if (citySprite == this.selectedCity)
                                     {
                                         this.selectedCity = null;
                                     }
@@ -293,28 +293,28 @@ namespace Scene.Planet
                                 }
                                 else
                                 {
-                                    set.Add(sprt2.cityID);
-                                    CityData data2 = pair.Value[sprt2.cityID];
-                                    if (sprt2.name != ("city" + data2.Class.ToString()))
+                                    set.Add(citySprite.cityID);
+                                    CityData city = pair.Value[citySprite.cityID];
+                                    if (citySprite.name != ("city" + city.Class.ToString()))
                                     {
                                         // Remember the current animation, because CloneForm
                                         // replaces the sprite's form. Re-applying it keeps a
                                         // selected city highlighted.
-                                        string name = sprt2.curAnim.name;
-                                        sprt2.CloneForm(this.stage.spriteSeeds["city" + data2.Class.ToString()]);
-                                        sprt2.ChangeAnim(name);
+                                        string name = citySprite.curAnim.name;
+                                        citySprite.CloneForm(this.stage.spriteSeeds["city" + city.Class.ToString()]);
+                                        citySprite.ChangeAnim(name);
                                     }
                                 }
                             }
                         }
-                        foreach (CityData data3 in pair.Value.Values)
+                        foreach (CityData newCity in pair.Value.Values)
                         {
-                            if (!set.Contains(data3.CityID))
+                            if (!set.Contains(newCity.CityID))
                             {
                                 PlanetCitySprt item = new PlanetCitySprt();
                                 item.mapID = pair.Key;
-                                item.cityID = data3.CityID;
-                                item.CloneForm(this.stage.spriteSeeds["city" + data3.Class.ToString()]);
+                                item.cityID = newCity.CityID;
+                                item.CloneForm(this.stage.spriteSeeds["city" + newCity.Class.ToString()]);
                                 map.sprites.Add(item);
                             }
                         }
@@ -323,10 +323,10 @@ namespace Scene.Planet
                     // sprites whose city is missing, but only every 500 ms.
                     foreach (PlanetCitySprt current in map.sprites)
                     {
-                        CityData data5 = pair.Value[current.cityID];
-                        current.X = map.x + data5.X;
-                        current.Y = map.y + data5.Y;
-                        if ((flag2 && (!flag3 && Touch.IsClick)) && current.GetCDofWorld(0, 0).Contains(vector2))
+                        CityData city = pair.Value[current.cityID];
+                        current.X = map.x + city.X;
+                        current.Y = map.y + city.Y;
+                        if ((mapInputAllowed && (!cityClicked && Touch.IsClick)) && current.GetCDofWorld(0, 0).Contains(touchWorld))
                         {
                             if (this.cityInfo == null)
                             {
@@ -340,14 +340,14 @@ namespace Scene.Planet
                             current.ChangeAnim("selected");
                             this.selectedCity = current;
                             GameData.gameData.SendCmd(GameCmd.Map_CityInfo, false, new object[] { current.cityID });
-                            flag3 = true;
+                            cityClicked = true;
                         }
                     }
                 }
             }
             // A click on open map with no city under it clears the selection and closes the info
             // panel.
-            if ((flag2 && Touch.IsClick) && !flag3)
+            if ((mapInputAllowed && Touch.IsClick) && !cityClicked)
             {
                 if (this.selectedCity != null)
                 {
@@ -361,56 +361,56 @@ namespace Scene.Planet
             }
             if (this.selectedCity != null)
             {
-                Dictionary<int, CityData> dictionary2;
-                CityData data6;
+                Dictionary<int, CityData> mapCities;
+                CityData city;
                 // The data object is looked up again each frame because merges replace CityData
                 // instances.
-                if (this.cityDatas.TryGetValue(this.selectedCity.mapID, out dictionary2) && dictionary2.TryGetValue(this.selectedCity.cityID, out data6))
+                if (this.cityDatas.TryGetValue(this.selectedCity.mapID, out mapCities) && mapCities.TryGetValue(this.selectedCity.cityID, out city))
                 {
-                    this.selectedCityData = data6;
+                    this.selectedCityData = city;
                 }
             }
             else
             {
                 this.selectedCityData = null;
             }
-            if (Touch.IsDown && flag2)
+            if (Touch.IsDown && mapInputAllowed)
             {
                 this.doDrag = true;
                 this.doDragStartTime = Time.time;
                 this.doDragStartPos = position;
-                this.drageSpeed = new Vector2(0f, 0f);
+                this.dragSpeed = new Vector2(0f, 0f);
             }
             // On release, a drag shorter than 0.5 s becomes a fling. The total displacement is
             // scaled to a per-fixed-step speed. Example: 200 px in 0.25 s with a 0.02 s step gives
             // 200 × 0.08 = 16 px per frame.
             if (!Touch.IsDownOrHold && this.doDrag)
             {
-                if ((this.drageSpeed != Vector2.zero) && ((Time.time - this.doDragStartTime) < 0.5f))
+                if ((this.dragSpeed != Vector2.zero) && ((Time.time - this.doDragStartTime) < 0.5f))
                 {
-                    float num5 = Time.fixedDeltaTime / (Time.time - this.doDragStartTime);
-                    this.drageSpeed.x = (this.doDragStartPos.x - position.x) * num5;
-                    this.drageSpeed.y = (this.doDragStartPos.y - position.y) * num5;
+                    float flingScale = Time.fixedDeltaTime / (Time.time - this.doDragStartTime);
+                    this.dragSpeed.x = (this.doDragStartPos.x - position.x) * flingScale;
+                    this.dragSpeed.y = (this.doDragStartPos.y - position.y) * flingScale;
                 }
                 else
                 {
-                    this.drageSpeed = new Vector2(0f, 0f);
+                    this.dragSpeed = new Vector2(0f, 0f);
                 }
                 this.doDrag = false;
             }
             if (this.doDrag && Touch.IsDrag)
             {
                 // Opposite of the finger delta, so the content follows the finger.
-                this.drageSpeed = new Vector2(-Touch.DragDelta.x, -Touch.DragDelta.y);
+                this.dragSpeed = new Vector2(-Touch.DragDelta.x, -Touch.DragDelta.y);
             }
-            if ((this.drageSpeed.x != 0f) || (this.drageSpeed.y != 0f))
+            if ((this.dragSpeed.x != 0f) || (this.dragSpeed.y != 0f))
             {
-                this.stage.camera.MovePos(this.drageSpeed.x, this.drageSpeed.y);
+                this.stage.camera.MovePos(this.dragSpeed.x, this.dragSpeed.y);
                 lastPos = this.stage.camera.Center;
                 // Momentum decays by 15% per frame. 16 px/frame drops under 1 px/frame after about
                 // 17 frames.
-                this.drageSpeed.x *= 0.85f;
-                this.drageSpeed.y *= 0.85f;
+                this.dragSpeed.x *= 0.85f;
+                this.dragSpeed.y *= 0.85f;
             }
             ShareManager.instance.Logic(true);
             return;
@@ -555,7 +555,7 @@ namespace Scene.Planet
                     }
                     data2 = list[this.lastCityIndex];
                     // Stop any fling so the camera stays on the chosen city.
-                    this.drageSpeed = Vector2.zero;
+                    this.dragSpeed = Vector2.zero;
                     vector2 = data2.PosOfWorld;
                     this.stage.camera.SetPosCenter(vector2.x, vector2.y);
                     lastPos = this.stage.camera.Center;

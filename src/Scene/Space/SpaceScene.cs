@@ -108,8 +108,8 @@ namespace Scene.Space
                 if (Touch.IsDownOrHold)
                 {
                     Vector2 position = Touch.position;
-                    Vector2 vector2 = this.stage.camera.ScreenToWorld(position);
-                    if (this.planet1.GetCDofWorld(0, 0).Contains(vector2))
+                    Vector2 touchWorld = this.stage.camera.ScreenToWorld(position);
+                    if (this.planet1.GetCDofWorld(0, 0).Contains(touchWorld))
                     {
                         if (this.selectedPlanet != null)
                         {
@@ -118,7 +118,7 @@ namespace Scene.Space
                         this.selectedPlanet = this.planet1;
                         this.planet1.ChangeAnim("selected");
                     }
-                    else if (this.class1.GetCDofWorld(0, 0).Contains(vector2))
+                    else if (this.class1.GetCDofWorld(0, 0).Contains(touchWorld))
                     {
                         if (this.selectedPlanet != null)
                         {
@@ -127,7 +127,7 @@ namespace Scene.Space
                         this.selectedPlanet = this.class1;
                         this.class1.ChangeAnim("selected");
                     }
-                    else if (this.class2.GetCDofWorld(0, 0).Contains(vector2))
+                    else if (this.class2.GetCDofWorld(0, 0).Contains(touchWorld))
                     {
                         if (this.selectedPlanet != null)
                         {
@@ -136,7 +136,7 @@ namespace Scene.Space
                         this.selectedPlanet = this.class2;
                         this.class2.ChangeAnim("selected");
                     }
-                    else if (this.class3.GetCDofWorld(0, 0).Contains(vector2))
+                    else if (this.class3.GetCDofWorld(0, 0).Contains(touchWorld))
                     {
                         if (this.selectedPlanet != null)
                         {
@@ -153,15 +153,15 @@ namespace Scene.Space
                 }
                 else if (Touch.IsClick)
                 {
-                    Vector2 vector3 = Touch.position;
-                    Vector2 vector4 = this.stage.camera.ScreenToWorld(vector3);
-                    if (this.planet1.GetCDofWorld(0, 0).Contains(vector4))
+                    Vector2 position = Touch.position;
+                    Vector2 touchWorld = this.stage.camera.ScreenToWorld(position);
+                    if (this.planet1.GetCDofWorld(0, 0).Contains(touchWorld))
                     {
                         // The shared planet is open to every race. PlanetScene gets null args, so
                         // it restores the last camera position.
                         Game.game.ChangeScene(new Scene.Planet.PlanetScene(), null);
                     }
-                    else if (this.class1.GetCDofWorld(0, 0).Contains(vector4))
+                    else if (this.class1.GetCDofWorld(0, 0).Contains(touchWorld))
                     {
                         // A race planet opens only for its own race and goes to the player's main
                         // city. Clicks on other races' planets do nothing.
@@ -170,14 +170,14 @@ namespace Scene.Space
                             Game.game.ChangeScene(new Scene.City.CityScene(), GameData.gameData.userData.MainCityID);
                         }
                     }
-                    else if (this.class2.GetCDofWorld(0, 0).Contains(vector4))
+                    else if (this.class2.GetCDofWorld(0, 0).Contains(touchWorld))
                     {
                         if (GameData.gameData.userData.Race == 2)
                         {
                             Game.game.ChangeScene(new Scene.City.CityScene(), GameData.gameData.userData.MainCityID);
                         }
                     }
-                    else if (this.class3.GetCDofWorld(0, 0).Contains(vector4) && (GameData.gameData.userData.Race == 3))
+                    else if (this.class3.GetCDofWorld(0, 0).Contains(touchWorld) && (GameData.gameData.userData.Race == 3))
                     {
                         Game.game.ChangeScene(new Scene.City.CityScene(), GameData.gameData.userData.MainCityID);
                     }

@@ -188,8 +188,7 @@ namespace Data {
                         this.OnEnterGameSucc(null);
                     }
                 } catch (Exception exception) {
-                    Exception err = exception;
-                    Debug.LogError(err);
+                    Debug.LogError(exception);
                     if (this.OnEnterGameFail != null) {
                         GameEventArgs _args = new GameEventArgs();
                         _args.message = "Login failed, please try again later.";
@@ -346,8 +345,7 @@ namespace Data {
                     }
                 }
                 catch (Exception exception) {
-                    Exception err = exception;
-                    Debug.LogError(err);
+                    Debug.LogError(exception);
                     if (this.OnEnterGameFail != null) {
                         GameEventArgs _args = new GameEventArgs();
                         _args.message = "Can't connect to Server!";
@@ -412,8 +410,7 @@ namespace Data {
                         }
                     }
                 } catch (Exception exception) {
-                    Exception err = exception;
-                    Debug.LogError(err);
+                    Debug.LogError(exception);
                     if (this.OnCreateUserRoleFail != null) {
                         GameEventArgs _args = new GameEventArgs();
                         _args.message = "Can't connect to Server!";
@@ -426,9 +423,9 @@ namespace Data {
             yield break;
         }
 
-        public string SendCmd(GameCmd cmd, bool lockC, params object[] cmddatas) {
+        public string SendCmd(GameCmd cmd, bool useCmdLock, params object[] cmddatas) {
             Debug.Log(cmd.ToString());
-            if (lockC && this.cmdLock) {
+            if (useCmdLock && this.cmdLock) {
                 Debug.Log("wait for last cmd");
                 return string.Empty;
             }
@@ -438,9 +435,9 @@ namespace Data {
                 while (--i >= 0) {
                     strs[i] = cmddatas[i].ToString();
                 }
-                string cmddata = string.Join("\x0014", strs);
+                string cmddata = string.Join(SplitChar, strs);
                 string serialno = this.GetSerialNO();
-                if (lockC) {
+                if (useCmdLock) {
                     this.cmdLock = true;
                     this._waitCmd = serialno;
                     Debug.Log("lock: " + this._waitCmd);
@@ -549,8 +546,7 @@ namespace Data {
                     }
                 }
             } catch (Exception exception) {
-                Exception err = exception;
-                Debug.LogError(err);
+                Debug.LogError(exception);
                 this.SysError++;
                 if (this.Logined && (this.userData != null)) {
                     if (cmd == GameCmd.My_AddPoint) {
@@ -658,10 +654,7 @@ namespace Data {
         }
 
         public string GetSerialNO() {
-            int num;
-            this.serialNO = (num = this.serialNO) + 1;
-            num = num;
-            return num.ToString();
+            return (this.serialNO++).ToString();
         }
 
         public void CityChanged(int cityID) {

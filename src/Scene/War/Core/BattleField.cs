@@ -77,10 +77,10 @@ namespace Scene.War.Core
                 // defender 100/100 gives 1.
                 warData.warResult = (attackerDefeat < 1 && defenderDefeat < 1) || attackerDefeat == defenderDefeat ? 0 : attackerDefeat == 0 ? 2 : defenderDefeat == 0 ? -2 : attackerDefeat < defenderDefeat ? 1 : -1;
 
-                List<UnitData> olist = new List<UnitData>(unitsData.Values);
+                List<UnitData> unitsByFightValue = new List<UnitData>(unitsData.Values);
                 // Sorts by FightValue, highest first, so revival spends the budget on the
                 // strongest unit types before the cheaper ones.
-                olist.Sort((UnitData x, UnitData y) => y.FightValue - x.FightValue);
+                unitsByFightValue.Sort((UnitData x, UnitData y) => y.FightValue - x.FightValue);
 
                 float reborn = attacker.recoverRate;
                 if (reborn > 0)
@@ -88,22 +88,22 @@ namespace Scene.War.Core
                     // The population budget is rounded up, so any loss with a positive rate
                     // revives at least something. Example: 7 lost at 0.2 gives ceil(1.4) = 2.
                     int n = Mathf.CeilToInt(warData.attackerData.popLost * reborn);
-                    foreach (UnitData sd in olist)
+                    foreach (UnitData sd in unitsByFightValue)
                     {
-                        BattleData.ArmyData.SoldierData asd = warData.attackerData.soldierDatas.Where(i => i.id == sd.ID).FirstOrDefault();
-                        if (asd != null)
+                        BattleData.ArmyData.SoldierData warSoldier = warData.attackerData.soldierDatas.Where(i => i.id == sd.ID).FirstOrDefault();
+                        if (warSoldier != null)
                         {
                             // At least one unit of each type that had losses is revived, even when
                             // n / Popu rounds to 0. The count is also capped by this type's own
                             // losses times the rate. Example: n = 10, Popu = 3, lost = 5, rate 0.5
                             // gives min(max(1, 3), ceil(2.5)) = 3, which uses 9 population and
                             // leaves n = 1. Because of the floor of 1, the total can overshoot n.
-                            int num = Mathf.Min(Math.Max(1, n / sd.Popu), Mathf.CeilToInt(asd.lost * reborn));
+                            int num = Mathf.Min(Math.Max(1, n / sd.Popu), Mathf.CeilToInt(warSoldier.lost * reborn));
                             // rebirth is only written when num is positive. A type with lost = 0
                             // gives ceil(0) = 0 and keeps whatever rebirth it already had.
                             if (num > 0)
                             {
-                                asd.rebirth = num;
+                                warSoldier.rebirth = num;
                             }
                             int pop = num * sd.Popu;
                             n -= pop;
@@ -118,15 +118,15 @@ namespace Scene.War.Core
                 if (reborn > 0)
                 {
                     int n = Mathf.CeilToInt(warData.defenderData.popLost * reborn);
-                    foreach (UnitData sd in olist)
+                    foreach (UnitData sd in unitsByFightValue)
                     {
-                        BattleData.ArmyData.SoldierData asd = warData.defenderData.soldierDatas.Where(i => i.id == sd.ID).FirstOrDefault();
-                        if (asd != null)
+                        BattleData.ArmyData.SoldierData warSoldier = warData.defenderData.soldierDatas.Where(i => i.id == sd.ID).FirstOrDefault();
+                        if (warSoldier != null)
                         {
-                            int num = Mathf.Min(Math.Max(1, n / sd.Popu), Mathf.CeilToInt(asd.lost * reborn));
+                            int num = Mathf.Min(Math.Max(1, n / sd.Popu), Mathf.CeilToInt(warSoldier.lost * reborn));
                             if (num > 0)
                             {
-                                asd.rebirth = num;
+                                warSoldier.rebirth = num;
                             }
                             int pop = num * sd.Popu;
                             n -= pop;
@@ -410,29 +410,29 @@ namespace Scene.War.Core
             // unit on either side can reach any enemy, the battle is marked done.
             if (!done && frame % 50 == 0)
             {
-                bool d = true;
+                bool noneCanReach = true;
                 UpdateCurAttacker(true);
                 foreach (Unit u in attacker.units)
                 {
                     if (HasTarget(u))
                     {
-                        d = false;
+                        noneCanReach = false;
                         break;
                     }
                 }
-                if (d)
+                if (noneCanReach)
                 {
                     UpdateCurAttacker(false);
                     foreach (Unit u in defender.units)
                     {
                         if (HasTarget(u))
                         {
-                            d = false;
+                            noneCanReach = false;
                             break;
                         }
                     }
                 }
-                done = d;
+                done = noneCanReach;
             }
             if (!done)
             {
@@ -458,12 +458,12 @@ namespace Scene.War.Core
 				if (w.data.damage == 0) {
 					break;
 				}
-				float d1 = 0f;
-				float d2 = 1f;
+				float bonusValue = 0f;
+				float bonusRate = 1f;
 
-				float d3 = 0f, d4 = 0f, d5 = 0f, d6 = 0f, d7 = 0f, d8 = 0f, d9 = 0f, d10 = 0f, d13 = 1f;
-				float ar1 = 0f, ar2 = 1f;
-				float ar3 = 0f, ar4 = 0f, ar5 = 0f, ar6 = 0f, ar7 = 0f, ar8 = 0f, ar9 = 0f, ar10 = 0f, ar13 = 1f;
+				float techAtkValue = 0f, techAtkRate = 0f, heroAtkValue = 0f, heroAtkRate = 0f, equipAtkValue = 0f, equipAtkRate = 0f, skillAtkValue = 0f, skillAtkRate = 0f, itemAtkRate = 1f;
+				float armorValue = 0f, armorRate = 1f;
+				float techDefValue = 0f, techDefRate = 0f, heroDefValue = 0f, heroDefRate = 0f, equipDefValue = 0f, equipDefRate = 0f, skillDefValue = 0f, skillDefRate = 0f, itemDefRate = 1f;
 
 				Buff.BaseType t;
 				// An attack buff applies if either its select rule matches the launcher or its
@@ -474,25 +474,25 @@ namespace Scene.War.Core
 						t = buff.baseType;
 						switch (t) {
 							case Buff.BaseType.Tech:
-								d3 += buff.value;
-								d4 += buff.rate;
+								techAtkValue += buff.value;
+								techAtkRate += buff.rate;
 								break;
 							case Buff.BaseType.Hero:
-								d5 += buff.value;
-								d6 += buff.rate;
+								heroAtkValue += buff.value;
+								heroAtkRate += buff.rate;
 								break;
 							case Buff.BaseType.Equip:
-								d7 += buff.value;
-								d8 += buff.rate;
+								equipAtkValue += buff.value;
+								equipAtkRate += buff.rate;
 								break;
 							case Buff.BaseType.Skill:
-								d9 += buff.value;
-								d10 += buff.rate;
+								skillAtkValue += buff.value;
+								skillAtkRate += buff.rate;
 								break;
 							case Buff.BaseType.Item:
 								// Item buffs only add to a multiplier that starts at 1, so an item
 								// rate of 0.2 scales the final power by 1.2.
-								d13 += buff.rate;
+								itemAtkRate += buff.rate;
 								break;
 						}
 					}
@@ -504,23 +504,23 @@ namespace Scene.War.Core
 						t = buff.baseType;
 						switch (t) {
 							case Buff.BaseType.Tech:
-								ar3 += buff.value;
-								ar4 += buff.rate;
+								techDefValue += buff.value;
+								techDefRate += buff.rate;
 								break;
 							case Buff.BaseType.Hero:
-								ar5 += buff.value;
-								ar6 += buff.rate;
+								heroDefValue += buff.value;
+								heroDefRate += buff.rate;
 								break;
 							case Buff.BaseType.Equip:
-								ar7 += buff.value;
-								ar8 += buff.rate;
+								equipDefValue += buff.value;
+								equipDefRate += buff.rate;
 								break;
 							case Buff.BaseType.Skill:
-								ar9 += buff.value;
-								ar10 += buff.rate;
+								skillDefValue += buff.value;
+								skillDefRate += buff.rate;
 								break;
 							case Buff.BaseType.Item:
-								ar13 += buff.rate;
+								itemDefRate += buff.rate;
 								break;
 						}
 					}
@@ -528,52 +528,52 @@ namespace Scene.War.Core
 
 				int m;
 				// A weapon bonus applies when its mask shares any bit with the target's type mask.
-				// Matching bonuses stack additively into a flat add (d1) and a rate that starts at
-				// 1 (d2).
+				// Matching bonuses stack additively into a flat add (bonusValue) and a rate that
+				// starts at 1 (bonusRate).
 				foreach (Bonus bonus in w.data.bonus) {
 					m = (int)bonus.mask;
 					if ((m & (int)target.typeMask) != 0) {
-						d1 += bonus.value;
-						d2 += bonus.rate;
+						bonusValue += bonus.value;
+						bonusRate += bonus.rate;
 					}
 				}
 				// Per-unit skill buffs are added to the same Skill totals as army-wide skill
 				// buffs.
 				foreach (Buff buff in b.launcher.skillBuffs) {
 					if (buff.CheckSelect(b.launcher) || buff.CheckTarget(target)) {
-						d9 += buff.value;
-						d10 += buff.rate;
+						skillAtkValue += buff.value;
+						skillAtkRate += buff.rate;
 					}
 				}
 				foreach (Buff buff in target.skillBuffs) {
 					if (buff.CheckSelect(target) || buff.CheckTarget(b.launcher)) {
-						ar9 += buff.value;
-						ar10 += buff.rate;
+						skillDefValue += buff.value;
+						skillDefRate += buff.rate;
 					}
 				}
 
 				///计算伤害
-				float atkAdd = d3 + d7 + d9;
-				float a1 = 1f + d4 + d8 + d10;
-				float b1 = ar3 + ar7 + ar9;
-				float b2 = 1f + ar4 + ar8 + ar10;
-				// Power is computed as ((damage + d1) * d2 * (1 + tech/equip/skill rates) +
-				// tech/equip/skill values), then scaled by (1 + hero rate), plus the hero value,
+				float atkAdd = techAtkValue + equipAtkValue + skillAtkValue;
+				float atkRate = 1f + techAtkRate + equipAtkRate + skillAtkRate;
+				float defAdd = techDefValue + equipDefValue + skillDefValue;
+				float defRate = 1f + techDefRate + equipDefRate + skillDefRate;
+				// Power is computed as ((damage + bonusValue) * bonusRate * (1 + tech/equip/skill
+				// rates) + tech/equip/skill values), then scaled by (1 + hero rate), plus the hero value,
 				// then multiplied by the item multiplier. Example: damage 100 with no buffs gives
 				// 100.
-				float power = (((w.data.damage + d1) * d2 * a1 + atkAdd) * (1 + d6) + d5) * d13;
+				float power = (((w.data.damage + bonusValue) * bonusRate * atkRate + atkAdd) * (1 + heroAtkRate) + heroAtkValue) * itemAtkRate;
 				// Combo count multiplies the hit ratio, so a bullet launched with combo 3 hits
 				// three times as hard.
 				ratio *= b.combo;
 				float factor = 1f;
-				// ar1 and ar2 stay at 0 and 1 in this method, so the base is armor * (1 + defence
-				// rates) + defence values, followed by the hero terms, the same as on the attack
-				// side.
-				float defense = ((target.armor + ar1) * ar2 * b2 + b1) * (1f + ar6) + ar5;
+				// armorValue and armorRate stay at 0 and 1 in this method, so the base is armor * (1 +
+				// defence rates) + defence values, followed by the hero terms, the same as on the
+				// attack side.
+				float defense = ((target.armor + armorValue) * armorRate * defRate + defAdd) * (1f + heroDefRate) + heroDefValue;
 				// Defence is divided by 100 and floored at 1, so armor only reduces damage above
 				// 100. Example: power 100 against armor 200 gives defense 2 and damage 50; against
 				// armor 50, defense 0.5 is raised to 1 and damage stays 100.
-				defense = defense * ar13 / 100;
+				defense = defense * itemDefRate / 100;
 				if (defense < 1) {
 					defense = 1;
 				}
@@ -675,10 +675,10 @@ namespace Scene.War.Core
                     {
                         UnitRemoved(new BFEventArgs(u));
                     }
-                    Unit ou = u.subUnits.Dequeue();
-                    if (ou.hp > 0)
+                    Unit subUnit = u.subUnits.Dequeue();
+                    if (subUnit.hp > 0)
                     {
-                        u.hp = ou.hp;
+                        u.hp = subUnit.hp;
                         break;
                     }
                 }
@@ -1453,11 +1453,11 @@ namespace Scene.War.Core
                 case Weapon.Type.Attack:
                 case Weapon.Type.Bomb:
                     Unit seeTarget1 = null;
-                    float d21 = float.MaxValue;
+                    float seeDist1 = float.MaxValue;
                     Unit seeTarget2 = null;
-                    float d22 = float.MaxValue;
+                    float seeDist2 = float.MaxValue;
                     Unit unseeTarget = null;
-                    float d23 = float.MaxValue;
+                    float unseeDist = float.MaxValue;
                     foreach (Unit u2 in curDefender.units)
                     {
                         if (u2 == without)
@@ -1467,22 +1467,22 @@ namespace Scene.War.Core
                         if (u.TouchAttackWithoutRange(u2))
                         {
                             float d = (u.x - u2.x) * (u.x - u2.x) + (u.y - u2.y) * (u.y - u2.y);
-                            if (d < d23)
+                            if (d < unseeDist)
                             {
                                 unseeTarget = u2;
-                                d23 = d;
+                                unseeDist = d;
                             }
-                            if (d < d22 && u.See(u2))
+                            if (d < seeDist2 && u.See(u2))
                             {
                                 seeTarget2 = u2;
-                                d22 = d;
+                                seeDist2 = d;
                             }
-                            if (d < d21 && !u2.IsAntiStealth && u.See(u2))
+                            if (d < seeDist1 && !u2.IsAntiStealth && u.See(u2))
                             {
                                 if (u2.target == u)
                                 {
                                     seeTarget1 = u2;
-                                    d21 = d;
+                                    seeDist1 = d;
                                 }
                             }
                         }
@@ -1501,23 +1501,23 @@ namespace Scene.War.Core
                     }
                     break;
                 case Weapon.Type.AntiStealth:
-                    Unit unValue = null;
-                    float und = float.MaxValue;
+                    Unit stealthTarget = null;
+                    float stealthDist = float.MaxValue;
                     foreach (Unit u2 in curDefender.units)
                     {
                         if (u2.Stealth)
                         {
                             float d = (u.x - u2.x) * (u.x - u2.x) + (u.y - u2.y) * (u.y - u2.y);
-                            if (d < und)
+                            if (d < stealthDist)
                             {
-                                unValue = u2;
-                                und = d;
+                                stealthTarget = u2;
+                                stealthDist = d;
                             }
                         }
                     }
-                    if (unValue != null)
+                    if (stealthTarget != null)
                     {
-                        return unValue;
+                        return stealthTarget;
                     }
                     break;
             }

@@ -371,10 +371,10 @@ namespace Scene.War
 #region 移动层
             if (enabled)
             {
-                // The name reads backwards: the flag is true when the touch is outside the exit
-                // button, so pressing exit never starts a drag.
-                bool inExit = !exitRect.Contains(Touch.position);
-                if (Touch.IsDown && inExit)
+                // The flag is true when the touch is outside the exit button, so pressing exit
+                // never starts a drag.
+                bool outsideExit = !exitRect.Contains(Touch.position);
+                if (Touch.IsDown && outsideExit)
                 {
                     doDrag = true;
                 }

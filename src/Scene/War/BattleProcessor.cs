@@ -17,7 +17,7 @@ namespace Scene.War
         global::Core.Timer timer;
         global::Core.Timer keepAlive;
 
-        Scene.War.Core.BattleField battleFeild;
+        Scene.War.Core.BattleField battleField;
         Data.Classes.BattleData warData;
         int calcTimeInterval;
         int defaultCalcTimeInterval;
@@ -33,7 +33,7 @@ namespace Scene.War
         }
         public void Start()
         {
-            battleFeild = new BattleField();
+            battleField = new BattleField();
 
             defaultCalcTimeInterval = GameData.gameData.envData.Params.WarCalcTimeLong * 1000;
             // A missing or zero WarCalcTimeLong falls back to 60 s.
@@ -75,7 +75,7 @@ namespace Scene.War
                 {
                     try
                     {
-                        gameover = battleFeild.Logic();
+                        gameover = battleField.Logic();
                     }
                     catch (Exception e)
                     {
@@ -96,7 +96,7 @@ namespace Scene.War
                 }
                 if (gameover)
                 {
-                    warData = battleFeild.Result;
+                    warData = battleField.Result;
                     UploadResult(warData);
                     warData = null;
                     OnTimer();
@@ -113,7 +113,7 @@ namespace Scene.War
             Debug.Log(GameCmd.War_Result);
 
             return GameData.gameData.SendCmd(GameCmd.War_Result, false,
-                                warData.WarID, battleFeild.version, warData.warResult, key, msg, Mathf.CeilToInt(frames / 30f) + 10);
+                                warData.WarID, battleField.version, warData.warResult, key, msg, Mathf.CeilToInt(frames / 30f) + 10);
         }
         void OnTimer()
         {
@@ -122,7 +122,7 @@ namespace Scene.War
             // The handler is removed only when a reply matches serialNo, so every request that
             // times out leaves one more subscription behind.
             Data.GameData.gameData.OnSendCmdReturn += new GameEventHandler(gameData_OnSendCmdReturn);
-             serialNo = GameData.gameData.SendCmd(GameCmd.War_Get, false, battleFeild.version);
+             serialNo = GameData.gameData.SendCmd(GameCmd.War_Get, false, battleField.version);
              keepAlive.Reset();
              keepAlive.Start();
         }
@@ -146,7 +146,7 @@ namespace Scene.War
 
                         timer.startTime = calcTimeInterval;
 
-                        battleFeild.Init(warData);
+                        battleField.Init(warData);
 
                         frames = 0;
                     }

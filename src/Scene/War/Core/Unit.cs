@@ -210,7 +210,7 @@ namespace Scene.War.Core {
                 /// so weapon must not be null here.
                 /// </summary>
                 public Unit Clone() {
-                        Unit unti = new Unit() {
+                        Unit clone = new Unit() {
                                 typeMask = typeMask,
                                 army = army,
                                 id = id,
@@ -226,7 +226,7 @@ namespace Scene.War.Core {
                                 weapon = weapon.clone(),
                         };
 
-                        return unti;
+                        return clone;
                 }
 
                 /// <summary>

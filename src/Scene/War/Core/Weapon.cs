@@ -134,9 +134,9 @@ namespace Scene.War.Core {
                 // An intervalTime of 0 counts as a single volley. As an example, lastTime 30 and
                 // interval 10 give 3 volleys; with attacks 7 that is 2 per volley and a ratio of
                 // 7/6, or about 1.17, which restores the lost remainder.
-                int aa = intervalTime != 0 ? Mathf.Max(1, lastTime / intervalTime) : 1;
-                attacksPerTimes = Mathf.Max(1, attacks / aa);
-                attacksPerTimesRatio = attacks / (float)(attacksPerTimes * aa * anchorCount);
+                int volleys = intervalTime != 0 ? Mathf.Max(1, lastTime / intervalTime) : 1;
+                attacksPerTimes = Mathf.Max(1, attacks / volleys);
+                attacksPerTimesRatio = attacks / (float)(attacksPerTimes * volleys * anchorCount);
 
                 switch (trackType) {
                     case TrackType.Hold:

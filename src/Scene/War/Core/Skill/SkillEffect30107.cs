@@ -52,8 +52,8 @@ namespace Scene.War.Core.Skill {
                         case State.Explode:
                             // Only the army opposite the caster is searched, so allies never get
                             // the buff.
-                            Army armyE = skill.skillManager.army.isAttacker ? battleField.defender : battleField.attacker;
-                            foreach (var u in armyE.units) {
+                            Army enemyArmy = skill.skillManager.army.isAttacker ? battleField.defender : battleField.attacker;
+                            foreach (var u in enemyArmy.units) {
                                 // The hit test adds the unit's body radius, so a unit whose edge
                                 // touches the circle counts; squared distances avoid a square
                                 // root.

@@ -44,8 +44,8 @@ namespace Scene.War.Core.Skill {
 
                     switch (curState) {
                         case State.Explode:
-                            Army armyE = skill.skillManager.army.isAttacker ? battleField.defender : battleField.attacker;
-                            foreach (var u in armyE.units) {
+                            Army enemyArmy = skill.skillManager.army.isAttacker ? battleField.defender : battleField.attacker;
+                            foreach (var u in enemyArmy.units) {
                                 if ((x - u.x) * (x - u.x) + (y - u.y) * (y - u.y) <= (u.r + radius) * (u.r + radius)) {
                                     u.skillBuffs.Add(buff);
                                     targets.Add(u);

@@ -272,8 +272,8 @@ public class Game : MonoBehaviour {
         
         GUITouch.Logic();
         
-        bool tutorialalContinue = TutorialManager.CheckOnGUI();
-        bool sceneEnable = tutorialalContinue && popupManager.Count == 0 && lockScreen == false;
+        bool tutorialContinue = TutorialManager.CheckOnGUI();
+        bool sceneEnable = tutorialContinue && popupManager.Count == 0 && lockScreen == false;
         GUI.skin.font = GUIStyles.midFont;
         // Reset before each layer so a layer that leaves GUI.enabled false does not disable the
         // next one.
@@ -286,7 +286,7 @@ public class Game : MonoBehaviour {
         broadcastUI.OnGUI(sceneEnable);
         GUI.enabled = true;
         // Popups stay usable while open; only the scene and broadcast are disabled by them.
-        popupManager.OnGUI(lockScreen == false && tutorialalContinue);
+        popupManager.OnGUI(lockScreen == false && tutorialContinue);
         GUI.enabled = true;
         // Drawn last so the tutorial layer sits above scenes and popups.
         TutorialManager.OnGUI();

@@ -56,7 +56,7 @@ namespace MyGUI
         #region static
         /// <summary>
         /// Set whenever TaskID takes a new value. Logic() rebuilds curScript only when this flag or
-        /// setpChanged is set, so a step's setup (popup, timer start) runs once per change and not
+        /// stepChanged is set, so a step's setup (popup, timer start) runs once per change and not
         /// every frame.
         /// </summary>
         private static bool IDChanged = false;
@@ -64,8 +64,8 @@ namespace MyGUI
         /// <summary>
         /// Assigning the same ID again is a no-op. This matters because Logic() writes TaskID from
         /// user data every frame; without the equality check the step would reset to 0
-        /// continuously. A real change also forces setp back to 0, which in turn raises
-        /// setpChanged.
+        /// continuously. A real change also forces step back to 0, which in turn raises
+        /// stepChanged.
         /// </summary>
         private static int TaskID
         {
@@ -75,7 +75,7 @@ namespace MyGUI
                 {
                     _taskID = value;
                     IDChanged = true;
-                    setp = 0;
+                    step = 0;
                 }
             }
             get
@@ -85,29 +85,29 @@ namespace MyGUI
         }
 
         /// <summary>
-        /// Raised by any change to setp. It stays raised until Logic() actually rebuilds curScript,
+        /// Raised by any change to step. It stays raised until Logic() actually rebuilds curScript,
         /// which only happens in the City or BattleField scene, so a change made elsewhere is
         /// applied on the first frame back in one of those scenes.
         /// </summary>
-        private static bool setpChanged = false;
-        private static int _setp = 0;
+        private static bool stepChanged = false;
+        private static int _step = 0;
         /// <summary>
         /// Index into the current task's step array. It only ever moves forward by one (or back to
         /// 0 via TaskID), and a value at or past the array length leaves curScript null.
         /// </summary>
-        private static int setp
+        private static int step
         {
             set
             {
-                if (_setp != value)
+                if (_step != value)
                 {
-                    _setp = value;
-                    setpChanged = true;
+                    _step = value;
+                    stepChanged = true;
                 }
             }
             get
             {
-                return _setp;
+                return _step;
             }
         }
 
@@ -772,12 +772,12 @@ namespace MyGUI
         }
 
         /// <summary>
-        /// setp is cleared before TaskID. If TaskID then changes, its setter sets setp to 0 again,
+        /// step is cleared before TaskID. If TaskID then changes, its setter sets step to 0 again,
         /// and either way both change flags are raised so the next Logic() re-reads the step.
         /// </summary>
         public static void Init()
         {
-            setp = 0;
+            step = 0;
             TaskID = 0;
             curScript = null;
         }
@@ -820,13 +820,13 @@ namespace MyGUI
             bool result = false;
             // Rebuild only on a change. Doing it every frame would add a new TutorialUI popup or
             // restart the timer on each frame.
-            if (IDChanged || setpChanged)
+            if (IDChanged || stepChanged)
             {
                 // The task is already finished before its first step runs, e.g. after reconnecting
                 // mid-tutorial. In that case it is submitted straight away instead of replaying
                 // the script, and curScript stays null, so input is not restricted while the reply
                 // is pending. The flags are cleared so the submit is sent only once.
-                if (setp == 0 && Data.GameData.gameData.userData.NewerTaskStatus == Data.Classes.TaskData.StatusType.Finsh)
+                if (step == 0 && Data.GameData.gameData.userData.NewerTaskStatus == Data.Classes.TaskData.StatusType.Finsh)
                 {
                     // A handler is added per send and removed by gameData_OnSendCmdReturn on the
                     // matching reply. Removing with a new delegate works because delegates compare
@@ -834,7 +834,7 @@ namespace MyGUI
                     Data.GameData.gameData.OnSendCmdReturn += new GameEventHandler(gameData_OnSendCmdReturn);
                     serialno = Data.GameData.gameData.SendCmd(GameCmd.My_NewerTaskSubmit, false);
                     IDChanged = false;
-                    setpChanged = false;
+                    stepChanged = false;
                     curScript = null;
                     timer.Reset();
                     timer.Start();
@@ -842,7 +842,7 @@ namespace MyGUI
                 else if (Game.game != null && Game.game.scene != null && (Game.game.scene.SceneName.Equals("City") || (Game.game.scene.SceneName.Equals("BattleField"))))
                 {
                     IDChanged = false;
-                    setpChanged = false;
+                    stepChanged = false;
                     curScript = null;
 
                     // A task ID without an entry here leaves curScript null, so the tutorial
@@ -852,7 +852,7 @@ namespace MyGUI
                     {
                         // Past the last step, curScript becomes null. This is the normal state
                         // after an end step has submitted and advanced.
-                        curScript = scriptlist.Length > setp ? scriptlist[setp] : null;
+                        curScript = scriptlist.Length > step ? scriptlist[step] : null;
                         if (curScript == null)
                         {
                             result = false;
@@ -866,13 +866,13 @@ namespace MyGUI
 
                             switch (curScript.type)
                             {
-                                // The popup advances setp through OnUIReturn when confirmed.
+                                // The popup advances step through OnUIReturn when confirmed.
                                 // Returning true lets the touch that opened it reach the popup.
                                 case TutorialScript.ScriptType.desc:
                                     Game.game.popupManager.AddPopup(new TutorialUI(curScript, new UIResult.Callback(OnUIReturn)));
                                     result = true;
                                     break;
-                                // Advances on the same frame. Because setp++ raises setpChanged,
+                                // Advances on the same frame. Because step++ raises stepChanged,
                                 // the following step is set up on the next frame, not in this
                                 // call.
                                 case TutorialScript.ScriptType.toNormal:
@@ -881,7 +881,7 @@ namespace MyGUI
                                     {
                                         (Game.game.scene as Scene.City.CityScene).ToNormal();
                                     }
-                                    setp++;
+                                    step++;
                                     break;
                                 // Opens the monster map only if it is not already open, so
                                 // re-entering this step never stacks a second copy.
@@ -891,7 +891,7 @@ namespace MyGUI
                                     {
                                         Game.game.popupManager.AddPopup(new MonsterMapUI2());
                                     }
-                                    setp++;
+                                    step++;
                                     break;
                                 // These wait steps arm the 15000 timer. Every case except end
                                 // stops it when its condition is met (end re-arms it on submit and
@@ -964,14 +964,14 @@ namespace MyGUI
                 {
                     case TutorialScript.ScriptType.end:
                         result = false;
-                        // Submits only once the server reports the task finished. setp++ moves
+                        // Submits only once the server reports the task finished. step++ moves
                         // past end, so the submit is sent once; the following frame finds null or,
                         // for the 920xx/930xx task 17 lists, a trailing toNormal.
                         if (Data.GameData.gameData.userData.NewerTaskStatus == Data.Classes.TaskData.StatusType.Finsh)
                         {
                             Data.GameData.gameData.OnSendCmdReturn += new GameEventHandler(gameData_OnSendCmdReturn);
                             serialno = Data.GameData.gameData.SendCmd(GameCmd.My_NewerTaskSubmit, false);
-                            setp++;
+                            step++;
                             timer.Reset();
                             timer.Start();
                         }
@@ -980,7 +980,7 @@ namespace MyGUI
                         result = false;
                         if (Data.GameData.gameData.userData.NewerTaskStatus == Data.Classes.TaskData.StatusType.Finsh)
                         {
-                            setp++;
+                            step++;
                             timer.Stop();
                         }
                         break;
@@ -990,14 +990,14 @@ namespace MyGUI
                         // moves on.
                         if (Scene.War.BattleFieldScene.complete)
                         {
-                            setp++;
+                            step++;
                         }
                         break;
                     case TutorialScript.ScriptType.waitHeroShopBoxComplete:
                         result = false;
                         if (HeroShopBox.complete)
                         {
-                            setp++;
+                            step++;
                             timer.Stop();
                         }
                         break;
@@ -1005,7 +1005,7 @@ namespace MyGUI
                         result = false;
                         if (HeroShopUI.complete)
                         {
-                            setp++;
+                            step++;
                             timer.Stop();
                         }
                         break;
@@ -1013,7 +1013,7 @@ namespace MyGUI
                         result = false;
                         if (MonsterMapUI2.msgShow)
                         {
-                            setp++;
+                            step++;
                             timer.Stop();
                         }
                         break;
@@ -1021,7 +1021,7 @@ namespace MyGUI
                         result = false;
                         if (MonsterMapUI2.mapShow)
                         {
-                            setp++;
+                            step++;
                         }
                         break;
                     // Scene-space tap check using raw Touch.position, unlike the button path,
@@ -1050,7 +1050,7 @@ namespace MyGUI
                                 if (curScript.rect.Contains(Touch.position))
                                 {
                                     result = true;
-                                    setp++;
+                                    step++;
                                 }
                             }
                             isMouseGoodDown = false;
@@ -1175,7 +1175,7 @@ namespace MyGUI
                     if (GUITouch.IsGUIRectClick(curScript.rect))
                     {
 
-                        setp++;
+                        step++;
                         isNoPinchResult = true;
                     }
                     else
@@ -1217,7 +1217,7 @@ namespace MyGUI
                             isMouseDown = false;
                             if (isMouseGoodDown && curScript.rect.Contains(GUI2X.ScreenToGUIPoint(GUITouch.position)))
                             {
-                                setp++;
+                                step++;
                                 buttonResult = true;
                             }
                             else
@@ -1236,13 +1236,13 @@ namespace MyGUI
 
         /// <summary>
         /// Only an OK from the description popup advances. Any other result leaves the same desc
-        /// step active, and since setp is unchanged no new popup is added.
+        /// step active, and since step is unchanged no new popup is added.
         /// </summary>
         private static void OnUIReturn(UIResult r)
         {
             if (r.cmd == UIResult.CMD.OK)
             {
-                setp++;
+                step++;
             }
         }
     }

@@ -38,40 +38,40 @@ namespace MyGUI
 			// friends added or removed later do not appear until a new window is opened.
 			this.friends = new List<UserData>(GameData.gameData.userData.Friends.Values);
 			this.friends.Sort();
-			HashSet<string> hashSet = new HashSet<string>();
-			bool flag = false;
-			HashSet<string> hashSet2 = new HashSet<string>();
+			HashSet<string> unknownGameCenterIDs = new HashSet<string>();
+			bool facebookFetchNeeded = false;
+			HashSet<string> unknownTwitterIDs = new HashSet<string>();
 			foreach (UserData current in this.friends)
 			{
 				if (!string.IsNullOrEmpty(current.GameCenterID) && !AccountData.gameCenter.friends.ContainsKey(current.GameCenterID))
 				{
-					hashSet.Add(current.GameCenterID);
+					unknownGameCenterIDs.Add(current.GameCenterID);
 				}
 				// Facebook is fetched as a whole friend list rather than by ID, so one unknown ID
 				// is enough to trigger the request and the rest of the scan skips the check.
-				if (!flag && !string.IsNullOrEmpty(current.FacebookID) && !AccountData.facebook.friends.ContainsKey(current.FacebookID))
+				if (!facebookFetchNeeded && !string.IsNullOrEmpty(current.FacebookID) && !AccountData.facebook.friends.ContainsKey(current.FacebookID))
 				{
-					flag = true;
+					facebookFetchNeeded = true;
 				}
 				if (!string.IsNullOrEmpty(current.TwitterID) && !AccountData.twitter.friends.ContainsKey(current.TwitterID))
 				{
-					hashSet2.Add(current.TwitterID);
+					unknownTwitterIDs.Add(current.TwitterID);
 				}
 			}
 			// Lookups run only for IDs not already cached and only when that service is logged in;
 			// names arriving later show up on a later frame because rows read the caches every
 			// draw.
-			if (hashSet.Count > 0 && AccountData.gameCenter.Logined)
+			if (unknownGameCenterIDs.Count > 0 && AccountData.gameCenter.Logined)
 			{
-				AccountData.gameCenter.GetFriendDatas(hashSet.ToArray<string>());
+				AccountData.gameCenter.GetFriendDatas(unknownGameCenterIDs.ToArray<string>());
 			}
-			if (flag && AccountData.facebook.Logined)
+			if (facebookFetchNeeded && AccountData.facebook.Logined)
 			{
 				AccountData.facebook.GetFriends(false);
 			}
-			if (hashSet2.Count > 0 && AccountData.twitter.Logined)
+			if (unknownTwitterIDs.Count > 0 && AccountData.twitter.Logined)
 			{
-				AccountData.twitter.GetFriendDatas(hashSet2.ToArray<string>());
+				AccountData.twitter.GetFriendDatas(unknownTwitterIDs.ToArray<string>());
 			}
 		}
 		protected override void OnWindow(bool enabled)

@@ -29,8 +29,8 @@ namespace MyGUI.Share
         private GUIStyle bg;
         private GUIStyle shadow;
 
-        private bool showF;
-        private bool showT;
+        private bool showFacebook;
+        private bool showTwitter;
         private bool saveFlag;
 
         string hintStr;
@@ -38,16 +38,16 @@ namespace MyGUI.Share
         int point;
 
         /// <summary>
-        /// Event share: text and reward come from the user event data for eventID, and showF and
-        /// showT choose which buttons appear.
+        /// Event share: text and reward come from the user event data for eventID, and
+        /// showFacebook and showTwitter choose which buttons appear.
         /// </summary>
-        public ShareUI(int ID, int eventID,bool showF,bool showT, UIResult.Callback callback)
+        public ShareUI(int ID, int eventID,bool showFacebook,bool showTwitter, UIResult.Callback callback)
         {
             this.callback = callback;
             this.ID = ID;
             this.eventID = eventID;
-            this.showF=showF;
-            this.showT = showT;
+            this.showFacebook=showFacebook;
+            this.showTwitter = showTwitter;
             saveFlag = true;
             Rect rect= new Rect();
             // The indexer gets the event entry for eventID; an ID it does not hold fails here
@@ -82,8 +82,8 @@ namespace MyGUI.Share
             Rect rect= new Rect();
             ID = 0;
             eventID = 0;
-            showF = true;
-            showT = true;
+            showFacebook = true;
+            showTwitter = true;
             saveFlag = false;
             point = GameData.gameData.envData.Params.DailySharePoint;
             shareStr = "I'm playing World of Star, It's a fun game, try it please, lte's play it together!";
@@ -162,7 +162,7 @@ namespace MyGUI.Share
                     }
                 }
             }
-            if (showT)
+            if (showTwitter)
             {
                 rect.x = rect.x - rect.width - 4;
                 // The leading spaces leave room for the icon drawn over the button.
@@ -188,7 +188,7 @@ namespace MyGUI.Share
                 // The icon is drawn after the button so it sits on top of it.
                 GUI2X.DrawTexture(new Rect(rect.x + 10, rect.y + 6, 20, 20), twitterIcon);
             }
-            if (showF)
+            if (showFacebook)
             {
                 rect.x = rect.x - rect.width - 4;
                 if (SoundButton.OnGUI(rect, "      Facebook", btnStyle))
@@ -280,7 +280,7 @@ namespace MyGUI.Share
                     {
                         // After a successful share that button disappears, so the same window
                         // cannot claim twice.
-                        showT = false;
+                        showTwitter = false;
                         int count = args.data.Element("UserDailyShare").Element("AddPoint").Int32Value();
                         // A success with zero points means the reward was not granted, so only
                         // success is shown.
@@ -305,7 +305,7 @@ namespace MyGUI.Share
                     SystemBtns.systemBtns.CheckShare(null);
                     if (args.code == "0")
                     {
-                        showF = false;
+                        showFacebook = false;
                         int count = args.data.Element("UserDailyShare").Element("AddPoint").Int32Value();
                         if (count>0)
                         {
@@ -331,7 +331,7 @@ namespace MyGUI.Share
                     }
                     if (args.code == "0")
                     {
-                        showF = false;
+                        showFacebook = false;
                         // Event replies put the points under UserEventShare/Point, unlike the
                         // daily reply's UserDailyShare/AddPoint.
                         int count = args.data.Element("UserEventShare").Element("Point").Int32Value();
@@ -359,7 +359,7 @@ namespace MyGUI.Share
                     }
                     if (args.code == "0")
                     {
-                        showT = false;
+                        showTwitter = false;
                         int count = args.data.Element("UserEventShare").Element("Point").Int32Value();
                         if(count>0)
                         {

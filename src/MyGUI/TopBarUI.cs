@@ -53,14 +53,14 @@ namespace MyGUI
             touchRect.width += 22;
             touchRect.height = 20;
 
-            int temp1 = cityData.GetItem(10001).Count;
-            int temp2 = cityData.GetResLimit(10001).Count;
+            int count = cityData.GetItem(10001).Count;
+            int limit = cityData.GetResLimit(10001).Count;
 
             // A count at or above its limit is drawn red, and the color is reset right after so
             // later labels are drawn white.
-            if (temp1 >= temp2) GUI.color = Color.red;
+            if (count >= limit) GUI.color = Color.red;
             GUI2X.Label(numRect, cityData.GetItem(10001).Count.ToString(), tileTextStyle);
-            if (temp1 >= temp2) GUI.color = Color.white;
+            if (count >= limit) GUI.color = Color.white;
 
             GUI2X.Label(limitRect, cityData.GetResLimit(10001).Count.ToString(), tileTextStyle);
 
@@ -81,12 +81,12 @@ namespace MyGUI
             touchRect.x += 57;
 
             //Item 10002
-            temp1 = cityData.GetItem(10002).Count;
-            temp2 = cityData.GetResLimit(10002).Count;
+            count = cityData.GetItem(10002).Count;
+            limit = cityData.GetResLimit(10002).Count;
 
-            if (temp1 >= temp2) GUI.color = Color.red;
+            if (count >= limit) GUI.color = Color.red;
             GUI2X.Label(numRect, cityData.GetItem(10002).Count.ToString(), tileTextStyle);
-            if (temp1 >= temp2) GUI.color = Color.white;
+            if (count >= limit) GUI.color = Color.white;
 
             GUI2X.Label(limitRect, cityData.GetResLimit(10002).Count.ToString(), tileTextStyle);
 
@@ -132,12 +132,12 @@ namespace MyGUI
             limitRect.x = numRect.x;
             touchRect.x += 57;
 
-            temp1 = cityData.Popu;
-            temp2 = cityData.MaxPopu;
+            count = cityData.Popu;
+            limit = cityData.MaxPopu;
 
-            if (temp1 >= temp2) GUI.color = Color.red;
+            if (count >= limit) GUI.color = Color.red;
             GUI2X.Label(numRect, cityData.Popu.ToString(), tileTextStyle);
-            if (temp1 >= temp2) GUI.color = Color.white;
+            if (count >= limit) GUI.color = Color.white;
 
             GUI2X.Label(limitRect, cityData.MaxPopu.ToString(), tileTextStyle);
 

@@ -53,7 +53,7 @@ namespace Scene.Login
         /// The window is 300 by 200 and centred on the screen; the register form adds 24 units to
         /// the height.
         /// </summary>
-        public HFLoginUI(Callback closeCallback, bool r) : base(new Rect((Game.screenWidth - 300) / 2, (Game.screenHeight - 200) / 2, 300, 200), "Cylero")
+        public HFLoginUI(Callback closeCallback, bool registerOnly) : base(new Rect((Game.screenWidth - 300) / 2, (Game.screenHeight - 200) / 2, 300, 200), "Cylero")
         {
             callback = closeCallback;
             textfieldStyle = new GUIStyle();
@@ -64,7 +64,7 @@ namespace Scene.Login
             textfieldStyle.border = new RectOffset(3, 3, 3, 3);
             textfieldStyle.padding = new RectOffset(4, 4, 0, 0);
             // Registration-only mode skips the login form and has no Cancel button back to it.
-            if (r) nextState2 = State2.RegisterOnly;
+            if (registerOnly) nextState2 = State2.RegisterOnly;
         }
 
         protected override void OnWindow(bool enabled)

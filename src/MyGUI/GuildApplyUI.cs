@@ -9,7 +9,7 @@ namespace MyGUI
 		private Rect lineRect;
 		private Rect joinRect;
 		private string serialNo;
-		private string str = string.Empty;
+		private string applyText = string.Empty;
 		private int guildID;
 		private GUIStyle textfieldStyle;
 		private GUIStyle textTitleStyle;
@@ -60,9 +60,9 @@ namespace MyGUI
 			GUI2X.Label(position, "Input message: ", this.textTitleStyle);
 			position.y += position.height + 4f;
 			position.height = this.lineRect.y - 4f - position.y;
-			this.str = GUI2X.TextField(position, this.str, this.textfieldStyle);
+			this.applyText = GUI2X.TextField(position, this.applyText, this.textfieldStyle);
 			// The message is capped at 50 characters by cutting the text after each edit.
-			this.str = ((this.str.Length <= 50) ? this.str : this.str.Substring(0, 50));
+			this.applyText = ((this.applyText.Length <= 50) ? this.applyText : this.applyText.Substring(0, 50));
 			GUI2X.Box(this.lineRect, string.Empty, this.lineStyle);
 			GUI2X.Box(this.blankRect, string.Empty, this.blankStyle);
 			GUI.enabled = enabled;
@@ -80,7 +80,7 @@ namespace MyGUI
 				this.serialNo = GameData.gameData.SendCmd(GameCmd.Guild_Add, true, new object[]
 				{
 					this.guildID,
-					this.str
+					this.applyText
 				});
 			}
 		}

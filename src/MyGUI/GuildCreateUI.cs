@@ -10,7 +10,7 @@ namespace MyGUI
 		private Rect lineRect;
 		private GUIStyle expendsStyle;
 		private string serialNo;
-		private string str = string.Empty;
+		private string guildName = string.Empty;
 		private GUIStyle textfieldStyle;
 		public GuildCreateUI()
 		{
@@ -57,7 +57,7 @@ namespace MyGUI
 			position2.height = 20f;
 			position2.y = 8f;
 			// The name field takes at most 10 characters.
-			this.str = GUI2X.TextField(position2, this.str, 10, this.textfieldStyle);
+			this.guildName = GUI2X.TextField(position2, this.guildName, 10, this.textfieldStyle);
 			GUI.enabled = true;
 			GUI2X.EndGroup();
 			position.x = 0f;
@@ -74,7 +74,7 @@ namespace MyGUI
 				this.Close();
 			}
 			// Create is clickable only when a name has been typed.
-			GUI.enabled = (enabled && this.str.Length > 0);
+			GUI.enabled = (enabled && this.guildName.Length > 0);
 			// Unlike the other guild windows, this one has no Close override, so a subscription
 			// stays in place if the window is closed before the reply arrives.
 			if (SoundButton.OnGUI(this.okRect, "Create", GUIStyles.button))
@@ -82,7 +82,7 @@ namespace MyGUI
 				GameData.gameData.OnSendCmdReturn += new GameEventHandler(this.On_Guild_New);
 				this.serialNo = GameData.gameData.SendCmd(GameCmd.Guild_New, true, new object[]
 				{
-					this.str
+					this.guildName
 				});
 			}
 		}

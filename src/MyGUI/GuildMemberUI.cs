@@ -104,9 +104,9 @@ namespace MyGUI
 			GUI.enabled = (enabled && GameData.gameData.userData.isGuildMaster && this.memberData.RoleID != GameData.gameData.userData.RoleID);
 			if (SoundButton.OnGUI(rect, "Transfer", GUIStyles.button) && !GameData.gameData.cmdLock)
 			{
-				int num = 200;
-				int num2 = 120;
-				MessageBox.Show(new Rect((float)((Game.screenWidth - num) / 2), (float)((Game.screenHeight - num2) / 2), (float)num, (float)num2), "Are you sure you want to transfer leadership?", this.memberData.RoleID, delegate(MessageBox.Result r)
+				int boxWidth = 200;
+				int boxHeight = 120;
+				MessageBox.Show(new Rect((float)((Game.screenWidth - boxWidth) / 2), (float)((Game.screenHeight - boxHeight) / 2), (float)boxWidth, (float)boxHeight), "Are you sure you want to transfer leadership?", this.memberData.RoleID, delegate(MessageBox.Result r)
 				{
 					if (r.result == "Yes")
 					{

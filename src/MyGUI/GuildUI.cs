@@ -282,14 +282,14 @@ namespace MyGUI
 		protected void BoxOnGUI (bool enabled)
 		{
 			GUI2X.BeginGroup (boxTitleRect, bannerStyle);
-			Rect rr = new Rect (16, 0, 100, boxTitleRect.height);
-			Rect rr2 = new Rect (rr.x + rr.width, 0, 60, boxTitleRect.height);
-			Rect rr3 = new Rect (rr2.x + rr2.width, 0, 100, boxTitleRect.height);
-			Rect rr4 = new Rect (rr3.x + rr3.width, 0, boxFrameRect.width - (rr3.x + rr3.width), boxTitleRect.height);
-			GUI2X.Label (rr, "Name", textStyleM);
-			GUI2X.Label (rr2, "Position", textStyleM);
-			GUI2X.Label (rr3, "Last Login", textStyleM);
-			GUI2X.Label (rr4, "Online", textStyleM);
+			Rect nameCol = new Rect (16, 0, 100, boxTitleRect.height);
+			Rect positionCol = new Rect (nameCol.x + nameCol.width, 0, 60, boxTitleRect.height);
+			Rect lastLoginCol = new Rect (positionCol.x + positionCol.width, 0, 100, boxTitleRect.height);
+			Rect onlineCol = new Rect (lastLoginCol.x + lastLoginCol.width, 0, boxFrameRect.width - (lastLoginCol.x + lastLoginCol.width), boxTitleRect.height);
+			GUI2X.Label (nameCol, "Name", textStyleM);
+			GUI2X.Label (positionCol, "Position", textStyleM);
+			GUI2X.Label (lastLoginCol, "Last Login", textStyleM);
+			GUI2X.Label (onlineCol, "Online", textStyleM);
 
 			GUI2X.EndGroup ();
 
@@ -305,18 +305,18 @@ namespace MyGUI
 					GUI2X.BeginGroup (r, frameStyle);
 					// Row cells reuse the header column rects with the row height, so the columns
 					// line up with the titles.
-					Rect rrr = new Rect (rr);
-					rrr.height = r.height;
-					Rect rrr2 = new Rect (rr2);
-					rrr2.height = r.height;
-					Rect rrr3 = new Rect (rr3);
-					rrr3.height = r.height;
-					Rect rrr4 = new Rect (rr4);
-					rrr4.height = r.height;
-					QualityLabel.OnGUI (rrr, data.RoleName, data.Quality, textStyleM);
-					GUI2X.Label (rrr2, data.GuildRightStr, textStyleM);
-					GUI2X.Label (rrr3, data.LastLogin.ToShortDateString (), textStyleM);
-					GUI2X.Label (rrr4, data.Online ? "ON" : "OFF", textStyleM);
+					Rect nameCell = new Rect (nameCol);
+					nameCell.height = r.height;
+					Rect positionCell = new Rect (positionCol);
+					positionCell.height = r.height;
+					Rect lastLoginCell = new Rect (lastLoginCol);
+					lastLoginCell.height = r.height;
+					Rect onlineCell = new Rect (onlineCol);
+					onlineCell.height = r.height;
+					QualityLabel.OnGUI (nameCell, data.RoleName, data.Quality, textStyleM);
+					GUI2X.Label (positionCell, data.GuildRightStr, textStyleM);
+					GUI2X.Label (lastLoginCell, data.LastLogin.ToShortDateString (), textStyleM);
+					GUI2X.Label (onlineCell, data.Online ? "ON" : "OFF", textStyleM);
 					GUI2X.EndGroup ();
 				}, blankStyle);
 			}
@@ -327,12 +327,12 @@ namespace MyGUI
 			GUI2X.BeginGroup (constructionRect);
 
 			Rect moneyRect=new Rect(0,0,constructionRect.width,34);
-			Rect mrl=new Rect(8,0,moneyRect.width-16,moneyRect.height);
-			Rect mrb=new Rect(moneyRect.width - 80 - 8, 4,80,26);
+			Rect rowLabelRect=new Rect(8,0,moneyRect.width-16,moneyRect.height);
+			Rect rowButtonRect=new Rect(moneyRect.width - 80 - 8, 4,80,26);
 			GUI2X.Box(moneyRect,string.Empty,frameStyle);
-			GUI2X.Label(mrl,"Gold: "+guildInfo.Money,textStyleL);
+			GUI2X.Label(rowLabelRect,"Gold: "+guildInfo.Money,textStyleL);
 			GUI.enabled=enabled;
-            if (SoundButton.OnGUI(mrb, "Donate", GUIStyles.button))
+            if (SoundButton.OnGUI(rowButtonRect, "Donate", GUIStyles.button))
             {
                 // itemID 0 marks a gold donation; MoneySliderCallback branches on it, so it must
                 // be set before the popup opens.
@@ -345,24 +345,24 @@ namespace MyGUI
 			foreach(IDCountData idc in guildInfo.Items)
 			{
 				moneyRect.y+=moneyRect.height+4;
-				mrl.y=moneyRect.y;
-				mrb.y=moneyRect.y+4;
+				rowLabelRect.y=moneyRect.y;
+				rowButtonRect.y=moneyRect.y+4;
 				ItemResData itemRes=null;
 				if(GameData.gameData.envData.ItemRes.TryGetValue(idc.ID,out itemRes))
 				{
 					GUI2X.Box(moneyRect,string.Empty,frameStyle);
-					GUI2X.Label(mrl,itemRes.Name+": "+idc.Count,textStyleL);
-					IDCountData ndc;
-					GameData.gameData.userData.Items.TryGetValue(idc.ID,out ndc);
+					GUI2X.Label(rowLabelRect,itemRes.Name+": "+idc.Count,textStyleL);
+					IDCountData ownItem;
+					GameData.gameData.userData.Items.TryGetValue(idc.ID,out ownItem);
 					// The item Donate button is disabled when the player has none of that item;
-					// ndc is read only when the button is clicked, by which point it is non-null.
-					GUI.enabled=enabled&&ndc!=null&&ndc.Count>0;
-                    if (SoundButton.OnGUI(mrb, "Donate", GUIStyles.button))
+					// ownItem is read only when the button is clicked, by which point it is non-null.
+					GUI.enabled=enabled&&ownItem!=null&&ownItem.Count>0;
+                    if (SoundButton.OnGUI(rowButtonRect, "Donate", GUIStyles.button))
                     {
                         // The clicked item is remembered for the callback; opening another popup
                         // before confirming would change which item is sent.
                         itemID = idc.ID;
-                        Game.game.popupManager.AddPopup(new GuildSliderUI(itemRes.Name, 0, ndc.Count, 1, MoneySliderCallback));
+                        Game.game.popupManager.AddPopup(new GuildSliderUI(itemRes.Name, 0, ownItem.Count, 1, MoneySliderCallback));
                     }
 				}
 				else
@@ -375,12 +375,12 @@ namespace MyGUI
 			}
 
 			moneyRect.y+=moneyRect.height+4;
-			mrl.y=moneyRect.y;
-			mrb.y=moneyRect.y+4;
+			rowLabelRect.y=moneyRect.y;
+			rowButtonRect.y=moneyRect.y+4;
 			GUI2X.Box(moneyRect,string.Empty,frameStyle);
-			GUI2X.Label(mrl,"Tax: "+guildInfo.Tax+"%",textStyleL);
+			GUI2X.Label(rowLabelRect,"Tax: "+guildInfo.Tax+"%",textStyleL);
 			GUI.enabled=enabled&&GameData.gameData.userData.isGuildAdmin;
-            if (SoundButton.OnGUI(mrb, "Config", GUIStyles.button))
+            if (SoundButton.OnGUI(rowButtonRect, "Config", GUIStyles.button))
             {
                 itemID = 0;
                 // Tax range is 0 to 30 percent in steps of 1.
@@ -391,9 +391,9 @@ namespace MyGUI
 			moneyRect.y+=moneyRect.height+4;
 			// The last box fills the remaining height of the construction area.
 			moneyRect.height = constructionRect.height - moneyRect.y;
-			mrl.y = moneyRect.y + 4;
-			mrl.height=moneyRect.height-8;
-			mrb.y = moneyRect.y + moneyRect.height - 26 - 8;
+			rowLabelRect.y = moneyRect.y + 4;
+			rowLabelRect.height=moneyRect.height-8;
+			rowButtonRect.y = moneyRect.y + moneyRect.height - 26 - 8;
 			string nextLevel="Guild Level: "+guildInfo.Level+"\nNext Level:";
 			nextLevel+="\n    Gold: "+guildInfo.LevelUp.Money;
 			foreach(IDCountData idc in guildInfo.LevelUp.Items)
@@ -405,19 +405,19 @@ namespace MyGUI
 				}
 			}
 			GUI2X.Box(moneyRect,string.Empty,frameStyle);
-			GUI2X.Label(mrl,nextLevel,nextLevelStyle);
+			GUI2X.Label(rowLabelRect,nextLevel,nextLevelStyle);
 			GUI.enabled=enabled&&GameData.gameData.userData.isGuildAdmin;
             // Level up is sent directly with no confirmation; admins only.
-            if (SoundButton.OnGUI(mrb, "LevelUp", GUIStyles.button) && !GameData.gameData.cmdLock)
+            if (SoundButton.OnGUI(rowButtonRect, "LevelUp", GUIStyles.button) && !GameData.gameData.cmdLock)
 			{
 				GameData.gameData.OnSendCmdReturn+=new GameEventHandler(On_Guild_LevelUp);
 				serialNo=GameData.gameData.SendCmd(GameCmd.Guild_LevelUp,true,guildInfo.GuildID);
 			}
 
 			// Places the Log button one row (30 pixels) above LevelUp.
-			mrb.y-=30;
+			rowButtonRect.y-=30;
 			GUI.enabled=enabled;
-            if (SoundButton.OnGUI(mrb, "Log", GUIStyles.button))
+            if (SoundButton.OnGUI(rowButtonRect, "Log", GUIStyles.button))
             {
                 Game.game.popupManager.AddPopup(new GuildLogUI());
             }

@@ -98,9 +98,9 @@ namespace MyGUI
         {
             // Defense needs a selected hero whose FightValue is positive, which means it has
             // troops, and a target city.
-            bool arg = enabled && selectedHero != null && selectedHero.FightValue > 0 && targetCity != null;
+            bool canDefend = enabled && selectedHero != null && selectedHero.FightValue > 0 && targetCity != null;
 
-            switch (OnGUI_Bottom(btns, new bool[] { arg, enabled}))
+            switch (OnGUI_Bottom(btns, new bool[] { canDefend, enabled}))
             {
                 case BTN_CLOSE:
                     Close();

@@ -116,47 +116,47 @@ namespace MyGUI
 				case ResType.Crystal:
 				{
 					ItemResData crystalRes = null;
-					int cId = 10001;
-					if (GameData.gameData.envData.ItemRes.TryGetValue (cId, out crystalRes))
+					int crystalID = 10001;
+					if (GameData.gameData.envData.ItemRes.TryGetValue (crystalID, out crystalRes))
 					{
-						int Crystal = 0;
+						int crystalAmount = 0;
 						string resName = crystalRes.Name;
 						CityData city = GameData.gameData.userData.CurCity;
 						foreach (BuildData build in city.Builds.Values)
 						{
-							if (build.AddResID == cId)
-								Crystal += Mathf.FloorToInt (build.AddResHour * city.ResCollRate / 100);
+							if (build.AddResID == crystalID)
+								crystalAmount += Mathf.FloorToInt (build.AddResHour * city.ResCollRate / 100);
 						}
 
 						new ConsumeUI (PointFuncData.FuncIDs.CrystalApply,
 							new Dictionary<string, string>
-						{ { "{quantity}", Crystal.ToString () }, { "{resName}", resName } },
-							null, city.CityID, cId).AddToPopup ();
+						{ { "{quantity}", crystalAmount.ToString () }, { "{resName}", resName } },
+							null, city.CityID, crystalID).AddToPopup ();
 					}
 				}
 					break;
 				case ResType.Gas:
 				{
 					ItemResData gasRes = null;
-					int gId = 10002;
-					if (GameData.gameData.envData.ItemRes.TryGetValue (gId, out gasRes))
+					int gasID = 10002;
+					if (GameData.gameData.envData.ItemRes.TryGetValue (gasID, out gasRes))
 					{
-						int Gas = 0;
+						int gasAmount = 0;
 						string resName = gasRes.Name;
 						CityData city = GameData.gameData.userData.CurCity;
 
 						foreach (BuildData build in city.Builds.Values)
 						{
-							if (build.AddResID == gId)
-								Gas += Mathf.FloorToInt (build.AddResHour * city.ResCollRate / 100);
+							if (build.AddResID == gasID)
+								gasAmount += Mathf.FloorToInt (build.AddResHour * city.ResCollRate / 100);
 						}
 
-						// Gas uses the same CrystalApply function id as Crystal. The resource id
+						// gasAmount uses the same CrystalApply function id as crystalAmount. The resource id
 						// passed in tells the two apart.
 						new ConsumeUI (PointFuncData.FuncIDs.CrystalApply,
 							new Dictionary<string, string>
-						{ { "{quantity}", Gas.ToString () }, { "{resName}", resName } },
-							null, city.CityID, gId).AddToPopup ();
+						{ { "{quantity}", gasAmount.ToString () }, { "{resName}", resName } },
+							null, city.CityID, gasID).AddToPopup ();
 					}
 				} break;
                 case ResType.C:

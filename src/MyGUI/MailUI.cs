@@ -146,19 +146,19 @@ namespace MyGUI
                     case BTN_SELECT_ALL:
                         // Select all acts as a toggle. If every listed mail is already selected,
                         // the selection is cleared. Otherwise every listed mail becomes selected.
-                        // With an empty list the flag stays true and the selection is just
+                        // With an empty list allSelected stays true and the selection is just
                         // cleared.
-                        bool flag = true;
+                        bool allSelected = true;
                         foreach (MailData item in mails)
                         {
                             if (!selectedMailIDs.Contains(item.ID))
                             {
-                                flag = false;
+                                allSelected = false;
                                 break;
                             }
                         }
                         selectedMailIDs.Clear();
-                        if (!flag)
+                        if (!allSelected)
                         {
                             foreach (MailData item in mails)
                             {

@@ -491,7 +491,7 @@ namespace MyGUI
 
                 // Stays true unless an enabled page button is held during this pass. It decides
                 // whether the debounce timer may run or must be reset.
-                bool flag = true;
+                bool noPageButtonHeld = true;
 
                 // The ">" button sits 4 from the right edge. The page label and "<" are placed
                 // relative to it: "<" sits 120 further left, and the label fills the 100 between
@@ -501,9 +501,9 @@ namespace MyGUI
                 GUI.enabled = enabled && curOrderDatas.NowPage < curOrderDatas.MaxPage;
                 if (GUI2X.RepeatButton(r3, ">", GUIStyles.button))
                 {
-                    // A held button is enabled here, so flag becomes false and the pending query
-                    // keeps waiting while the user is still stepping.
-                    flag = !GUI.enabled;
+                    // A held button is enabled here, so noPageButtonHeld becomes false and the
+                    // pending query keeps waiting while the user is still stepping.
+                    noPageButtonHeld = !GUI.enabled;
 
                     // The first press steps at once. Later steps while held wait on repeatTimer.
                     if (repeatTimer.started == false || repeatTimer.Logic())
@@ -533,7 +533,7 @@ namespace MyGUI
                 GUI.enabled = enabled && curOrderDatas.NowPage > 1;
                 if (GUI2X.RepeatButton(r3, "<", GUIStyles.button))
                 {
-                    flag = !GUI.enabled;
+                    noPageButtonHeld = !GUI.enabled;
 
                     if (repeatTimer.started == false || repeatTimer.Logic())
                     {
@@ -557,7 +557,7 @@ namespace MyGUI
                 // Once released, and only if a step happened (repeatTimer running), the debounce
                 // countdown starts once. While a button is held it is reset, so the countdown
                 // begins only after the last release.
-                if (flag)
+                if (noPageButtonHeld)
                 {
                     if (timer.started == false && repeatTimer.started)
                     {

@@ -227,12 +227,12 @@ namespace MyGUI
                         }
                             warData = battleField.Result;
                             GameData.gameData.OnSendCmdReturn += gameData_OnWarResult;
-                            string attMin, defMin;
-                            warData.ResultString(out attMin, out defMin);
+                            string attackerResult, defenderResult;
+                            warData.ResultString(out attackerResult, out defenderResult);
                             // The last argument is i/30, using integer division before the cast,
                             // plus 10. For example, 95 steps gives 3 + 10 = 13. The reply serial
                             // replaces sn, so only gameData_OnWarResult matches from now on.
-                            sn = GameData.gameData.SendCmd(GameCmd.War_AttackDemonResult, true, warData.WarID, battleField.version, warData.warResult, attMin, defMin,(int)Mathf.CeilToInt((float)(i/30)) + 10);
+                            sn = GameData.gameData.SendCmd(GameCmd.War_AttackDemonResult, true, warData.WarID, battleField.version, warData.warResult, attackerResult, defenderResult,(int)Mathf.CeilToInt((float)(i/30)) + 10);
                     }
                     else
                     {

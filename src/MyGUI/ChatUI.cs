@@ -310,11 +310,11 @@ namespace MyGUI
         {
             base.OnWindow(enabled);
 
-            bool enabled3 = enabled && !targetMenu.Visible;
+            bool enabledNoMenu = enabled && !targetMenu.Visible;
 
             Rect rect = new Rect(0, 0, client.width, 16 + 4);
             GUI2X.BeginGroup(rect);
-            GUI.enabled = enabled3;
+            GUI.enabled = enabledNoMenu;
             Rect r = new Rect(0, 0, 80, rect.height);
 
             if (SoundToggle.OnGUI(r, selectedTab == Tab.All, Tab.All.ToString(), GUIStyles.button))
@@ -345,8 +345,8 @@ namespace MyGUI
             {
                 // A 10x10 hit area lying 150 px left of the language label and one row above it
                 // opens the language picker.
-                Rect rr = new Rect(r.x - 150, r.y - 24 - 4, 10, 10);
-                if (rr.Contains(GUI2X.ScreenToGUIPoint(GUITouch.position)))
+                Rect pickerRect = new Rect(r.x - 150, r.y - 24 - 4, 10, 10);
+                if (pickerRect.Contains(GUI2X.ScreenToGUIPoint(GUITouch.position)))
                 {
                     new SelectTransLanUI((lan) =>
                     {
@@ -368,7 +368,7 @@ namespace MyGUI
             // 4 px gap on each side.
             rect.height = client.height - rect.y - 24 - 4;
 
-            if (enabled3)
+            if (enabledNoMenu)
             {
                 if (GUITouch.IsDown)
                 {
@@ -421,8 +421,8 @@ namespace MyGUI
             }
             else
             {
-                float rr = curMsgs.oy + ContentHeight;
-                if (rr <= r2.height)
+                float contentBottom = curMsgs.oy + ContentHeight;
+                if (contentBottom <= r2.height)
                 {
                     curMsgs.bootom = true;
                 }
@@ -492,20 +492,20 @@ namespace MyGUI
             rect.y = client.height - 24;
             rect.height = 24;
             GUI2X.BeginGroup(rect);
-            GUI.enabled = enabled3;
+            GUI.enabled = enabledNoMenu;
             r = new Rect(0, 0, 80, rect.height);
-            int c = 0;
-            IDCountData cd;
+            int worldChatCount = 0;
+            IDCountData worldChatItem;
             if (curTarget == Target.World)
             {
                 // Item 10651 is counted here as the world-chat allowance. Its count is shown on
                 // the target button and checked before a world message is sent.
-                if (GameData.gameData.userData.Items.TryGetValue(10651, out cd))
+                if (GameData.gameData.userData.Items.TryGetValue(10651, out worldChatItem))
                 {
-                    c = cd.Count;
+                    worldChatCount = worldChatItem.Count;
                 }
             }
-            if (SoundButton.OnGUI(r, curTarget == Target.Private ? targetName : curTarget == Target.World ? curTarget.ToString() + " (" + c + ")" : curTarget.ToString(), GUIStyles.button))
+            if (SoundButton.OnGUI(r, curTarget == Target.Private ? targetName : curTarget == Target.World ? curTarget.ToString() + " (" + worldChatCount + ")" : curTarget.ToString(), GUIStyles.button))
             {
                 targetMenu.Visible = true;
             }
@@ -551,7 +551,7 @@ namespace MyGUI
                         GameData.gameData.SendCmd(GameCmd.My_EquipNew, false, equipid);
                         inputText = string.Empty;
                     }
-                    else if (curTarget == Target.World && c == 0)
+                    else if (curTarget == Target.World && worldChatCount == 0)
                     {
                         new ConsumeUI(PointFuncData.FuncIDs.Buy_WorldChat, null).AddToPopup();
                     }

@@ -431,18 +431,18 @@ namespace Data.Classes
 
 		public void ResultString (out string aRestString, out string dRestString)
 		{
-			var args = attackerData;
+			var army = attackerData;
 			aRestString = string.Join(",", new string[]{
-				args.roleID.ToString(),
-				args.heroID.ToString(),
-				args.hp.ToString(),
+				army.roleID.ToString(),
+				army.heroID.ToString(),
+				army.hp.ToString(),
 				0.ToString(),
-				args.mp.ToString()
+				army.mp.ToString()
 			});
 			aRestString += ": ";
 			List<string> soldierList = new List<string>();
 			List<string> rebirthList = new List<string>();
-			foreach (var i in args.soldierDatas) {
+			foreach (var i in army.soldierDatas) {
 				soldierList.Add(string.Join(",", new string[]{
 					i.id.ToString(),
 					i.lost.ToString()
@@ -458,18 +458,18 @@ namespace Data.Classes
 			aRestString += ": ";
 			aRestString += string.Join("|", rebirthList.ToArray());
 			
-			args = defenderData;
+			army = defenderData;
 			dRestString = string.Join(",", new string[]{
-				args.roleID.ToString(),
-				args.heroID.ToString(),
-				args.hp.ToString(),
+				army.roleID.ToString(),
+				army.heroID.ToString(),
+				army.hp.ToString(),
 				0.ToString(),
-				args.mp.ToString()
+				army.mp.ToString()
 			});
 			dRestString += ": ";
 			soldierList.Clear();
 			rebirthList.Clear();
-			foreach (var i in args.soldierDatas) {
+			foreach (var i in army.soldierDatas) {
 				soldierList.Add(string.Join(",", new string[]{
 					i.id.ToString(),
 					i.lost.ToString()

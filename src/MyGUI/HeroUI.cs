@@ -580,39 +580,39 @@ namespace MyGUI
 
             // The index is checked against the array bounds before reading, because it can be -1
             // or larger than the hero's slot array.
-            var soldierTest = selectedSoldierIndex >= 0 && selectedSoldierIndex < heroData.Soldiers.Length ? heroData.Soldiers[selectedSoldierIndex] : null;
+            var selectedSlot = selectedSoldierIndex >= 0 && selectedSoldierIndex < heroData.Soldiers.Length ? heroData.Soldiers[selectedSoldierIndex] : null;
             // selectedSoldier is replaced only when the slot has a unit. For an empty slot it
             // keeps the value the box list set, which is null.
-            if (soldierTest != null)
-                GameData.gameData.envData.SoldierRes.TryGetValue(soldierTest.ID, out selectedSoldier);
+            if (selectedSlot != null)
+                GameData.gameData.envData.SoldierRes.TryGetValue(selectedSlot.ID, out selectedSoldier);
             GUI.enabled = true;
             GUI2X.BeginGroup(soldierDataRect, bannerStyle);
             {
                 if (selectedSoldier != null)
                 {
-                    Rect dc = new Rect(8, 4, soldierDataRect.width - 16, 14);
-                    GUI2X.Label(dc, selectedSoldier.Name, textStyleL);
-                    dc.y += dc.height;
-                    GUI2X.Label(dc, "HP: ", textStyleL);
-                    GUI2X.Label(dc, selectedSoldier.HP.ToString(), textStyleR);
-                    dc.y += dc.height;
-                    GUI2X.Label(dc, "Damage: ", textStyleL);
-                    GUI2X.Label(dc, selectedSoldier.Damage.ToString(), textStyleR);
-                    dc.y += dc.height;
-                    GUI2X.Label(dc, "Armor: ", textStyleL);
-                    GUI2X.Label(dc, selectedSoldier.Armor.ToString(), textStyleR);
-                    dc.y += dc.height;
-                    GUI2X.Label(dc, "Target: ", textStyleL);
-                    GUI2X.Label(dc, selectedSoldier.attackTypeStr.ToString(), textStyleR);
-                    dc.y += dc.height;
-                    GUI2X.Label(dc, "Range: ", textStyleL);
-                    GUI2X.Label(dc, selectedSoldier.Range.ToString(), textStyleR);
-                    dc.y += dc.height;
-                    GUI2X.Label(dc, "Load: ", textStyleL);
-                    GUI2X.Label(dc, selectedSoldier.Bear.ToString(), textStyleR);
-                    dc.y += dc.height;
-                    GUI2X.Label(dc, "Sup: ", textStyleL);
-                    GUI2X.Label(dc, selectedSoldier.Popu.ToString(), textStyleR);
+                    Rect rowRect = new Rect(8, 4, soldierDataRect.width - 16, 14);
+                    GUI2X.Label(rowRect, selectedSoldier.Name, textStyleL);
+                    rowRect.y += rowRect.height;
+                    GUI2X.Label(rowRect, "HP: ", textStyleL);
+                    GUI2X.Label(rowRect, selectedSoldier.HP.ToString(), textStyleR);
+                    rowRect.y += rowRect.height;
+                    GUI2X.Label(rowRect, "Damage: ", textStyleL);
+                    GUI2X.Label(rowRect, selectedSoldier.Damage.ToString(), textStyleR);
+                    rowRect.y += rowRect.height;
+                    GUI2X.Label(rowRect, "Armor: ", textStyleL);
+                    GUI2X.Label(rowRect, selectedSoldier.Armor.ToString(), textStyleR);
+                    rowRect.y += rowRect.height;
+                    GUI2X.Label(rowRect, "Target: ", textStyleL);
+                    GUI2X.Label(rowRect, selectedSoldier.attackTypeStr.ToString(), textStyleR);
+                    rowRect.y += rowRect.height;
+                    GUI2X.Label(rowRect, "Range: ", textStyleL);
+                    GUI2X.Label(rowRect, selectedSoldier.Range.ToString(), textStyleR);
+                    rowRect.y += rowRect.height;
+                    GUI2X.Label(rowRect, "Load: ", textStyleL);
+                    GUI2X.Label(rowRect, selectedSoldier.Bear.ToString(), textStyleR);
+                    rowRect.y += rowRect.height;
+                    GUI2X.Label(rowRect, "Sup: ", textStyleL);
+                    GUI2X.Label(rowRect, selectedSoldier.Popu.ToString(), textStyleR);
                 }
             }
             GUI2X.EndGroup();
@@ -620,17 +620,17 @@ namespace MyGUI
             {
                 if (heroData != null)
                 {
-                    Rect dc = new Rect(8, 4, soldierDataRect.width - 16, 14);
-                    QualityLabel.OnGUI(dc, heroData.HeroName + "(Lv: " + heroData.Level + ")", heroData.Quality, textStyleL);
-                    dc.y += dc.height;
-                    GUI2X.Label(dc, "Sup: ", textStyleL);
-                    GUI2X.Label(dc, heroData.Popu + "/" + heroData.MaxPopu, textStyleR);
-                    dc.y += dc.height;
-                    GUI2X.Label(dc, "Str: ", textStyleL);
-                    GUI2X.Label(dc, heroData.FightValue.ToString(), textStyleR);
-                    dc.y += dc.height;
-                    GUI2X.Label(dc, "Load: ", textStyleL);
-                    GUI2X.Label(dc, heroData.MaxBear.ToString(), textStyleR);
+                    Rect rowRect = new Rect(8, 4, soldierDataRect.width - 16, 14);
+                    QualityLabel.OnGUI(rowRect, heroData.HeroName + "(Lv: " + heroData.Level + ")", heroData.Quality, textStyleL);
+                    rowRect.y += rowRect.height;
+                    GUI2X.Label(rowRect, "Sup: ", textStyleL);
+                    GUI2X.Label(rowRect, heroData.Popu + "/" + heroData.MaxPopu, textStyleR);
+                    rowRect.y += rowRect.height;
+                    GUI2X.Label(rowRect, "Str: ", textStyleL);
+                    GUI2X.Label(rowRect, heroData.FightValue.ToString(), textStyleR);
+                    rowRect.y += rowRect.height;
+                    GUI2X.Label(rowRect, "Load: ", textStyleL);
+                    GUI2X.Label(rowRect, heroData.MaxBear.ToString(), textStyleR);
                 }
             }
             GUI2X.EndGroup();
@@ -704,7 +704,7 @@ namespace MyGUI
                 float equipHeight = 40;
                 Rect r = new Rect(0, 0, boxFrameRect.width, equipHeight);
                 float iconW = 32;
-                Rect c2 = new Rect(4, 4, iconW, iconW);
+                Rect iconRect = new Rect(4, 4, iconW, iconW);
                 Rect labelRect = new Rect(40, 4, r.width - 44, iconW);
                 // There are always five rows. Rows below SoldierPosCount are open slots; the rest
                 // are locked, and clicking one offers to buy more unit slots.
@@ -739,7 +739,7 @@ namespace MyGUI
                                 selectedSoldier = soldierRes;
                             }
                             GUI.enabled = true;
-                            soldierIcon.OnGUI_No(enabled, c2, soldier.ID, i, soldier.Count);
+                            soldierIcon.OnGUI_No(enabled, iconRect, soldier.ID, i, soldier.Count);
                             GUI2X.Label(labelRect, soldierRes.Name, textStyleM);
                             GUI2X.EndGroup();
                         }
@@ -763,7 +763,7 @@ namespace MyGUI
                                 selectedSoldierIndex = i;
                                 selectedSoldier = null;
                             }
-                            soldierIcon.OnGUI_Empty(c2, i);
+                            soldierIcon.OnGUI_Empty(iconRect, i);
                             GUI2X.Label(labelRect, "Empty", textStyleM);
                             GUI2X.EndGroup();
                         }
@@ -777,7 +777,7 @@ namespace MyGUI
                             Game.game.popupManager.AddPopup(new ConsumeUI(PointFuncData.FuncIDs.Hero_MoreUnitGrid, MoreUnitGridCallback, cityID, heroID));
                         }
                         GUI2X.BeginGroup(r, frameStyle);
-                        soldierIcon.OnGUI_Lock(c2);
+                        soldierIcon.OnGUI_Lock(iconRect);
                         GUI2X.Label(labelRect, "Lock", textStyleM);
                         GUI2X.EndGroup();
                     }
@@ -812,7 +812,7 @@ namespace MyGUI
                 float equipHeight = 40;
                 Rect r = new Rect(0, 0, boxFrameRect.width, equipHeight);
                 float iconW = 32;
-                Rect c2 = new Rect(4, 4, iconW, iconW);
+                Rect iconRect = new Rect(4, 4, iconW, iconW);
                 Rect labelRect = new Rect(40, 4, r.width - 44, iconW);
                 // There are always three skill rows. Rows past Skills.Length are locked, and
                 // clicking one offers to buy more skill slots.
@@ -844,7 +844,7 @@ namespace MyGUI
                             }
                             // Empty skill rows reuse the empty equipment icon with the fixed index
                             // 10.
-                            equipIcon.OnGUI_Empty(c2, 10);
+                            equipIcon.OnGUI_Empty(iconRect, 10);
                             GUI2X.Label(labelRect, "Empty", textStyleM);
                             GUI2X.EndGroup();
                         }
@@ -868,7 +868,7 @@ namespace MyGUI
                                 selectSkillIndex = i;
                                 selectedSkill = skill;
                             }
-                            equipIcon.OnGUI(c2, skill.ResID, skill.Quality);
+                            equipIcon.OnGUI(iconRect, skill.ResID, skill.Quality);
                             QualityLabel.OnGUI(labelRect, skill.ResData.Name, skill.Quality, textStyleM);
                             GUI2X.EndGroup();
                         }
@@ -886,7 +886,7 @@ namespace MyGUI
                                 }, cityID, heroID));
                         }
                         GUI2X.BeginGroup(r, frameStyle);
-                        equipIcon.OnGUI_Lock(c2);
+                        equipIcon.OnGUI_Lock(iconRect);
                         GUI2X.Label(labelRect, "Lock", textStyleM);
                         GUI2X.EndGroup();
                     }

@@ -105,7 +105,7 @@ public static class Program
 		Frames(frames);
 	}
 
-	static float F(string s)
+	static float ParseFloat(string s)
 	{
 		return float.Parse(s, CultureInfo.InvariantCulture);
 	}
@@ -135,18 +135,18 @@ public static class Program
 					}
 					break;
 				case "tap":
-					Mouse(F(a[0]), F(a[1]), false, 1);
-					Mouse(F(a[0]), F(a[1]), true, 2);
-					Mouse(F(a[0]), F(a[1]), false, 1);
+					Mouse(ParseFloat(a[0]), ParseFloat(a[1]), false, 1);
+					Mouse(ParseFloat(a[0]), ParseFloat(a[1]), true, 2);
+					Mouse(ParseFloat(a[0]), ParseFloat(a[1]), false, 1);
 					break;
 				case "drag":
-					Mouse(F(a[0]), F(a[1]), false, 1);
-					Mouse(F(a[0]), F(a[1]), true, 1);
+					Mouse(ParseFloat(a[0]), ParseFloat(a[1]), false, 1);
+					Mouse(ParseFloat(a[0]), ParseFloat(a[1]), true, 1);
 					for (int i = 1; i <= 10; i++)
 					{
-						Mouse(F(a[0]) + (F(a[2]) - F(a[0])) * i / 10, F(a[1]) + (F(a[3]) - F(a[1])) * i / 10, true, 1);
+						Mouse(ParseFloat(a[0]) + (ParseFloat(a[2]) - ParseFloat(a[0])) * i / 10, ParseFloat(a[1]) + (ParseFloat(a[3]) - ParseFloat(a[1])) * i / 10, true, 1);
 					}
-					Mouse(F(a[2]), F(a[3]), false, 1);
+					Mouse(ParseFloat(a[2]), ParseFloat(a[3]), false, 1);
 					break;
 				case "type":
 					string[] t = rest.Split(new char[] { ' ' }, 2);

@@ -421,8 +421,8 @@ namespace Scene.City
             lockSprDic = new Dictionary<int, Sprite2D>(32);
 
             List<Sprite2D> newSprList = new List<Sprite2D>(32);
-            int testX = 50;
-            int testY = 50;
+            int fallbackX = 50;
+            int fallbackY = 50;
             foreach (Data.Classes.BuildData buildData in cityData.Builds.Values)
             {
                 Data.Classes.BuildData item = buildData;
@@ -449,23 +449,23 @@ namespace Scene.City
                     baseSpr.mouseEnabled = false;
                     baseSpr.visible = false;
 
-                    Vector2 spr = basePosDic[postion];
-                    buildSpr.X = spr.x;
-                    buildSpr.Y = spr.y;
+                    Vector2 basePos = basePosDic[postion];
+                    buildSpr.X = basePos.x;
+                    buildSpr.Y = basePos.y;
 
                     newSprList.Add(buildSpr);
                     builderSprDic.Add(buildSpr.data.ID, buildSpr);
                 }
                 else
                 {
-                    buildSpr.X = testX;
-                    buildSpr.Y = testY;
+                    buildSpr.X = fallbackX;
+                    buildSpr.Y = fallbackY;
 
                     newSprList.Add(buildSpr);
                     builderSprDic.Add(buildSpr.data.ID, buildSpr);
 
-                    testX += 40;
-                    testY += 20;
+                    fallbackX += 40;
+                    fallbackY += 20;
                 }
                 // While a build is still under construction or waiting to start, it shows no
                 // upgrade, research, training or resource marker.
@@ -1309,10 +1309,10 @@ namespace Scene.City
 
                 if (e.code == "0")
                 {
-                    var sda = e.data.Element("CollectRes");
-                    int buildID = sda.Element("BuildID").Int32Value();
-                    int resID = sda.Element("AddResID").Int32Value();
-                    int addRes = sda.Element("AddResCount").Int32Value();
+                    var collectRes = e.data.Element("CollectRes");
+                    int buildID = collectRes.Element("BuildID").Int32Value();
+                    int resID = collectRes.Element("AddResID").Int32Value();
+                    int addRes = collectRes.Element("AddResCount").Int32Value();
 
                     BuildingSpr res;
                     

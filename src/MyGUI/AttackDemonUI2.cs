@@ -232,7 +232,7 @@ namespace MyGUI
                             // The last argument is i/30, using integer division before the cast,
                             // plus 10. For example, 95 steps gives 3 + 10 = 13. The reply serial
                             // replaces sn, so only gameData_OnWarResult matches from now on.
-                            sn = GameData.gameData.SendCmd(GameCmd.War_AttackDemonResult, true, warData.WarID, battleField.version, warData.warResult, attackerResult, defenderResult,(int)Mathf.CeilToInt((float)(i/30)) + 10);
+                            sn = GameData.gameData.SendCmd(GameCmd.War_AttackDemonResult, true, warData.WarID, battleField.version, warData.warResult, attackerResult, defenderResult,Mathf.CeilToInt((float)(i/30)) + 10);
                     }
                     else
                     {

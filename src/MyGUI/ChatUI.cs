@@ -456,7 +456,7 @@ namespace MyGUI
             {
                 // The thumb scales with the visible share of the content. A 200 px view with 500
                 // px of content gives an 80 px thumb; at oy -300 its top sits at 120.
-                GUI2X.Box(new Rect(r2.xMax - 6, r2.y + (-curMsgs.oy * r2.height / ContentHeight), 6, (float)r2.height * r2.height / ContentHeight), string.Empty, vsBarStyle);
+                GUI2X.Box(new Rect(r2.xMax - 6, r2.y + (-curMsgs.oy * r2.height / ContentHeight), 6, r2.height * r2.height / ContentHeight), string.Empty, vsBarStyle);
             }
 
             GUI2X.EndGroup();

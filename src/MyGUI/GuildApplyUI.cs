@@ -19,8 +19,8 @@ namespace MyGUI
 			Rect rect = default(Rect);
 			rect.width = 280f;
 			rect.height = 180f;
-			rect.x = (float)Mathf.FloorToInt(((float)Game.screenWidth - rect.width) / 2f);
-			rect.y = (float)Mathf.FloorToInt(((float)Game.screenHeight - rect.height) / 2f);
+			rect.x = Mathf.FloorToInt((Game.screenWidth - rect.width) / 2f);
+			rect.y = Mathf.FloorToInt((Game.screenHeight - rect.height) / 2f);
 			this.Init(rect, "Join Guild");
 		}
 		/// <summary>

@@ -46,8 +46,8 @@ namespace MyGUI
 			Rect rect = default(Rect);
 			rect.width = (float)Game.screenWidth;
 			rect.height = (float)Game.screenHeight;
-			rect.x = (float)Mathf.FloorToInt(((float)Game.screenWidth - rect.width) / 2f);
-			rect.y = (float)Mathf.FloorToInt(((float)Game.screenHeight - rect.height) / 2f);
+			rect.x = Mathf.FloorToInt((Game.screenWidth - rect.width) / 2f);
+			rect.y = Mathf.FloorToInt((Game.screenHeight - rect.height) / 2f);
 			this.Init(rect, "Guild Log");
 			// The log is requested right away and again every 15 seconds while the window is
 			// drawn, timed from the last request rather than the last reply.

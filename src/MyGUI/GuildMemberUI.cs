@@ -18,8 +18,8 @@ namespace MyGUI
 			Rect rect = default(Rect);
 			rect.width = 280f;
 			rect.height = 220f;
-			rect.x = (float)Mathf.FloorToInt(((float)Game.screenWidth - rect.width) / 2f);
-			rect.y = (float)Mathf.FloorToInt(((float)Game.screenHeight - rect.height) / 2f);
+			rect.x = Mathf.FloorToInt((Game.screenWidth - rect.width) / 2f);
+			rect.y = Mathf.FloorToInt((Game.screenHeight - rect.height) / 2f);
 			this.Init(rect, memberData.RoleName);
 		}
 		protected override void Init(Rect rect, string title)
@@ -106,7 +106,7 @@ namespace MyGUI
 			{
 				int boxWidth = 200;
 				int boxHeight = 120;
-				MessageBox.Show(new Rect((float)((Game.screenWidth - boxWidth) / 2), (float)((Game.screenHeight - boxHeight) / 2), (float)boxWidth, (float)boxHeight), "Are you sure you want to transfer leadership?", this.memberData.RoleID, delegate(MessageBox.Result r)
+				MessageBox.Show(new Rect((Game.screenWidth - boxWidth) / 2, (Game.screenHeight - boxHeight) / 2, boxWidth, boxHeight), "Are you sure you want to transfer leadership?", this.memberData.RoleID, delegate(MessageBox.Result r)
 				{
 					if (r.result == "Yes")
 					{

@@ -17,8 +17,8 @@ namespace MyGUI
 			Rect rect = default(Rect);
 			rect.width = 350f;
 			rect.height = 240f;
-			rect.x = (float)Mathf.FloorToInt(((float)Game.screenWidth - rect.width) / 2f);
-			rect.y = (float)Mathf.FloorToInt(((float)Game.screenHeight - rect.height) / 2f);
+			rect.x = Mathf.FloorToInt((Game.screenWidth - rect.width) / 2f);
+			rect.y = Mathf.FloorToInt((Game.screenHeight - rect.height) / 2f);
 			this.notice = notice;
 			this.Init(rect, "Notice Edit");
 		}

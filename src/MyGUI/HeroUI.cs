@@ -1293,7 +1293,7 @@ namespace MyGUI
                     // The cancel reply may carry an Exp or a Money element, depending on which
                     // training was recalled. A plain march recall carries neither, so no message
                     // box appears.
-                    XElement result = ((XContainer)e.data).Element("HeroActionCancel");
+                    XElement result = e.data.Element("HeroActionCancel");
                     if(result != null)
                     {
                         XElement exp = result.Element("Exp");
@@ -1365,7 +1365,7 @@ namespace MyGUI
                 GameData.gameData.OnSendCmdReturn -= On_My_HeroFormationSet;
                 if (e.code == "0")
                 {
-                    XElement eHeroFormation = ((XContainer)e.data).Element("HeroFormation");
+                    XElement eHeroFormation = e.data.Element("HeroFormation");
                     // The formation is applied only when the reply's HeroID matches the hero
                     // shown, so a reply for another hero cannot overwrite this hero's formation.
                     if (eHeroFormation != null && eHeroFormation.ElementOrDefault("HeroID").Int32Value() == heroData.HeroID)

@@ -96,8 +96,8 @@ namespace MyGUI
             rect.width = Game.screenWidth;
             rect.height = Game.screenHeight;
             // The window fills the screen, so both centering offsets work out to 0.
-            rect.x = Mathf.FloorToInt(((float)Game.screenWidth - (float)rect.width) / 2F);
-            rect.y = Mathf.FloorToInt(((float)Game.screenHeight - (float)rect.height) / 2F);
+            rect.x = Mathf.FloorToInt((Game.screenWidth - rect.width) / 2F);
+            rect.y = Mathf.FloorToInt((Game.screenHeight - rect.height) / 2F);
             
             
             

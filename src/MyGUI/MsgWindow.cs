@@ -38,7 +38,7 @@ namespace MyGUI
         /// space, so a 480x320 screen places the box at (140,100).
         /// </summary>
         public MsgWindow(string content, object args, Callback callback, string[] btns)
-            : this(new Rect((float)((Game.screenWidth - 200) >> 1), (float)((Game.screenHeight -  120) >> 1), 200, 120), content, args, callback, btns)
+            : this(new Rect((Game.screenWidth - 200) >> 1, (Game.screenHeight -  120) >> 1, 200, 120), content, args, callback, btns)
         {
         }
 

@@ -248,7 +248,7 @@ namespace MyGUI
                     {
                         // A reply without AddPoint/Point leaves point at 0, and the message box
                         // just closes.
-                        point = ((XContainer)e.data).Element("AddPoint").Element("Point").Int32Value();
+                        point = e.data.Element("AddPoint").Element("Point").Int32Value();
                     }
                     catch (System.Exception)
                     {

@@ -755,7 +755,7 @@ namespace MyGUI
         {
             bgStyle.normal.background = (Texture2D)Resources.Load("tutorial/bg1");
             bgStyle.border = new RectOffset(10, 10, 10, 10);
-            timer = new Timer((int)(15 * 1000), 1);
+            timer = new Timer(15 * 1000, 1);
 
             // Subscribes for the process lifetime; the static class is never unsubscribed, so the
             // reset hook stays live across scene changes.

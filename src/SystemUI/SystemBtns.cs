@@ -207,7 +207,7 @@ namespace SystemUI {
             if (args.cmd == GameCmd.My_GetLastDailyShareTime) {
                 GameData.gameData.OnSendCmdReturn -= gameData_OnSendCmdReturn;
 
-                DateTime d = DateTime.Parse(((XContainer)args.data).Element("LastDailyShareTime").Element("Time").StringValue());
+                DateTime d = DateTime.Parse(args.data.Element("LastDailyShareTime").Element("Time").StringValue());
                 if ((GameData.gameData.ServerTime.Date - d.Date).TotalDays >= GameData.gameData.envData.Params.DailyShareGap) {
                     shareVisible = true;
                 } else {

@@ -111,7 +111,7 @@ namespace Scene.Planet
             this.baseBtnStyle.overflow = new RectOffset(4, 3, 4, 2);
             // Bottom-left button that cycles through the player's own cities. The y value leaves a
             // 2 px margin under a 36 px button.
-            this.baseRect = new Rect(116f, (float)(Game.screenHeight - 36 - 2), 36f, 36f);
+            this.baseRect = new Rect(116f, Game.screenHeight - 36 - 2, 36f, 36f);
             GameData.gameData.OnSendCmdReturn += new GameEventHandler(this.OnLoadPlanetDataSendCmdReturn);
             GameData.gameData.OnSendCmdReturn += new GameEventHandler(this.OnLoadCityDataSendCmdReturn);
             this.stage = new BigStage(new BigStage.GridLRCallback(this.OnLoadGrid), new BigStage.GridLRCallback(this.OnReleaseGrid));
@@ -446,9 +446,9 @@ namespace Scene.Planet
         private void OnLoadGrid(int id)
         {
             Debug.Log("OnLoadGrid:" + id);
-            // Grid ids are offset by 0x2710 (10000) to form section ids. MapIDToGrid in Logic
+            // Grid ids are offset by 10000 to form section ids. MapIDToGrid in Logic
             // converts them back.
-            id += 0x2710;
+            id += 10000;
             // A section is requested only once. It stays cached even after the stage releases the
             // grid.
             if (!this.cityDatas.ContainsKey(id))
@@ -534,7 +534,7 @@ namespace Scene.Planet
                     }
                 }
             }
-            this.miniMap.OnGUI(new Rect((float)(Game.screenWidth - 100), 0x1c, 100f, 100f), 1, this.stage);
+            this.miniMap.OnGUI(new Rect(Game.screenWidth - 100, 28, 100f, 100f), 1, this.stage);
             this.topBar.OnGUI(enabled, (this.cityInfo == null) ? new Rect() : this.cityInfo.rect);
             SystemBtns.systemBtns.OnGUI(enabled, (this.cityInfo == null) ? new Rect() : this.cityInfo.rect, new SystemBtns.Callback(this.OnSysExit));
             GUI.enabled = enabled;

@@ -64,7 +64,7 @@ namespace Scene.War
                 {
                     // Only code "0" is treated as success; the payload is expected to be an XML
                     // container holding a War element.
-                    data = new Data.Classes.BattleData(((XContainer)e.data).Element("War"));
+                    data = new Data.Classes.BattleData(e.data.Element("War"));
                 }
             }
         }

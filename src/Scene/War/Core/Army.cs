@@ -297,7 +297,7 @@ namespace Scene.War.Core
 			// Each soldier type is split into groups of about soldierTotal/50 soldiers, which
 			// keeps the number of groups near maxUnitCount. Example: 200 soldiers gives a
 			// groupSize of 4, and fewer than 50 soldiers gives a groupSize of 1.
-			float groupSize = Mathf.Max(1f, (float)soldierTotal / 50f);
+			float groupSize = Mathf.Max(1f, (float)soldierTotal / maxUnitCount);
 			FormationData formationData = null;
 			formationData = this.armyData.formation;
 			if (formationData == null)
@@ -313,7 +313,7 @@ namespace Scene.War.Core
 					UnitData unitData;
 					if (unitsData.TryGetValue(soldier.id, out unitData))
 					{
-						int groupCount = Mathf.CeilToInt((float)soldier.count / groupSize);
+						int groupCount = Mathf.CeilToInt(soldier.count / groupSize);
 						List<Vector2> positions = new List<Vector2>();
 						for (int row = 0; row < 5; row++)
 						{
@@ -324,7 +324,7 @@ namespace Scene.War.Core
 								// fractions.
 								if (formationData.Data[row][col] > 0 && formationData.Data[row][col] == soldier.pos)
 								{
-									positions.Add(new Vector2(0.1f + 0.2f * (float)col, 0.1f + 0.2f * (float)row));
+									positions.Add(new Vector2(0.1f + 0.2f * col, 0.1f + 0.2f * row));
 								}
 							}
 						}
@@ -449,7 +449,7 @@ namespace Scene.War.Core
 		{
 			// Positions are mirrored for the defender. 430 and 460 are the field width and height
 			// used throughout.
-			pX = 430f * (this.isAttacker ? pX : (1f - pX));
+			pX = BattleField.formationWidth * (this.isAttacker ? pX : (1f - pX));
 			int index = lvs.Count;
 			foreach (int level in lvs)
 			{
@@ -457,11 +457,11 @@ namespace Scene.War.Core
 				unit.Init(this, o);
 				this.ApplyHpAR(unit);
 				// Damage grows by 20% per level above 1. Example: level 3 gives 1.44× damage.
-				unit.weapon.data.damage *= Mathf.Pow(1.2f, (float)(level - 1));
+				unit.weapon.data.damage *= Mathf.Pow(1.2f, level - 1);
 				unit.x = pX;
 				// Towers of one id are spread evenly along the field height. Example: 3 towers sit
 				// at 3/4, 2/4 and 1/4 of 460.
-				unit.y = (float)index * (1f / ((float)lvs.Count + 1f)) * 460f;
+				unit.y = (float)index * (1f / ((float)lvs.Count + 1f)) * BattleField.formationHeight;
 				this.units.Add(unit);
 				index--;
 			}
@@ -473,9 +473,9 @@ namespace Scene.War.Core
 				p.x = 1f - p.x;
 			}
 			Unit unit = this.GetUnit(o);
-			p = new Vector2(430f * p.x, 460f * p.y);
+			p = new Vector2(BattleField.formationWidth * p.x, BattleField.formationHeight * p.y);
 			float radius = 0f;
-			float startAngle = (float)this.random.NextMax(360) * 0.0174532924f;
+			float startAngle = this.random.NextMax(360) * 0.0174532924f;
 			float angle = startAngle;
 			float step = 6.28318548f;
 			while (count > 0)
@@ -514,7 +514,7 @@ namespace Scene.War.Core
 		}
 		private bool TouchUnits(Unit u)
 		{
-			if (u.x < 0f || u.x >= 430f || u.y < 0f || u.y >= 460f)
+			if (u.x < 0f || u.x >= BattleField.formationWidth || u.y < 0f || u.y >= BattleField.formationHeight)
 			{
 				return true;
 			}

@@ -1115,7 +1115,7 @@ namespace Scene.War.Core
                             u.Movs();
                             // Crossing the field midline (x = 480) ends the blind advance and
                             // switches to targeted movement even when no enemy is in reach.
-                            if ((u.army.isAttacker && u.x > 960 / 2) || (!u.army.isAttacker && u.x < 960 / 2))
+                            if ((u.army.isAttacker && u.x > battleFieldWidth / 2) || (!u.army.isAttacker && u.x < battleFieldWidth / 2))
                             {
                                 u.nextState = Unit.State.TargetMov;
                             }

@@ -114,8 +114,6 @@ namespace MyGUI
 
         protected override void OnGUI_Btns(bool enabled)
         {
-            // This computed flag is unused; the same condition is written out again inline below.
-            bool enable = enabled && selectedHero != null && selectedHero.FightValue > 0 && targetCity != null;
             switch (OnGUI_Bottom(btns, enabled && selectedHero != null && selectedHero.FightValue > 0 && targetCity != null,enabled))
             {
                 case BTN_CLOSE:

@@ -195,7 +195,6 @@ namespace MyGUI
 
         public delegate void Callback(string name);
 
-        static Dictionary<string, int> lookup;
 
         public ChatTargetUI(string name, Callback callback)
             : base(new Rect((Game.screenWidth-240)/2, (Game.screenHeight-140)/2, 240,140), "Chat with")

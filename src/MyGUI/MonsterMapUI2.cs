@@ -552,7 +552,6 @@ namespace MyGUI
         /// </summary>
         private Texture2D pathIcon = (Texture2D)Resources.Load("stage/map/path", typeof(Texture2D));
 
-        private static Dictionary<string, int> jq;
 
         /// <summary>
         /// Fills the whole screen and takes the start stage from the current task state.
@@ -848,31 +847,6 @@ namespace MyGUI
             "Close"
         };
 
-        /// <summary>
-        /// Same sequence as the inline callback in OnWindow.
-        /// </summary>
-        private void jr(BattleData data)
-        {
-            msgShow = true;
-            MsgWindow msgBox = null;
-            ChangeStage();
-            msgBox = MsgWindow.Show("A battle in progress!", null, delegate(MsgWindow.Result result)
-            {
-                msgShow = false;
-
-                Game.game.popupManager.Remove(msgBox);
-
-                if (result.result == "View")
-                {
-                    Game.game.PushScene(new Scene.War.BattleFieldScene(), data);
-                }
-                warData = data;
-            }, new string[]
-			{
-				"View",
-				BTN_CLOSE
-			});
-        }
         private HeroIcon heroIcon = new HeroIcon();
     }
 }

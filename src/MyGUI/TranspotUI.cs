@@ -442,8 +442,6 @@ namespace MyGUI
 
         protected void OnGUI_Btns(bool enabled)
         {
-            // Assigned but not used; the button flags are written out inline below.
-            bool canDist = enabled && selectedHero != null && selectedHero.FightValue > 0 && targetCity != null;
             // Enabled flags follow btns order: Transport needs a hero, a target and a load above
             // zero, Dispatch needs a hero and a target, and Close needs only enabled.
             switch (OnGUI_Bottom(btns, new bool[] { enabled && selectedHero != null && curLoad > 0 && targetCity != null, enabled && selectedHero != null && targetCity != null, enabled }))

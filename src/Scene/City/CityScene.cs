@@ -1352,6 +1352,5 @@ namespace Scene.City
             new Vector2 (2, 2), new Vector2 (1, 5), new Vector2 (1, 4), new Vector2 (1, 3), 
             new Vector2 (6, 3), new Vector2 (6, 2), new Vector2 (6, 1), new Vector2 (5, 2),
         };
-        static Dictionary<String, int> pp;
     }
 }

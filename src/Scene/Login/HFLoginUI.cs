@@ -45,8 +45,6 @@ namespace Scene.Login
         private float deltaHeight;
         private Callback callback;
 
-        static Dictionary<string, int> pq;
-        static Dictionary<string, int> pr;
 
         public HFLoginUI(Callback closeCallback) : this(closeCallback, false) { }
         /// <summary>

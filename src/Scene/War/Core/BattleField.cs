@@ -985,7 +985,6 @@ namespace Scene.War.Core
                 u.weapon.cdTimer--;
             }
 
-            Unit target2 = null;
             bool moved = false;
             do
             {
@@ -997,9 +996,7 @@ namespace Scene.War.Core
                     switch (u.curState)
                     {
                         case Unit.State.Init:
-                            // target2 is never assigned in this method, so every lookup here falls
-                            // through to GetTarget.
-                            Unit target = target2 != null ? target2 : GetTarget(u);
+                            Unit target = GetTarget(u);
                             u.target = target;
                             if (target != null)
                             {
@@ -1085,7 +1082,7 @@ namespace Scene.War.Core
                         // values 1, 5, 9 and so on.
                         if ((u.timer & 3) == 1)
                         {
-                            Unit target = target2 != null ? target2 : GetTarget(u);
+                            Unit target = GetTarget(u);
                             u.target = target;
                             if (target != null && u.See(target))
                             {
@@ -1106,7 +1103,7 @@ namespace Scene.War.Core
                                 u.nextState = Unit.State.TargetMov;
                                 break;
                             }
-                            u.target = target2 != null ? target2 : GetTarget(u);
+                            u.target = GetTarget(u);
                         }
 
                         if (!moved)
@@ -1124,7 +1121,7 @@ namespace Scene.War.Core
                     case Unit.State.TargetMov:
                         if (TargetLost(u) || TargetOutOfRange(u))
                         {
-                            Unit target = target2 != null ? target2 : GetTarget(u);
+                            Unit target = GetTarget(u);
                             if (target != null)
                             {
                                 u.target = target;
@@ -1137,7 +1134,7 @@ namespace Scene.War.Core
                         }
                         else if ((u.timer & 15) == 0)
                         {
-                            Unit target = target2 != null ? target2 : GetTarget(u);
+                            Unit target = GetTarget(u);
                             // Every 16 frames, the unit switches to an enemy that is currently
                             // attacking it, so units answer whoever is hitting them.
                             if (target != null && target.target == u && target.IsAttacking)
@@ -1265,7 +1262,7 @@ namespace Scene.War.Core
                     case Unit.State.Cooldown:
                         if ((u.timer & 15) == 0)
                         {
-                            Unit target = target2 != null ? target2 : GetTarget(u);
+                            Unit target = GetTarget(u);
                             if (target != null && target.target == u && target.IsAttacking)
                             {
                                 u.target = target;

@@ -15,7 +15,6 @@ namespace Scene.War.Core {
 
         public float speed;
 
-        private static Dictionary<string, int> rg;
 
         public WarHeroData(XElement xml) {
             if (xml != null) {

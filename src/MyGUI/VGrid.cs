@@ -23,12 +23,12 @@ namespace MyGUI
         /// </summary>
         public void OnGUI<T>(bool enabled, Rect r, List<T> datas, OnGUI_Item<T> onGUI_Item, GUIStyle blankStyle)
         {
-            int width = Mathf.FloorToInt(r.width / (itemWidth + hGap));
+            int columns = Mathf.FloorToInt(r.width / (itemWidth + hGap));
             // One more column is allowed when the last item fits without its trailing gap: width
             // 250, item 80, gap 10 gives 2 full columns, and the 70 left over is not enough, so it
             // stays 2.
-            int addY = r.width - width * (itemWidth + hGap) >= itemWidth ? 1 : 0;
-            width = Mathf.Max(width + addY, 1);
+            int extraColumn = r.width - columns * (itemWidth + hGap) >= itemWidth ? 1 : 0;
+            columns = Mathf.Max(columns + extraColumn, 1);
 
             List<List<T>> newDatas = new List<List<T>>();
             List<T> newData = null;
@@ -36,7 +36,7 @@ namespace MyGUI
             {
                 // At least one column is used; if r is narrower than one item, each row holds one
                 // item.
-                if (count % width == 0)
+                if (count % columns == 0)
                 {
                     if (newData != null)
                     {

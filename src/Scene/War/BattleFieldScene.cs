@@ -474,15 +474,15 @@ namespace Scene.War
             num.X = Game.screenWidth / 2 - 18;
             // Draws three digits of frame / 30. Example: frame 4530 gives 151, shown as 1, 5, 5 −
             // 4 … i.e. digits 1, 5, 1, each 18 px apart.
-            int t = frame / 30;
-            int b = 100;
+            int seconds = frame / 30;
+            int divisor = 100;
             for (int i = 0; i < 3; i++)
             {
-                num.curFrame = t / b;
+                num.curFrame = seconds / divisor;
                 num.Render(Matrix4x4.identity);
                 num.X += 18;
-                t %= b;
-                b /= 10;
+                seconds %= divisor;
+                divisor /= 10;
             }
         }
 

@@ -38,8 +38,7 @@ namespace Data
             IEnumerable<XElement> xnodes;
             if (string.IsNullOrEmpty(rowName))
             {
-                IEnumerable<XElement> x = xml.Elements();
-                xnodes = x;
+                xnodes = xml.Elements();
             }
             else
             {
@@ -113,8 +112,7 @@ namespace Data
             IEnumerable<XElement> xnodes;
             if (string.IsNullOrEmpty(rowName))
             {
-                IEnumerable<XElement> x = xml.Elements();
-                xnodes = x;
+                xnodes = xml.Elements();
             }
             else
             {

@@ -35,7 +35,10 @@ namespace Tests
         public void ATimerKeepsTimeAtSixtyFramesASecond()
         {
             // 1000 ms is 60 frames of 16.7 ms; the part of a millisecond each frame leaves over
-            // still counts, so the timer fires on the frame after.
+            // still counts, so the timer fires on the frame after. The clock starts at 0, as a
+            // game does: the earlier tests' thousands of seconds leave a float clock too coarse.
+            float before = Time.time;
+            Time.Step(-before);
             Core.Timer timer = new Core.Timer(1000);
             timer.Start();
             int frames = 0;
@@ -44,6 +47,7 @@ namespace Tests
                 Time.Step(1 / 60f);
                 frames++;
             } while (!timer.Logic() && frames < 100);
+            Time.Step(before);
             Assert.InRange(frames, 60, 61);
         }
 

@@ -139,6 +139,11 @@ namespace Tests
         {
             City("tap 768 196", "tap 700 280", "click Upgrade");
             Assert.Contains("button 794 280 142 40 Complete\n", GameHarness.Screen);
+            // A tech researched to its maximum level is listed at that level.
+            City();
+            GameData.gameData.userData.Techs[61001] = new IDLevelData { ID = 61001, Level = 2 };
+            GameHarness.Do("tap 768 196");
+            Assert.Contains("label 594 292 56 18 Lv: 2\n", GameHarness.Screen);
         }
 
         [Fact]

@@ -188,8 +188,8 @@ namespace MyGUI.BuildingClasses
                             techResDatas.Add(tr);
                             IDLevelData item;
                             // An unresearched tech shows its first relation, and a researched one
-                            // shows Relation[Level], the next level. At MaxLevel no RelInfo is
-                            // added, so TechOnGUI's lookup for that tech would throw.
+                            // shows Relation[Level], the next level. At MaxLevel it shows its own
+                            // level's relation, Relation[Level - 1], as TechUI does.
                             if (!GameData.gameData.userData.Techs.TryGetValue(tr.ResID, out item))
                             {
                                 techRelInfos.Add(ID, DataUtil.GetRelInfo(cityData, tr, tr.Relation[0]));
@@ -197,6 +197,10 @@ namespace MyGUI.BuildingClasses
                             else if (item.Level < tr.MaxLevel)
                             {
                                 techRelInfos.Add(ID, DataUtil.GetRelInfo(cityData, tr, tr.Relation[item.Level]));
+                            }
+                            else
+                            {
+                                techRelInfos.Add(ID, DataUtil.GetRelInfo(cityData, tr, tr.Relation[item.Level - 1]));
                             }
                         }
                     }

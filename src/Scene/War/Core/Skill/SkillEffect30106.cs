@@ -47,9 +47,8 @@ namespace Scene.War.Core.Skill {
 								}
 								foreach (Unit subu in unit.subUnits) {
 									subu.hp += recover;
-									// Sub-units are capped by their parent's hpMax, not their own.
-									if (subu.hp > unit.hpMax) {
-										subu.hp = unit.hpMax;
+									if (subu.hp > subu.hpMax) {
+										subu.hp = subu.hpMax;
 									}
 								}
 							}
